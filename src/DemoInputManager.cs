@@ -1,0 +1,7 @@
+/// <summary>
+/// Adds no members to InputManager. It only provides a distinct type.
+/// </summary>
+public class DemoInputManager : InputManager
+{
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component that declares no fields or methods.
+/// </summary>
+public class InteractableIndicator : MonoBehaviour {
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The key to open a Locked Door
+/// </summary>
+public class KeyInteractable : TextPrompt
+{
+    
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class LoadNextLevel : MonoBehaviour {
+    public bool loadNextLevelInBuildSettings = false;
+    public SceneReference levelToLoad;
+
+    public void FadeAndLoadNextLevel(bool overridePlayerMidpoint = false) {
+        SceneTransitionManager.Instance.ToggleFade(overridePlayerMidpoint);
+        // The scene load waits fadeTime seconds so the fade started above finishes first.
+        Invoke(nameof(LoadSceneImmediately), SceneTransitionManager.Instance.fadeTime);
+    }
+
+    /// <summary> Immediately loads the level.Be sure to call this only after ToggleFade()! </summary>
+    public void LoadSceneImmediately() {
+        LevelManager.Instance.LoadScene(levelToLoad, true);
+    }
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+
+[System.Serializable]
+public class SceneReference : ISerializationCallbackReceiver
+{
+    [SerializeField] private string scenePath = string.Empty;
+
+    public string ScenePath
+    {
+        get => scenePath;
+        set => scenePath = value;
+    }
+
+    /// <summary>
+    /// Lets a SceneReference be passed where a path string is expected. A null reference throws
+    /// here.
+    /// </summary>
+    public static implicit operator string(SceneReference sceneReference) {
+        return sceneReference.ScenePath;
+    }
+
+    public void OnBeforeSerialize()
+    {
+    }
+
+    public void OnAfterDeserialize()
+    {
+    }
+}

@@ -128,7 +128,7 @@ public class CameraLookAtCharacter : MonoBehaviour
                     AttachToTile.CharacterToAttachTo.Tomi =>
                         PlayerCharacterManager.Instance.tomi.runtimeTileReference,
                     _ =>
-                        null,
+                        (Tile) null,
                 }
             )
             .Where(characterTile => characterTile != null)

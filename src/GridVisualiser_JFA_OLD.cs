@@ -96,7 +96,7 @@ public class GridVisualiser_JFA_OLD : MonoBehaviour
             // only for filled tiles.
             position.y = height;
             position.w = 0f;
-            if (tile.tileState == TileState.Filled)
+            if (tile.tileState == Tile.TileState.Movable)
             {
                 position.w = 1f;
             }

@@ -159,7 +159,7 @@ public class GridVisualiser_OLD_2 : MonoBehaviour
             // w is 1 only for filled tiles; ghost entries end up at 0 when the Vector3 is
             // converted to Vector4.
             position.w = 0f;
-            if (tile.tileState == TileState.Filled)
+            if (tile.tileState == Tile.TileState.Movable)
             {
                 position.w = 1f;
             }

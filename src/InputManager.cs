@@ -105,7 +105,7 @@ public class InputManager : UnityEngine.MonoBehaviour {
                 return;
 
             if (InteractionManager.Instance != null && InteractionManager.Instance.movementState ==
-                InteractionManager.InteractionState.movement) {
+                InteractionManager.InteractionState.moving) {
                 UnityEngine.Debug.Log("<Color=cyan><b>OnInteractionCanceled - Failsafe</b></Color>");
                 InteractionManager.Instance.EnterMomentumState(_movementDelta);
             }
@@ -219,7 +219,7 @@ public class InputManager : UnityEngine.MonoBehaviour {
         // If the manager is still moving while no drag is tracked, it is pushed into momentum.
         if (gestureType != GestureType.Drag &&
             InteractionManager.Instance != null &&
-            InteractionManager.Instance.movementState == InteractionManager.InteractionState.movement) {
+            InteractionManager.Instance.movementState == InteractionManager.InteractionState.moving) {
             UnityEngine.Debug.Log("<Color=cyan><b>OnInteractionCanceled - Failsafe</b></Color>");
             InteractionManager.Instance.EnterMomentumState(_movementDelta);
         }

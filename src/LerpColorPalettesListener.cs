@@ -31,7 +31,7 @@ public class LerpcolorPalettesListener : Listener
 
         // A runtime palette is blended into on every change, so the palette1 and palette2 assets
         // are only read.
-        temp = CreateInstance<ColorPaletteScriptableObject>();
+        temp = ScriptableObject.CreateInstance<ColorPaletteScriptableObject>();
         temp.name = "runtime temp";
         _postProcessingComponent.SetColorPalette(temp);
         

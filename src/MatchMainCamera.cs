@@ -1,4 +1,4 @@
-using PostProcessing;
+using static PostProcessing;
 using UnityEngine;
 
 /// <summary>

@@ -70,8 +70,8 @@ public class MirrorAntagonist : MonoBehaviour {
     private static bool IsNeighbourTileInDirectionMovable(Tile closestTile, Vector3 direction) {
         bool movable = true;
         var neighbourTile = closestTile.GetNeighbourInDirection(ToCardinalDirection(direction.normalized)).absoluteNeighbourTile;
-        // The neighbour must be empty (TileState.none) and must not be a grid limit.
-        if (neighbourTile.tileState != TileState.none || neighbourTile.isGridLimit) {
+        // The neighbour must be an empty cell (no tile); a grid limit is a tile, so it blocks too.
+        if (neighbourTile != null) {
             movable = false;
         }
         return movable;

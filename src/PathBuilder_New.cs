@@ -341,7 +341,7 @@ public static class PathBuilder_New
             var directionToNeighbour = (neighbourData.tile.tileTransform.position -
                                         path.tile.tileTransform.position).normalized;
 
-            if (visitedTiles.Contains(neighbourData.tile) || neighbourData.tile.tileState != Tile.TileState.Empty)
+            if (visitedTiles.Contains(neighbourData.tile) || neighbourData.tile.tileState != Tile.TileState.Movable)
             {
                 continue;
             }
@@ -379,7 +379,7 @@ public static class PathBuilder_New
         // Return false if the neighbour has been visited already or is not an empty tile. The startTile is allowed to progress to avoid getting stuck at circle paths,
         // as the start tile is the same tile as the goal
         if ((visitedTiles.Contains(neighbourInDirection.tile) && neighbourInDirection.tile != startTile) ||
-            neighbourInDirection.tile.tileState != Tile.TileState.Empty)
+            neighbourInDirection.tile.tileState != Tile.TileState.Movable)
         {
             return NeighbourInDirectionState.NeighbourIsNotValid;
         }

@@ -143,7 +143,7 @@ public class RaiseTileListener : Listener
                 var lockedTileInteractable = _tileOnListener.GetComponent<LockedTileInteractable>();
                 if (lockedTileInteractable != null)
                 {
-                    _tileOnListener.tileState = lockedTileInteractable.tileIsUnlocked ? Tile.TileState.Available : Tile.TileState.Locked;
+                    _tileOnListener.tileState = lockedTileInteractable.tileIsUnlocked ? Tile.TileState.Movable : Tile.TileState.Immovable;
                 }
                 
                 _tileOnListener = null;

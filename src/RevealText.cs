@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using EdgeworldAudio;
 using FMOD.Studio;
 using FMODUnity;
 using I2.Loc;
@@ -124,8 +123,8 @@ public class RevealText : MonoBehaviour {
         TextPrompt.TextBlock stringToDisplay = textStrings[currentTextBlock];
 
         if (isRevealingText) {
-            // Blocks marked WaitForRevealToComplete ignore presses until the reveal finishes.
-            if (textStrings[currentTextBlock].canTapThroughText == TextPrompt.TextBlock.TapThroughStatus.WaitForRevealToComplete) return;
+            // Blocks marked PreventTapThrough ignore presses until the reveal finishes.
+            if (textStrings[currentTextBlock].canTapThroughText == TextPrompt.TextBlock.CanTapThroughText.PreventTapThrough) return;
             // Stopping DoTextReveal early means it never reaches its end-of-block events.
             // RevealAllText fires them instead, so EndOfTextBlock events run once either way.
             StopAllCoroutines();
@@ -184,10 +183,10 @@ public class RevealText : MonoBehaviour {
         string preparedText = PrepareText(stringToDisplay);
         isRevealingText = true;
 
-        if (textBlock.executeEventsAt == TextPrompt.TextBlock.WhenToExecuteCustomEvents.BeginningOfTextBlock)
+        if (textBlock.executeEventsAt == TextPrompt.TextBlock.WhenToExecuteCustomEvents.StartOfTextBlock)
             textBlock.customEventsToExecute.Invoke();
 
-        if (textBlock.executeSfxAt == TextPrompt.TextBlock.WhenToExecuteCustomEvents.BeginningOfTextBlock && textBlock.audioEvent != "")
+        if (textBlock.executeSfxAt == TextPrompt.TextBlock.WhenToExecuteCustomEvents.StartOfTextBlock && textBlock.audioEvent != "")
             PlaySFX(textBlock.audioEvent);
 
         int visibleCount = 0;

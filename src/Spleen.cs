@@ -203,7 +203,7 @@ public class Spleen : MonoBehaviour
             cameraForward, 
             upVector, 
             scale, 
-            displayAngle, linewidth: 0.3f, offset: 0f);
+            displayAngle, arrowRadius: 0.3f, arrowHeadLength: 0f);
 
         if (_spleenTransforms.Count < 1) return;
         foreach (var spleen in _spleenTransforms)

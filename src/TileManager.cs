@@ -1,10 +1,6 @@
 using System.Collections.Generic;
-using PathologicalGames;
 using UnityEngine;
 using System.Linq;
-using Control;
-using Playtime_Painter;
-using Puppet2D;
 
 /// <summary>
 /// Holds every tile on the grid and tells listeners when the board has settled.
@@ -78,7 +74,7 @@ public class TileManager : MonoBehaviour
     private void SetupTilesSettledInvocation()
     {
         // Each generated path marks the board unsettled until RefreshTiles marks it settled again.
-        InteractionManager.Instance.OnPathHasBeenGenerated += _ => { TilesAreSettled = false; };
+        ((GameStateManager) InteractionManager.Instance).OnPathHasBeenGenerated += _ => { TilesAreSettled = false; };
     }
 
     private void CheckGridLimits()

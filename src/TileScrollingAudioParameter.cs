@@ -105,7 +105,7 @@ public class TileScrollingAudioParameter : MonoBehaviour
         switch (whenToStartAudioEvent)
         {
             case WhenToStartAudioEvent.OnMovement:
-            if (state == InteractionManager.InteractionState.movement)
+            if (state == InteractionManager.InteractionState.moving)
             {
                 // The start is deferred to the next scroll-delta change, so only tiles on the
                 // active path begin playing.
@@ -132,7 +132,7 @@ public class TileScrollingAudioParameter : MonoBehaviour
         switch (whenToEndAudioEvent)
         {
             case WhenToEndAudioEvent.OnMovement:
-            if (state == InteractionManager.InteractionState.movement)
+            if (state == InteractionManager.InteractionState.moving)
             {
                 _playScrollDeltaAudioEvent.stop(STOP_MODE.ALLOWFADEOUT);
             }

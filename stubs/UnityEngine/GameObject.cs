@@ -50,6 +50,11 @@ namespace UnityEngine
 
         public bool activeSelf => _activeSelf;
 
+        internal bool activeSelfRaw
+        {
+            set => _activeSelf = value;
+        }
+
         public bool activeInHierarchy => !destroyed && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public bool CompareTag(string tagName) => tag == tagName;

@@ -73,6 +73,17 @@ namespace UnityEngine
         /// <summary>Lets other parts of the stand-in clear their own state on Reset.</summary>
         internal static event Action ResetHooks;
 
+        /// <summary>
+        /// Turns a GameObject the host built (inactive, so no messages were sent) into a prefab asset:
+        /// out of the scene, active, and only its copies made by Instantiate live in the scene.
+        /// </summary>
+        public static T MakePrefab<T>(T root) where T : Component
+        {
+            foreach (GameObject go in root.gameObject.Subtree()) GameObjects.Remove(go);
+            root.gameObject.activeSelfRaw = true;
+            return root;
+        }
+
         internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat)
             => Invokes.Add(new InvokeEntry { Owner = owner, Method = method, At = Time.time + delay, Repeat = repeat });
 

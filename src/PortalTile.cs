@@ -29,6 +29,7 @@ public class PortalTile : Tile
         PortalTile[] portalTiles = FindObjectsOfType<PortalTile>();
         foreach (PortalTile potentialPortal in portalTiles)
         {
+            if (potentialPortal.isGhostTile) continue;
             switch (portalIdentifier)
             {
                 case PortalIdentifier.portal_a_1:

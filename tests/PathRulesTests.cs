@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class PathRulesTests : EngineTest
+{
+    private static readonly string Square = LevelTests.Map("2,2,2,2,2", "2,1,1,1,2", "2,1,1,1,2", "2,3,1,1,2", "2,2,2,2,2");
+
+    [Fact]
+    public void PathBuilderRetriesFromTheNextTileThenGivesAnEmptyPath()
+    {
+        var scene = LevelScene.Load(Square);
+        Tile centre = scene.TileAt(2, 2);
+
+        centre.tileState = Tile.TileState.CanMoveOnZAxis;
+        PathManager.PathObject retried = PathBuilder.BuildPath(centre, Vector2.right);
+        Assert.DoesNotContain(centre, retried.path);
+        Assert.Same(scene.TileAt(3, 2), retried.path[retried.startTile]);
+
+        centre.tileState = Tile.TileState.Movable;
+        foreach (Tile tile in scene.TileManager.allTiles.Where(t => t != centre && !t.isGridLimit))
+            tile.tileState = Tile.TileState.Immovable;
+        PathManager.PathObject none = PathBuilder.BuildPath(centre, Vector2.right);
+        Assert.Empty(none.path);
+        Assert.Equal(-1, none.startTile);
+    }
+
+    private static Tile PathTile(float x, float z, Tile.TileState state = Tile.TileState.Movable)
+    {
+        var tile = Make<Tile>();
+        tile.gridPosition = new Vector3(x, 0, z);
+        tile.movementDirection = Vector3.right;
+        tile.tileState = state;
+        return tile;
+    }
+
+    [Fact]
+    public void LimitedMovementStopsAtTheEndsAndTurnsAroundAnAxisTile()
+    {
+        var straight = new PathManager.PathObject
+        {
+            path = { PathTile(0, 0), PathTile(1, 0, Tile.TileState.CanMoveOnXAxis), PathTile(2, 0), PathTile(3, 0) }
+        };
+        Assert.True(LimitedMovementPathHelper.ReturnLimitedMovementRange(straight, out float positive, out float negative));
+        Assert.Equal(-0.25f + 0.0025f, negative, 5);
+        Assert.Equal(0.5f - 0.0025f, positive, 5);
+
+        var turning = new PathManager.PathObject
+        {
+            path = { PathTile(0, 0), PathTile(1, 0, Tile.TileState.CanMoveOnXAxis), PathTile(1, 1), PathTile(1, 2) }
+        };
+        LimitedMovementPathHelper.ReturnLimitedMovementRange(turning, out positive, out negative);
+        Assert.Equal(-0.0025f, positive, 5);
+
+        var free = new PathManager.PathObject { path = { PathTile(0, 0), PathTile(1, 0) } };
+        Assert.False(LimitedMovementPathHelper.ReturnLimitedMovementRange(free, out positive, out negative));
+        Assert.Equal(float.MaxValue, positive);
+        Assert.Equal(float.MinValue, negative);
+    }
+
+    [Fact]
+    public void MomentumRoundsToWholeCellsAndABlockedPathEndsAtOnce()
+    {
+        var scene = LevelScene.Load(Square);
+        var gameState = (GameStateManager)InteractionManager.Instance;
+        PathManager.Instance.pathObject = PathBuilder.BuildPath(scene.TileAt(2, 2), Vector2.right);
+        gameState.SetAccumulatedScrollValue(0.37f);
+
+        MomentumStateManager.EnterMomentumState(Vector2.zero);
+
+        Assert.Equal(InteractionManager.InteractionState.momentum, gameState.movementState);
+        Assert.Equal(1f / 3f, gameState.GetAccumulatedScrollValue(), 5);
+        Assert.True(Host.RunUntil(() => gameState.movementState == InteractionManager.InteractionState.idle));
+        Assert.Equal(new[] { 3, 1, 2 }, new[] { 1, 2, 3 }.Select(x => scene.TileAt(x, 2).initialCoordinates.x));
+
+        PathManager.Instance.pathObject = PathBuilder.BuildPath(scene.TileAt(2, 2), Vector2.right);
+        PathManager.Instance.pathObject.pathCompleteState = PathManager.PathObject.PathCompleteState.PathBlocked;
+        MomentumStateManager.EnterMomentumState(Vector2.right * 100);
+        Assert.Equal(InteractionManager.InteractionState.idle, gameState.movementState);
+        Assert.Empty(PathManager.Instance.pathObject.path);
+    }
+}

@@ -23,6 +23,10 @@ public class RecordChapterCompleteEvent : MonoBehaviour
         }
 
         if (BackgroundMusic.Instance != null) BackgroundMusic.Instance.StopBackgroundMusic();
+        // The time since ChapterElement stored the chapter's start time, added up over replays,
+        // for GameEndManager's "_TimeSpentOnLevel" statistics.
+        var startTime = saveDataManager.CheckSavedFloat("SceneData_Chapter_" + chapterNumber + "_StartTime");
+        if (startTime != null) saveDataManager.AddValue("Chapter_" + chapterNumber + "_TimeSpentOnLevel", Time.time - startTime.Value, true);
         // Progress is saved before the chapter-specific data is cleared.
         SaveDataManager.Instance.ClearChapterSpecificSaveData();
         Resources.UnloadUnusedAssets();

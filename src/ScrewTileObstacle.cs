@@ -36,6 +36,7 @@ public class ScrewTileObstacle : ListenerTile
 
     private void ValueChanged(float newValue)
     {
+        float receivedValue = newValue;
         // Once the obstacle is Movable and canLockAfterUnlocked is false, later values are
         // ignored, so the unlock is permanent.
         if (canLockAfterUnlocked == false && tileState == TileState.Movable)
@@ -63,8 +64,8 @@ public class ScrewTileObstacle : ListenerTile
         
         if (ghost != null)
         {
-            // The ghost receives the value after the multiplier and inversion.
-            ghost.ValueChanged(newValue);
+            // The ghost receives the value as it came, so it applies the same multiplier and threshold.
+            ghost.ValueChanged(receivedValue);
         }
     }
 }

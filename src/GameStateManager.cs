@@ -72,6 +72,9 @@ public class GameStateManager : InteractionManager {
             MomentumStateManager.UpdateMomentumState(_movementIsLimited, _maximumPositiveMovement,
                 _maximumNegativeMovement);
         }
+
+        ScrollDelta = GetScrollValue() - _prevScrollValueForScrollDelta;
+        _prevScrollValueForScrollDelta = GetScrollValue();
     }
 
     public override void UpdateMovementState(UnityEngine.Vector2 deltaTranslation) {

@@ -153,6 +153,13 @@ namespace UnityEngine
             return condition();
         }
 
+        /// <summary>What the editor does when it draws the scene view: OnDrawGizmos on each enabled behaviour of an active object (Gizmos records the calls).</summary>
+        public static void DrawGizmos()
+        {
+            foreach (MonoBehaviour b in Behaviours.ToList())
+                if (!b.destroyed && b.isEnabledNow) Messages.Call(b, "OnDrawGizmos");
+        }
+
         private static void ForEachActive(Action<MonoBehaviour> message)
         {
             foreach (MonoBehaviour b in Behaviours.ToList())

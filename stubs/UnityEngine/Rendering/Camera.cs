@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's UnityEngine.Camera, written for this project from its callers in src/.
 // Projection maths is real; nothing is drawn: each frame a render pass only sends the camera and
-// renderer messages (OnWillRenderObject, OnPreRender, OnRenderObject, OnPostRender) and counts renders.
+// renderer messages (OnWillRenderObject, OnPreRender, OnRenderObject, OnPostRender, OnRenderImage)
+// and counts renders.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -203,6 +204,7 @@ namespace UnityEngine
                 Send(gameObject, "OnPreRender");
                 foreach (GameObject go in seen) Send(go, "OnRenderObject");
                 Send(gameObject, "OnPostRender");
+                SendRenderImage();
             }
             finally
             {
@@ -227,6 +229,27 @@ namespace UnityEngine
                 if (any) result.Add(go);
             }
             return result;
+        }
+
+        /// <summary>OnRenderImage(source, destination) on this camera's behaviours: the frame in a temporary texture, into the target texture (null: the screen).</summary>
+        private void SendRenderImage()
+        {
+            foreach (Component c in gameObject.components.ToList())
+            {
+                if (!(c is MonoBehaviour mb) || mb.destroyed || !mb.isEnabledNow) continue;
+                var method = mb.GetType().GetMethod("OnRenderImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (method == null || method.GetParameters().Length != 2) continue;
+                RenderTexture source = RenderTexture.GetTemporary(pixelWidth, pixelHeight, 24, RenderTextureFormat.Default);
+                try
+                {
+                    method.Invoke(mb, new object[] { source, _targetTexture });
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException);
+                }
+                RenderTexture.ReleaseTemporary(source);
+            }
         }
 
         private static void Send(GameObject go, string message)

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's immediate drawing APIs (UnityEngine.Graphics, GL, Gizmos, GUI,
 // GUIStyle), written for this project from its callers in src/.
-// Nothing is drawn: Graphics calls are recorded in a list a host can read; GL, Gizmos and GUI
-// drawing calls do nothing (Gizmos keeps its colour and matrix so they read back).
+// Nothing is drawn: Graphics and Gizmos calls are recorded in lists a host can read; GL and GUI
+// drawing calls do nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -58,13 +58,40 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawFrustum(Vector3 center, float fov, float maxRange, float minRange, float aspect) { }
+        /// <summary>One recorded drawing call: its points in the Gizmos matrix's space, with the colour and matrix at the time.</summary>
+        public sealed class Shape
+        {
+            public string method;
+            public Color color;
+            public Matrix4x4 matrix;
+            public Vector3 from;
+            public Vector3 to;
+            public float radius;
+        }
+
+        /// <summary>Every drawing call since the last Host.Reset, in order.</summary>
+        public static readonly List<Shape> drawn = new List<Shape>();
+
+        static Gizmos()
+        {
+            Host.ResetHooks += () =>
+            {
+                drawn.Clear();
+                color = Color.white;
+                matrix = Matrix4x4.identity;
+            };
+        }
+
+        private static void Record(string method, Vector3 from, Vector3 to, float radius = 0f)
+            => drawn.Add(new Shape { method = method, color = color, matrix = matrix, from = from, to = to, radius = radius });
+
+        public static void DrawLine(Vector3 from, Vector3 to) => Record(nameof(DrawLine), from, to);
+        public static void DrawRay(Vector3 from, Vector3 direction) => Record(nameof(DrawRay), from, from + direction);
+        public static void DrawSphere(Vector3 center, float radius) => Record(nameof(DrawSphere), center, center, radius);
+        public static void DrawWireSphere(Vector3 center, float radius) => Record(nameof(DrawWireSphere), center, center, radius);
+        public static void DrawCube(Vector3 center, Vector3 size) => Record(nameof(DrawCube), center, size);
+        public static void DrawWireCube(Vector3 center, Vector3 size) => Record(nameof(DrawWireCube), center, size);
+        public static void DrawFrustum(Vector3 center, float fov, float maxRange, float minRange, float aspect) => Record(nameof(DrawFrustum), center, new Vector3(fov, maxRange, minRange), aspect);
     }
 
     public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }

@@ -101,10 +101,10 @@ namespace UnityEngine
             _pixels[y * _width + x] = color;
         }
 
-        /// <summary>Bilinear sample at normalised coordinates; texel i's centre is at (i + 0.5) / size.</summary>
+        /// <summary>Bilinear sample at normalised coordinates; as in Unity, u = i / size lands exactly on texel i.</summary>
         public Color GetPixelBilinear(float u, float v)
         {
-            float x = u * _width - 0.5f, y = v * _height - 0.5f;
+            float x = u * _width, y = v * _height;
             int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
             float fx = x - x0, fy = y - y0;
             Color bottom = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);

@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+/// <summary>
+/// Level scenes for the board object tests: maps written as rows of values, extra tile kinds added
+/// to the tileset as prefabs, scene objects and logic links wired as a scene's inspector would.
+/// </summary>
+public static class BoardObjectScenes
+{
+    /// <summary>A map in the TMX shape of the example level; rows top first, values comma separated.</summary>
+    public static string Map(params string[] rows)
+    {
+        int width = rows[0].Split(',').Length;
+        return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
+               $"<map version=\"1.2\" orientation=\"orthogonal\" renderorder=\"right-down\" width=\"{width}\" height=\"{rows.Length}\" tilewidth=\"32\" tileheight=\"32\" infinite=\"0\">\n" +
+               $" <layer id=\"1\" name=\"Tiles\" width=\"{width}\" height=\"{rows.Length}\">\n  <data encoding=\"csv\">\n" +
+               string.Join(",\n", rows) + "\n</data>\n </layer>\n</map>";
+    }
+
+    /// <summary>Adds a tile kind to the level's tileset under a map value; setup fills in the prefab.</summary>
+    public static T TileKind<T>(this LevelScene scene, int mapValue, Action<T> setup = null) where T : Tile
+    {
+        var go = new GameObject("Kind" + mapValue);
+        go.SetActive(false);
+        T tile = go.AddComponent<T>();
+        setup?.Invoke(tile);
+        Host.MakePrefab(tile);
+        scene.Tileset.defaultTiles.Tiles.Add(new BaseTileset.TileObject { name = "Kind" + mapValue, prefabs = new[] { go }, tileValue = mapValue - 1 });
+        return tile;
+    }
+
+    /// <summary>A child object under a prefab or scene object.</summary>
+    public static GameObject Child(this Component parent, string name, Vector3 localPosition = default)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.transform.localPosition = localPosition;
+        return go;
+    }
+
+    /// <summary>An inactive scene object (activated with the scene's roots when SceneObject is called before activation).</summary>
+    public static T SceneObject<T>(string name, Vector3 position, Action<T> setup = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = position;
+        T component = go.AddComponent<T>();
+        setup?.Invoke(component);
+        go.SetActive(true);
+        return component;
+    }
+
+    /// <summary>A bare prefab asset.</summary>
+    public static GameObject Prefab(string name, Action<GameObject> setup = null)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        setup?.Invoke(go);
+        return Host.MakePrefab(go.transform).gameObject;
+    }
+
+    /// <summary>Lists a trigger cell and a listener cell in the level's logic connection asset.</summary>
+    public static void Link(this LevelScene scene, int tx, int ty, int lx, int ly)
+        => scene.TileManager.GetComponent<LogicConnectionManager>().logicConnections.logicConnectionObjects.Add(
+            new LogicConnectionObject { triggerCoords = new Vector2Int(tx, ty), listenerCoords = new Vector2Int(lx, ly) });
+
+    /// <summary>A plain listener standing in a cell, to read what a trigger sends.</summary>
+    public static Listener ListenerAt(int x, int y) => SceneObject<Listener>("Listener", Cell(x, y));
+
+    public static Vector3 Cell(int x, int y) => new Vector3(x + 0.5f, 0f, y + 0.5f);
+
+    /// <summary>Presses on a cell and moves the cursor for some frames without letting go.</summary>
+    public static void Hold(this LevelScene scene, int x, int y, Vector2 direction, int frames)
+    {
+        Vector2 position = scene.CellToScreen(x, y);
+        scene.MoveCursor(position);
+        Host.Step();
+        Mouse.current.leftButton.Press();
+        scene.PlayerInput.actions.FindAction("PuzzleInteract").Start(1f);
+        Host.Step();
+        for (int i = 0; i < frames; i++)
+        {
+            position += direction * 40f;
+            scene.MoveCursor(position);
+            scene.PlayerInput.actions.FindAction("MovementDelta").Perform(direction * 40f);
+            Host.Step();
+        }
+    }
+
+    /// <summary>Lets go after Hold and runs frames until the tiles settle.</summary>
+    public static bool Release(this LevelScene scene)
+    {
+        scene.PlayerInput.actions.FindAction("MovementDelta").Cancel(Vector2.zero);
+        Mouse.current.leftButton.Release();
+        scene.PlayerInput.actions.FindAction("PuzzleInteract").Cancel(0f);
+        return Host.RunUntil(() => scene.TileManager.TilesAreSettled && InteractionManager.Instance.movementState == InteractionManager.InteractionState.idle, 1200);
+    }
+
+    /// <summary>Vectors equal as Unity compares them (within 1e-5).</summary>
+    public static void Close(Vector3 expected, Vector3 actual) => Xunit.Assert.True(expected == actual, $"expected {expected}, got {actual}");
+
+    public static void NoErrors() => Xunit.Assert.True(Host.Errors.Count == 0, string.Join("\n", Host.Errors));
+
+    public static Tile Initial(this LevelScene scene, int x, int y)
+        => scene.TileManager.allTiles.First(t => t.initialCoordinates == new Vector2Int(x, y));
+}

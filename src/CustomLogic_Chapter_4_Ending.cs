@@ -198,7 +198,7 @@ public class CustomLogic_Chapter_4_Ending : MonoBehaviour
         // that object shrinks them toward the tile's position.
         var playerTileBogey = new GameObject("player tile bogey");
         playerTileBogey.transform.position = _playerTile.tileTransform.position;
-        for (var i = 0; i < _playerTile.tileTransform.childCount; i++)
+        for (var i = _playerTile.tileTransform.childCount - 1; i >= 0; i--)
             _playerTile.tileTransform.GetChild(i).SetParent(playerTileBogey.transform);
 
         while (time < lerpTime)

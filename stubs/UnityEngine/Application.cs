@@ -40,6 +40,17 @@ namespace UnityEngine
 
     public static class Screen
     {
+        static Screen()
+        {
+            Host.ResetHooks += () =>
+            {
+                width = 1920;
+                height = 1080;
+                fullScreenMode = FullScreenMode.FullScreenWindow;
+                _safeArea = null;
+            };
+        }
+
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
@@ -50,7 +61,14 @@ namespace UnityEngine
             new Resolution { width = 1600, height = 900, refreshRate = 60 },
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
-        public static Rect safeArea => new Rect(0f, 0f, width, height);
+        private static Rect? _safeArea;
+
+        /// <summary>The whole screen unless the host sets a device's safe area (until Host.Reset).</summary>
+        public static Rect safeArea
+        {
+            get => _safeArea ?? new Rect(0f, 0f, width, height);
+            set => _safeArea = value;
+        }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {

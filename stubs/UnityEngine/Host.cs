@@ -17,7 +17,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         internal static readonly List<InvokeEntry> Invokes = new List<InvokeEntry>();
         private static readonly List<(Object obj, float at)> PendingDestroys = new List<(Object, float)>();
-        private static readonly FrameContext Context = new FrameContext();
+        private static FrameContext Context = new FrameContext();
         private static float _fixedAccumulator;
 
         /// <summary>Errors and exceptions the game logged, for a host to read back.</summary>
@@ -64,7 +64,9 @@ namespace UnityEngine
             Invokes.Clear();
             PendingDestroys.Clear();
             Errors.Clear();
-            while (Context.Queue.TryDequeue(out _)) { }
+            // Continuations awaited in the old session post to the old context and never run.
+            Context = new FrameContext();
+            UseThisThread();
             Time.ResetClock();
             _fixedAccumulator = 0f;
             ResetHooks?.Invoke();

@@ -19,6 +19,7 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         internal static readonly List<(string path, Action build)> Registered = new List<(string, Action)>();
+        private static readonly List<Action> PendingLoads = new List<Action>();
         private static Scene _active = new Scene { path = "" };
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
@@ -26,6 +27,8 @@ namespace UnityEngine.SceneManagement
         static SceneManager() => Host.ResetHooks += () =>
         {
             Registered.Clear();
+            foreach (Action poll in PendingLoads) Host.BeforeUpdate -= poll;
+            PendingLoads.Clear();
             _active = new Scene { path = "" };
             sceneLoaded = null;
         };
@@ -49,7 +52,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int buildIndex) => Activate(Registered[buildIndex]);
 
-        /// <summary>Loads as Unity does: progress reaches 0.9 while activation is held, then the scene replaces the old one.</summary>
+        /// <summary>Loads as Unity does: progress reaches 0.9 while activation is held, then the scene replaces the old one, after loads asked for earlier. A reset drops loads under way.</summary>
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             var scene = Lookup(sceneName);
@@ -57,12 +60,15 @@ namespace UnityEngine.SceneManagement
             void Poll()
             {
                 operation.progress = Mathf.Min(0.9f, operation.progress + 0.3f);
-                if (operation.progress < 0.9f || !operation.allowSceneActivation) return;
+                // Loads activate in the order they were asked for, as Unity queues them.
+                if (operation.progress < 0.9f || !operation.allowSceneActivation || !PendingLoads[0].Equals((Action)Poll)) return;
                 Host.BeforeUpdate -= Poll;
+                PendingLoads.Remove(Poll);
                 Activate(scene);
                 operation.Complete();
             }
             Host.BeforeUpdate += Poll;
+            PendingLoads.Add(Poll);
             return operation;
         }
 

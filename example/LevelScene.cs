@@ -76,8 +76,8 @@ public class LevelScene
         cameraObject.AddComponent<CameraCallbacks>();
         cameraObject.AddComponent<SceneTransitionManager>().PinholeMaterial = new Material(Shader.Find("Hidden/Pinhole"));
 
-        GameObject loadAnimation = Inactive("Load Animation");
-        Root("Level Manager").AddComponent<LevelManager>().loadAnimation = loadAnimation;
+        GameObject levelManager = Root("Level Manager");
+        levelManager.AddComponent<LevelManager>().loadAnimation = Inactive("Load Animation", levelManager.transform);
         Root("Save Data Manager").AddComponent<SaveDataManager>();
 
         GameObject managers = Root("Managers");

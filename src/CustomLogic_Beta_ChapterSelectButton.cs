@@ -28,6 +28,12 @@ public class CustomLogic_Beta_ChapterSelectButton : MonoBehaviour, ISelectHandle
         if (thisButton.interactable) {
             thisButton.interactable = chapterNumber >= chapterIndex;    
         }
+
+        // The unlocked button nearest the top of the list is the one chapter select focuses first.
+        var firstPlayable = titleScreenLogic.firstPlayableChapterInList;
+        if(thisButton.interactable && (firstPlayable == null || firstPlayable.transform.GetSiblingIndex() > transform.GetSiblingIndex())) {
+            titleScreenLogic.firstPlayableChapterInList = thisButton;
+        }
     }
 
     public void LoadScene ()

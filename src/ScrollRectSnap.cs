@@ -117,7 +117,7 @@ public class ScrollRectSnap : MonoBehaviour, IBeginDragHandler, IEndDragHandler 
     private void Update()
     {
         UpdateBackgroundMusicChapterIndex();
-        if (movementState != InteractionManager.InteractionState.idle)
+        if (movementState == InteractionManager.InteractionState.idle)
             LerpToTargetChild(_targetPanel, Time.deltaTime / _scrollRect.decelerationRate);
     }
 

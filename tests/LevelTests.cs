@@ -114,4 +114,19 @@ public class LevelTests : EngineTest
         Host.RunFor(0.12f);
         Assert.Same(scene.TileAt(4, 3), TileSelector.Instance.selectedTile);
     }
+
+    [Fact]
+    public void ATapOnTheSelectedTileOpensItsPromptAndInputStaysOffWhileItIsOpen()
+    {
+        var scene = InteractableScenes.Load(Map("2,2,2,2,2", "2,1,1,1,2", "2,3,6,1,2", "2,2,2,2,2"),
+            s => InteractableScenes.AddTile<TextPrompt>(s, 6, p => p.textStrings.Add(InteractableScenes.Block("Sign/Two"))));
+        scene.Drag(1, 2, Vector2.right);
+
+        scene.Tap(2, 1);
+
+        Assert.Same(scene.TileAt(2, 1), TileSelector.Instance.selectedTile);
+        Assert.True(InteractableInterfaceSystem.Instance.IsAnyWindowVisible());
+        InputManager.Instance.AllowInteract = true;
+        Assert.False(InputManager.Instance.AllowInteract);
+    }
 }

@@ -5,5 +5,4 @@ using UnityEngine;
 /// <summary>Steam is never initialised in the stand-in.</summary>
 public class SteamManager : MonoBehaviour
 {
-    public static bool Initialized => false;
 }

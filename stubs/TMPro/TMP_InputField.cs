@@ -62,14 +62,6 @@ namespace TMPro
             set => SetText(value, true);
         }
 
-        public bool isFocused => _isFocused;
-
-        public int caretPosition
-        {
-            get => _caretPosition;
-            set => _caretPosition = Mathf.Clamp(value, 0, _text.Length);
-        }
-
         private void SetText(string value, bool sendCallback)
         {
             value ??= "";

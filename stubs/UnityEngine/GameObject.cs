@@ -207,8 +207,6 @@ namespace UnityEngine
 
         public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
 
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-
         public static GameObject[] FindGameObjectsWithTag(string tag)
             => Host.GameObjects.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
 

@@ -246,7 +246,6 @@ namespace UnityEngine
         public static float timeSinceLevelLoad => time - levelLoadTime;
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
         public static int frameCount { get; private set; }
         internal static float levelLoadTime;
 

@@ -35,8 +35,6 @@ namespace UnityEngine
             set => _name = value;
         }
 
-        public int GetInstanceID() => _instanceId;
-
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;

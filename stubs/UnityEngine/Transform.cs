@@ -60,8 +60,6 @@ namespace UnityEngine
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
 
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
         public Transform Find(string path)
         {
             Transform current = this;
@@ -71,13 +69,6 @@ namespace UnityEngine
                 if (current == null) return null;
             }
             return current;
-        }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-                if (t == other) return true;
-            return false;
         }
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
@@ -125,11 +116,6 @@ namespace UnityEngine
             if (destroyed || gameObject == null) return;
             foreach (Component c in gameObject.components.ToList())
                 if (c is MonoBehaviour mb && mb.isEnabledNow) Messages.Call(mb, "OnTransformChildrenChanged");
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToList()) child.SetParent(null);
         }
 
         // ---- local space ----
@@ -263,13 +249,6 @@ namespace UnityEngine
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
 
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
 
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
@@ -313,16 +292,6 @@ namespace UnityEngine
         public Vector2 pivot { get => _pivot; set => _pivot = value; }
         public Vector2 sizeDelta { get => _sizeDelta; set => _sizeDelta = value; }
         public Vector2 anchoredPosition { get => _anchoredPosition; set => _anchoredPosition = value; }
-
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(_anchoredPosition.x, _anchoredPosition.y, _z);
-            set
-            {
-                _anchoredPosition = value;
-                _z = value.z;
-            }
-        }
 
         /// <summary>The parent's rectangle in its own space (the screen for a root, as a canvas fills it).</summary>
         private Rect ParentRect => parent is RectTransform p ? p.rect : new Rect(-Screen.width * 0.5f, -Screen.height * 0.5f, Screen.width, Screen.height);

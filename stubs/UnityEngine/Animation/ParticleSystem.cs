@@ -15,10 +15,6 @@ namespace UnityEngine
 
         public bool isPlaying => _playing;
 
-        public bool isEmitting => _playing;
-
-        public bool isStopped => !_playing;
-
         /// <summary>Particles emitted (by Emit) since the last clear.</summary>
         public int particleCount { get; private set; }
 

@@ -14,9 +14,5 @@ namespace UnityEngine.Assertions
 
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition) throw new AssertionException("Value was False", message);
-        }
     }
 }

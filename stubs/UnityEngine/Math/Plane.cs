@@ -34,11 +34,6 @@ namespace UnityEngine
             set { m_Distance = value; }
         }
 
-        public float GetDistanceToPoint(Vector3 point)
-        {
-            return Vector3.Dot(m_Normal, point) + m_Distance;
-        }
-
         // enter is the distance along the ray to the plane. A ray parallel to the plane gives false
         // and 0; a plane behind the ray gives false and a negative distance, as in Unity.
         public bool Raycast(Ray ray, out float enter)

@@ -5,18 +5,11 @@ namespace UnityEngine
     public class Collider : Component
     {
         [SerializeField] private bool _enabled = true;
-        [SerializeField] private bool _isTrigger;
 
         public bool enabled
         {
             get => _enabled;
             set => _enabled = value;
-        }
-
-        public bool isTrigger
-        {
-            get => _isTrigger;
-            set => _isTrigger = value;
         }
 
         /// <summary>The world-space box around the shape.</summary>

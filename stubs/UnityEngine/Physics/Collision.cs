@@ -36,8 +36,6 @@ namespace UnityEngine
 
         public Vector3 relativeVelocity { get; }
 
-        public int contactCount => _contacts.Length;
-
         public ContactPoint GetContact(int index)
         {
             if (index < 0 || index >= _contacts.Length)

@@ -17,12 +17,6 @@ namespace UnityEngine
         [SerializeField] private bool _isKinematic;
         private Vector3 _velocity;
 
-        public float mass
-        {
-            get => _mass;
-            set => _mass = value;
-        }
-
         public bool isKinematic
         {
             get => _isKinematic;

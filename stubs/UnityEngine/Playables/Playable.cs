@@ -98,10 +98,6 @@ namespace UnityEngine.Playables
 
         public double GetPreviousTime() => Valid().PreviousTime;
 
-        public double GetDuration() => Valid().Duration;
-
-        public PlayState GetPlayState() => Valid().State;
-
         public void SetSpeed(double value) => Valid().Speed = value;
     }
 

@@ -18,8 +18,6 @@ namespace UnityEngine.Timeline
         [SerializeField] private List<ScriptableObject> m_Markers = new List<ScriptableObject>();
         [SerializeField] private TimelineAsset m_Parent;
 
-        public TimelineAsset timelineAsset => m_Parent;
-
         public PlayableAsset parent => m_Parent;
 
         internal void Attach(TimelineAsset timeline) => m_Parent = timeline;

@@ -64,7 +64,6 @@ namespace UnityEngine
         public static int GetGlobalInt(int nameID) => (int)GetGlobalFloat(nameID);
 
         public static void SetGlobalColor(string name, Color value) => GlobalVectors[PropertyToID(name)] = value;
-        public static Color GetGlobalColor(string name) => GlobalVectors.TryGetValue(PropertyToID(name), out Vector4 v) ? (Color)v : default;
 
         public static void SetGlobalTexture(string name, Texture value) => SetGlobalTexture(PropertyToID(name), value);
         public static void SetGlobalTexture(int nameID, Texture value) => GlobalTextures[nameID] = value;

@@ -36,8 +36,6 @@ namespace UnityEngine.SceneManagement
         /// <summary>The host registers each scene of the build, in build order, with the code that builds it.</summary>
         public static void Register(string path, Action build) => Registered.Add((path, build));
 
-        public static int sceneCountInBuildSettings => Registered.Count;
-
         public static Scene GetActiveScene() => _active;
 
         private static (string path, Action build) Lookup(string sceneNameOrPath)

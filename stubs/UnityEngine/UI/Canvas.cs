@@ -60,12 +60,6 @@ namespace UnityEngine
             set => _scaleFactor = value;
         }
 
-        public float planeDistance
-        {
-            get => _planeDistance;
-            set => _planeDistance = value;
-        }
-
         public int sortingOrder
         {
             get => _sortingOrder;

@@ -29,12 +29,6 @@ namespace UnityEngine
             set => _blocksRaycasts = value;
         }
 
-        public bool ignoreParentGroups
-        {
-            get => _ignoreParentGroups;
-            set => _ignoreParentGroups = value;
-        }
-
         /// <summary>Whether the enabled groups on the object and its parents allow interaction.</summary>
         internal static bool AllowsInteraction(GameObject go) => Allows(go, g => g._interactable);
 

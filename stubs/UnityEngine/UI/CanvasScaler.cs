@@ -18,7 +18,6 @@ namespace UnityEngine.UI
         [SerializeField] private Vector2 _referenceResolution = new Vector2(800f, 600f);
         [SerializeField] private float _matchWidthOrHeight;
 
-        public ScaleMode uiScaleMode { get => _uiScaleMode; set => _uiScaleMode = value; }
         public Vector2 referenceResolution { get => _referenceResolution; set => _referenceResolution = value; }
         public float matchWidthOrHeight { get => _matchWidthOrHeight; set => _matchWidthOrHeight = value; }
 

@@ -22,16 +22,6 @@ namespace UnityEngine.UI
             set => _onValueChanged = value;
         }
 
-        public float minValue
-        {
-            get => _minValue;
-            set
-            {
-                _minValue = value;
-                Set(_value, true);
-            }
-        }
-
         public float maxValue
         {
             get => _maxValue;

@@ -9,25 +9,12 @@ namespace UnityEngine.UI
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
-        [SerializeField] private bool _isOn;
         [SerializeField] private ToggleEvent _onValueChanged = new ToggleEvent();
 
         public ToggleEvent onValueChanged
         {
             get => _onValueChanged;
             set => _onValueChanged = value;
-        }
-
-        /// <summary>Raises onValueChanged when the value changes.</summary>
-        public bool isOn
-        {
-            get => _isOn;
-            set
-            {
-                if (_isOn == value) return;
-                _isOn = value;
-                _onValueChanged.Invoke(_isOn);
-            }
         }
     }
 }

@@ -44,7 +44,6 @@ namespace UnityEngine.Video
 
         public VideoClip clip { get => _clip; set => _clip = value; }
         public string url { get => _url; set => _url = value; }
-        public bool playOnAwake { get => _playOnAwake; set => _playOnAwake = value; }
         public bool isLooping { get => _isLooping; set => _isLooping = value; }
         public bool isPlaying { get; private set; }
 

@@ -43,7 +43,7 @@ public class LevelScene
         return scene;
     }
 
-    private static GameObject Inactive(string name, Transform parent = null)
+    public static GameObject Inactive(string name, Transform parent = null)
     {
         var go = new GameObject(name);
         go.SetActive(false);
@@ -51,7 +51,7 @@ public class LevelScene
         return go;
     }
 
-    private static T Prefab<T>(string name, Action<T> setup = null) where T : Component
+    public static T Prefab<T>(string name, Action<T> setup = null) where T : Component
     {
         var component = Inactive(name).AddComponent<T>();
         setup?.Invoke(component);

@@ -9,16 +9,6 @@ using UnityEngine.InputSystem;
 /// </summary>
 public static class BoardObjectScenes
 {
-    /// <summary>A map in the TMX shape of the example level; rows top first, values comma separated.</summary>
-    public static string Map(params string[] rows)
-    {
-        int width = rows[0].Split(',').Length;
-        return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
-               $"<map version=\"1.2\" orientation=\"orthogonal\" renderorder=\"right-down\" width=\"{width}\" height=\"{rows.Length}\" tilewidth=\"32\" tileheight=\"32\" infinite=\"0\">\n" +
-               $" <layer id=\"1\" name=\"Tiles\" width=\"{width}\" height=\"{rows.Length}\">\n  <data encoding=\"csv\">\n" +
-               string.Join(",\n", rows) + "\n</data>\n </layer>\n</map>";
-    }
-
     /// <summary>Adds a tile kind to the level's tileset under a map value; setup fills in the prefab.</summary>
     public static T TileKind<T>(this LevelScene scene, int mapValue, Action<T> setup = null) where T : Tile
     {

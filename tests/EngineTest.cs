@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +26,14 @@ public abstract class EngineTest : IDisposable
         Host.Reset();
         if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
     }
+
+    /// <summary>A TMX map: rows top first.</summary>
+    public static string Map(params string[] rows) => Map(new[] { rows });
+
+    /// <summary>A TMX map of several layers (e.g. tiles over a floor of goal cells), rows top first.</summary>
+    public static string Map(params string[][] layers)
+        => $"<map width=\"{layers[0][0].Split(',').Length}\" height=\"{layers[0].Length}\">\n"
+           + string.Concat(layers.Select(rows => $" <layer>\n  <data encoding=\"csv\">\n{string.Join(",\n", rows)}\n</data>\n </layer>\n")) + "</map>";
 
     protected static T Make<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
 }

@@ -1,3 +1,5 @@
+using static EngineTest;
+using static LevelScene;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,22 +20,6 @@ using UnityEngine.UI;
 public static class InteractableScenes
 {
     public const string ButtonSfx = "event:/UI/PressToInteract";
-
-    /// <summary>A TMX map: rows top first.</summary>
-    public static string Map(params string[] rows) => Map(new[] { rows });
-
-    /// <summary>A TMX map of several layers (e.g. tiles over a floor of goal cells), rows top first.</summary>
-    public static string Map(params string[][] layers)
-        => $"<map width=\"{layers[0][0].Split(',').Length}\" height=\"{layers[0].Length}\">\n"
-           + string.Concat(layers.Select(rows => $" <layer>\n  <data encoding=\"csv\">\n{string.Join(",\n", rows)}\n</data>\n </layer>\n")) + "</map>";
-
-    public static GameObject Inactive(string name, Transform parent = null)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        if (parent != null) go.transform.SetParent(parent, false);
-        return go;
-    }
 
     public static T Child<T>(string name, Transform parent) where T : Component
     {

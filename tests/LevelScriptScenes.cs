@@ -1,3 +1,4 @@
+using static LevelScene;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,14 +52,6 @@ public class LevelScriptScene
             build?.Invoke(scene);
         });
         return scene;
-    }
-
-    public static GameObject Inactive(string name, Transform parent = null)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        if (parent != null) go.transform.SetParent(parent, false);
-        return go;
     }
 
     public static T Prefab<T>(string name, Action<T> setup = null) where T : Component

@@ -5,10 +5,6 @@ using Xunit;
 
 public class LevelTests : EngineTest
 {
-    /// <summary>A TMX map as Tiled writes it: rows top first, each but the last ending in a comma.</summary>
-    internal static string Map(params string[] rows)
-        => $"<map width=\"{rows[0].Split(',').Length}\" height=\"{rows.Length}\">\n <layer>\n  <data encoding=\"csv\">\n{string.Join(",\n", rows)}\n</data>\n </layer>\n</map>";
-
     internal static readonly string ExampleMap = System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "level.tmx"));
 
     [Fact]

@@ -1,3 +1,4 @@
+using static LevelScene;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -15,14 +16,6 @@ public static class NarrativeScenes
 {
     public const string NextScenePath = "Assets/Scenes/Narrative/Next.unity";
     public const string TileSound = "event:/SFX/TileMovement";
-
-    public static GameObject Inactive(string name, Transform parent = null)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        if (parent != null) go.transform.SetParent(parent, false);
-        return go;
-    }
 
     public static T Rect<T>(string name, Transform parent, Vector2 size) where T : Component
     {
@@ -137,17 +130,17 @@ public class NarrativeScene
         var roots = new List<GameObject>();
         Transition = NarrativeScenes.Managers(roots);
 
-        GameObject input = NarrativeScenes.Inactive("Input");
+        GameObject input = LevelScene.Inactive("Input");
         PlayerInput = input.AddComponent<PlayerInput>();
         PlayerInput.actions = ScriptableObject.CreateInstance<InputActionAsset>();
         foreach (string action in new[] { "PuzzleInteract", "MovementDelta", "CursorPosition" })
             PlayerInput.actions.AddAction(action);
         PlayerInput.currentControlScheme = "Gamepad";
         input.AddComponent<InputManager>().playerInput = PlayerInput;
-        GameObject events = NarrativeScenes.Inactive("Event System");
+        GameObject events = LevelScene.Inactive("Event System");
         events.AddComponent<EventSystem>();
 
-        GameObject canvas = NarrativeScenes.Inactive("Canvas");
+        GameObject canvas = LevelScene.Inactive("Canvas");
         canvas.AddComponent<RectTransform>().sizeDelta = new Vector2(1920f, 1080f);
         canvas.AddComponent<Canvas>();
         ScrollRect = NarrativeScenes.Rect<ScrollRect>("Scroll View", canvas.transform, new Vector2(1920f, 1080f));
@@ -160,11 +153,11 @@ public class NarrativeScene
         Progress = NarrativeScenes.Rect<Image>("Progress", canvas.transform, new Vector2(400f, 20f));
         Progress.material = new Material(Shader.Find("UI/Progress"));
 
-        GameObject narrative = NarrativeScenes.Inactive("Narrative");
+        GameObject narrative = LevelScene.Inactive("Narrative");
         Director = narrative.AddComponent<PlayableDirector>();
         Director.playableAsset = timeline;
         Director.timeUpdateMode = DirectorUpdateMode.Manual;
-        Hint = NarrativeScenes.Inactive("Hint", narrative.transform).AddComponent<ParticleSystem>();
+        Hint = LevelScene.Inactive("Hint", narrative.transform).AddComponent<ParticleSystem>();
         Hint.gameObject.SetActive(true);
         narrative.AddComponent<PlayerInputAudio>().tileMovementAudioEvent = NarrativeScenes.TileSound;
         Manager = narrative.AddComponent<NarrativeSceneManager>();
@@ -225,7 +218,7 @@ public static class NarrativeTitle
             roots[0].SetActive(true);
             SaveDataManager.Instance.AddValue("PLAYER_PRONOUN", pronoun);
 
-            GameObject go = NarrativeScenes.Inactive("Fullscreen Text");
+            GameObject go = LevelScene.Inactive("Fullscreen Text");
             title = go.AddComponent<FullscreenTextManager>();
             title.sceneTransitionManager = transition;
             title.textComponent = NarrativeScenes.Rect<TextMeshProUGUI>("Text", go.transform, new Vector2(1600f, 400f));
@@ -271,13 +264,13 @@ public static class NarrativeScrollingLevel
             system.canvas = NarrativeScenes.Rect<Canvas>("Interface Canvas", managers.transform, new Vector2(1920f, 1080f));
             NarrativeScenes.TextWindowPrefabs(system);
 
-            GameObject go = NarrativeScenes.Inactive("Scrolling Camera", managers.transform);
+            GameObject go = LevelScene.Inactive("Scrolling Camera", managers.transform);
             manager = go.AddComponent<ScrollingCameraManager>();
             manager.startOfLevel = Vector3.zero;
             manager.endOfLevel = new Vector3(7f, 0f, 0f);
             manager.cameraStartPosition = new Vector3(0f, 10f, 0f);
             manager.cameraEndPosition = new Vector3(70f, 10f, 0f);
-            manager.cameraTransform = NarrativeScenes.Inactive("Camera Rig", go.transform).transform;
+            manager.cameraTransform = LevelScene.Inactive("Camera Rig", go.transform).transform;
             manager.cameraTransform.gameObject.SetActive(true);
             manager.playableDirector = go.AddComponent<PlayableDirector>();
             manager.playableDirector.playableAsset = NarrativeScenes.PanelTimeline(out _);

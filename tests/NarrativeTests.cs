@@ -119,10 +119,10 @@ public class NarrativePanelTests : EngineTest
         NarrativePanelControllerTrack track = null;
         var scene = NarrativeScene.Load(NarrativeScenes.PanelTimeline(out track), (s, roots) =>
         {
-            GameObject go = NarrativeScenes.Inactive("Panel");
+            GameObject go = LevelScene.Inactive("Panel");
             go.AddComponent<SpriteRenderer>();
             panel = go.AddComponent<PanelParameters>();
-            panel.panel = NarrativeScenes.Inactive("Frame", go.transform).transform;
+            panel.panel = LevelScene.Inactive("Frame", go.transform).transform;
             panel.panel.gameObject.SetActive(true);
             panel.textBox = NarrativeScenes.Rect<TextMeshProUGUI>("Text", go.transform, new Vector2(100, 50));
             panel.middlePosition = new Vector3(2f, 1f, 0f);
@@ -194,7 +194,7 @@ public class NarrativeSignalTests : EngineTest
 
         var scene = NarrativeScene.Load(timeline, (s, roots) =>
         {
-            GameObject go = NarrativeScenes.Inactive("Receiver");
+            GameObject go = LevelScene.Inactive("Receiver");
             receiver = go.AddComponent<SignalReceiver>();
             foreach (var (name, time) in new[] { ("A", 2d), ("B", 5d), ("C", 10d), ("D", 13d) })
             {
@@ -299,7 +299,7 @@ public class NarrativePaletteTests : EngineTest
             typeof(ColorPaletteScriptableObject).GetField(Channels[i]).SetValue(palette1, new Color(i / 14f, 0f, 1f, 1f));
             typeof(ColorPaletteScriptableObject).GetField(Channels[i]).SetValue(palette2, new Color(1f, i / 14f, 0f, 1f));
         }
-        var go = NarrativeScenes.Inactive("Palette Blend");
+        var go = LevelScene.Inactive("Palette Blend");
         var blend = go.AddComponent<LerpColorPalettes_Timeline>();
         blend.palette1 = palette1;
         blend.palette2 = palette2;
@@ -331,7 +331,7 @@ public class NarrativeVideoTests : EngineTest
     [Fact]
     public void VideoPlaysOncePreparedAndRunsItsStartAndFinishEvents()
     {
-        var go = NarrativeScenes.Inactive("Video");
+        var go = LevelScene.Inactive("Video");
         var player = go.AddComponent<VideoPlayer>();
         player.clip = new VideoClip("intro", 2d);
         var finished = go.AddComponent<VideoPlayerFinished>();
@@ -356,7 +356,7 @@ public class NarrativeSpleenTests : EngineTest
 {
     private static Spleen MakeSpleen(Transform camera, System.Action<Spleen> setup = null)
     {
-        var go = NarrativeScenes.Inactive("Spleen");
+        var go = LevelScene.Inactive("Spleen");
         var spleen = go.AddComponent<Spleen>();
         spleen.cameraTransformOverride = camera;
         spleen.sprites.Add(Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.one / 2));
@@ -434,7 +434,7 @@ public class NarrativeUiHelperTests : EngineTest
     [Fact]
     public void AutoScrollKeepsTheGamepadSelectionInView()
     {
-        var input = NarrativeScenes.Inactive("Input");
+        var input = LevelScene.Inactive("Input");
         var playerInput = input.AddComponent<PlayerInput>();
         playerInput.actions = ScriptableObject.CreateInstance<InputActionAsset>();
         foreach (string action in new[] { "PuzzleInteract", "MovementDelta", "CursorPosition" }) playerInput.actions.AddAction(action);
@@ -509,7 +509,7 @@ public class NarrativeUiHelperTests : EngineTest
     [Fact]
     public void WidthIsMultipliedByTheChildCountWithSpacingAndPadding()
     {
-        var go = NarrativeScenes.Inactive("Row");
+        var go = LevelScene.Inactive("Row");
         var rect = go.AddComponent<RectTransform>();
         var layout = go.AddComponent<HorizontalLayoutGroup>();
         layout.spacing = 10f;
@@ -533,7 +533,7 @@ public class NarrativeUiHelperTests : EngineTest
     {
         Screen.width = width;
         Screen.height = height;
-        var go = NarrativeScenes.Inactive("Canvas");
+        var go = LevelScene.Inactive("Canvas");
         var scaler = go.AddComponent<CanvasScaler>();
         scaler.referenceResolution = new Vector2(1920f, 1080f);
         scaler.matchWidthOrHeight = 0.5f;
@@ -552,7 +552,7 @@ public class NarrativeUiHelperTests : EngineTest
         Screen.width = 2000;
         Screen.height = 1000;
         Screen.safeArea = new Rect(50f, 40f, 1900f, 900f);
-        var go = NarrativeScenes.Inactive("Safe Panel");
+        var go = LevelScene.Inactive("Safe Panel");
         var panel = go.AddComponent<RectTransform>();
         go.AddComponent<SetSafeArea>().conformAxisToSafeArea = mode;
         go.SetActive(true);

@@ -5,7 +5,7 @@ using Xunit;
 
 public class PathRulesTests : EngineTest
 {
-    private static readonly string Square = LevelTests.Map("2,2,2,2,2", "2,1,1,1,2", "2,1,1,1,2", "2,3,1,1,2", "2,2,2,2,2");
+    private static readonly string Square = Map("2,2,2,2,2", "2,1,1,1,2", "2,1,1,1,2", "2,3,1,1,2", "2,2,2,2,2");
 
     [Fact]
     public void PathBuilderRetriesFromTheNextTileThenGivesAnEmptyPath()

@@ -1,3 +1,4 @@
+using static LevelScene;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,14 +30,6 @@ internal static class SaveScenes
 
     /// <summary>Loads the language file that ships with the game, plus the tests' terms.</summary>
     public static void LoadTerms() => LocalizationManager.LoadLanguageData(File.ReadAllText(ShippedLanguageFile) + TestTerms);
-
-    public static GameObject Inactive(string name, Transform parent = null)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        if (parent != null) go.transform.SetParent(parent, false);
-        return go;
-    }
 
     public static T Ui<T>(string name, Transform parent, float width = 100f) where T : Component
     {

@@ -207,7 +207,7 @@ public class SaveTests : EngineTest
         string map = "<map width=\"5\" height=\"4\">\n <layer>\n  <data encoding=\"csv\">\n2,2,2,2,2,\n2,1,3,7,2,\n2,0,1,1,2,\n2,2,2,2,2\n</data>\n </layer>\n</map>";
         var scene = LevelScene.Load(map, s =>
         {
-            GameObject carrot = Inactive("Carrot");
+            GameObject carrot = LevelScene.Inactive("Carrot");
             carrot.AddComponent<Tile>();
             var record = carrot.AddComponent<RecordDataValue>();
             record.blackboardKey = "Carrots";
@@ -243,7 +243,7 @@ public class SaveTests : EngineTest
         int fired = 0;
         Load(Room, roots =>
         {
-            GameObject go = Inactive("Gate");
+            GameObject go = LevelScene.Inactive("Gate");
             var check = go.AddComponent<ExecuteEventsBasedOnSaveData>();
             check.saveDataStringToCheck = "Carrots";
             check.dataType = ExecuteEventsBasedOnSaveData.DataType._int;
@@ -317,7 +317,7 @@ public class SaveTests : EngineTest
         TMP_Text endText = null;
         Register(chapter, roots =>
         {
-            roots.Add(Inactive("Music"));
+            roots.Add(LevelScene.Inactive("Music"));
             roots[^1].AddComponent<BackgroundMusic>().GetComponent<StudioEventEmitter>().Event = "event:/Music/Chapter3";
             complete = roots[0].AddComponent<RecordChapterCompleteEvent>();
         });
@@ -393,7 +393,7 @@ public class SaveTests : EngineTest
         var d = new Dialog();
         Load(Room, roots =>
         {
-            GameObject root = Inactive("Record Player Data");
+            GameObject root = LevelScene.Inactive("Record Player Data");
             roots.Add(root);
             Transform t = root.AddComponent<RectTransform>();
             d.Data = root.AddComponent<RecordPlayerData>();
@@ -420,13 +420,13 @@ public class SaveTests : EngineTest
             d.Pronoun.onValueChanged.AddListener(d.Data.OnGenderDropdownChange);
 
             // The text window whose prompt opened the dialog: its one block is showing.
-            GameObject window = Inactive("Text Window");
+            GameObject window = LevelScene.Inactive("Text Window");
             roots.Add(window);
             d.Reveal = window.AddComponent<RevealText>();
             d.Reveal.regularTextAudio = d.Reveal.periodTextAudio = d.Reveal.commaTextAudio = "event:/Voice";
             d.Reveal.textStrings = new List<TextPrompt.TextBlock> { new TextPrompt.TextBlock() };
             d.Reveal.currentTextBlock = 0;
-            d.Source = Inactive("Prompt").AddComponent<Interactable>();
+            d.Source = LevelScene.Inactive("Prompt").AddComponent<Interactable>();
             d.Source.isInteractable = d.Source.canRepeatInteraction = false;
             d.Source.interfaceElement = d.Reveal.interfaceElement =
                 new InteractableInterfaceSystem.InteractableInterfaceElement(d.Source, null, window.AddComponent<InteractableTextWindow>());
@@ -525,7 +525,7 @@ public class SaveTests : EngineTest
         var f = new Form();
         Load(Room, roots =>
         {
-            GameObject root = Inactive("Form");
+            GameObject root = LevelScene.Inactive("Form");
             roots.Add(root);
             Transform t = root.AddComponent<RectTransform>();
             var c = f.Cloze = root.AddComponent<ClozeTest>();
@@ -555,7 +555,7 @@ public class SaveTests : EngineTest
             c.seasonAnimator = f.Seasons = Ui<Animator>("Seasons", t);
             f.Palettes = Enumerable.Range(0, 4).Select(_ => ScriptableObject.CreateInstance<ColorPaletteScriptableObject>()).ToArray();
             (c.springPalette, c.summerPalette, c.autumnPalette, c.winterPalette) = (f.Palettes[0], f.Palettes[1], f.Palettes[2], f.Palettes[3]);
-            roots.Add(Inactive("Post Processing"));
+            roots.Add(LevelScene.Inactive("Post Processing"));
             roots[^1].AddComponent<PostProcessing>().colorPalette = f.Palettes[0];
             c.loadNextLevelComponent = root.AddComponent<LoadNextLevel>();
             c.loadNextLevelComponent.levelToLoad = new SceneReference { ScenePath = Next };
@@ -657,17 +657,17 @@ public class SaveTests : EngineTest
         Sprite[][] faces = null, legs = null;
         Load(Room, roots =>
         {
-            GameObject go = Inactive("Character Creation");
+            GameObject go = LevelScene.Inactive("Character Creation");
             roots.Add(go);
             m = go.AddComponent<CharacterCreationManager>();
             m.faceTextureSets = Sets(3, out faces);
             m.legsTextureSets = Sets(2, out legs);
             m.faceToShowIndex = 1;
             m.clothPrefabs = ScriptableObject.CreateInstance<CharacterCreationPrefabsScriptableObject>();
-            for (int i = 0; i < 3; i++) m.clothPrefabs.prefabsList.Add(Host.MakePrefab(Inactive("Cloth " + i).transform).gameObject);
-            m.faceSpriteRenderer = Inactive("Face", go.transform).AddComponent<SpriteRenderer>();
-            m.legsSpriteRenderer = Inactive("Legs", go.transform).AddComponent<SpriteRenderer>();
-            m.clothParentTransform = Inactive("Wardrobe", go.transform).transform;
+            for (int i = 0; i < 3; i++) m.clothPrefabs.prefabsList.Add(Host.MakePrefab(LevelScene.Inactive("Cloth " + i).transform).gameObject);
+            m.faceSpriteRenderer = LevelScene.Inactive("Face", go.transform).AddComponent<SpriteRenderer>();
+            m.legsSpriteRenderer = LevelScene.Inactive("Legs", go.transform).AddComponent<SpriteRenderer>();
+            m.clothParentTransform = LevelScene.Inactive("Wardrobe", go.transform).transform;
             foreach (Transform child in go.transform) child.gameObject.SetActive(true);
             m.sceneToLoad = new SceneReference { ScenePath = Next };
         });

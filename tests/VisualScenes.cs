@@ -6,20 +6,7 @@ using UnityEngine;
 public static class VisualScenes
 {
     // Rows from the top: a border of grid limits around a 4x4 board with the player and one bespoke immovable tile.
-    public const string Map = @"<?xml version=""1.0"" encoding=""UTF-8""?>
-<map version=""1.2"" orientation=""orthogonal"" renderorder=""right-down"" width=""6"" height=""6"" tilewidth=""32"" tileheight=""32"" infinite=""0"">
- <tileset firstgid=""1"" name=""default"" tilewidth=""32"" tileheight=""32"" tilecount=""64"" columns=""8""/>
- <layer id=""1"" name=""Tiles"" width=""6"" height=""6"">
-  <data encoding=""csv"">
-2,2,2,2,2,2,
-2,1,1,1,1,2,
-2,1,3,1,1,2,
-2,1,1,1,32,2,
-2,1,1,1,1,2,
-2,2,2,2,2,2
-</data>
- </layer>
-</map>";
+    public static readonly string Board = EngineTest.Map("2,2,2,2,2,2", "2,1,1,1,1,2", "2,1,3,1,1,2", "2,1,1,1,32,2", "2,1,1,1,1,2", "2,2,2,2,2,2");
 
     public static ColorPaletteScriptableObject Palette(Color background, Color frame)
     {

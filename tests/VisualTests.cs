@@ -20,7 +20,7 @@ public class VisualPaletteAndCameraTests : EngineTest
         var red = Palette(Color.red, Color.white);
         var blue = Palette(Color.blue, Color.black);
         PostProcessing postProcessing = null;
-        LevelScene.Load(Map, s => postProcessing = AddPostProcessing(s, red, 1f));
+        LevelScene.Load(Board, s => postProcessing = AddPostProcessing(s, red, 1f));
 
         var quadObject = new GameObject("Quad");
         quadObject.SetActive(false);
@@ -112,7 +112,7 @@ public class VisualPaletteAndCameraTests : EngineTest
     [Fact]
     public void CamerasFitTheMinimumWidthFollowTheMainCameraAndKeepTheirMatrix()
     {
-        var scene = LevelScene.Load(Map, s =>
+        var scene = LevelScene.Load(Board, s =>
         {
             AddPostProcessing(s, Palette(Color.green, Color.white));
             var fit = s.Camera.gameObject.AddComponent<SetMinimumCameraSize>();
@@ -181,7 +181,7 @@ public class VisualPaletteAndCameraTests : EngineTest
     [Fact]
     public void CameraTurnsTowardTheCharacters()
     {
-        var scene = LevelScene.Load(Map);
+        var scene = LevelScene.Load(Board);
         Live(Inactive<PlayerCharacterManager>("Characters"));
         Live(Inactive<CameraLookAtCharacter>("Look At"), l =>
         {
@@ -201,7 +201,7 @@ public class VisualPaletteAndCameraTests : EngineTest
     public void ZoomMovesEveryCameraTowardTheTargetAndMirrorsTheReflectionCamera()
     {
         LayerMask.DefineLayer(9, "Reflection Only");
-        var scene = LevelScene.Load(Map);
+        var scene = LevelScene.Load(Board);
         var reflection = Make<Camera>("Reflection Camera");
         reflection.gameObject.layer = 9;
         reflection.CopyFrom(scene.Camera);
@@ -286,7 +286,7 @@ public class VisualBoardTests : EngineTest
     [Fact]
     public void BoardDataReachesTheShadersTexturesAndFloorMesh()
     {
-        var scene = LevelScene.Load(Map, s =>
+        var scene = LevelScene.Load(Board, s =>
         {
             var hollow = (ImmovableTile)s.Prefabs["Immovable"];
             hollow.tileType = ImmovableTile.TileType.Other;
@@ -343,7 +343,7 @@ public class VisualBoardTests : EngineTest
     [Fact]
     public void GroundCompressionSetsItsSplatMapGlobalsAndMaterialValues()
     {
-        LevelScene.Load(Map);
+        LevelScene.Load(Board);
         var foot = new GameObject("Foot").transform;
         foot.position = new Vector3(2f, 1f, 2f);
         var snow = Inactive<CompressSnow>("Snow");
@@ -389,7 +389,7 @@ public class VisualBoardTests : EngineTest
     [Fact]
     public void SmallBehavioursActOnTheirFrames()
     {
-        var scene = LevelScene.Load(Map);
+        var scene = LevelScene.Load(Board);
         var face = Make<FaceMainCamera>();
         var look = Make<LookAtTarget>();
         look.target = new GameObject("Target").transform;
@@ -464,7 +464,7 @@ public class VisualBoardTests : EngineTest
     [Fact]
     public void GizmosOfTilesAndHelpersAreRecorded()
     {
-        var scene = LevelScene.Load(Map);
+        var scene = LevelScene.Load(Board);
         Tile tile = scene.TileAt(2, 2);
         tile.drawDebugBounds = true;
         scene.Camera.gameObject.AddComponent<CameraSafeAreaGizmos>();
@@ -501,7 +501,7 @@ public class VisualBoardTests : EngineTest
     public void PanelCamerasRenderIntoScreenSizedTexturesOffsetByThePanelsScreenPosition()
     {
         var palette = Palette(Color.red, Color.white);
-        var scene = LevelScene.Load(Map, s => AddPostProcessing(s, palette));
+        var scene = LevelScene.Load(Board, s => AddPostProcessing(s, palette));
         int pre = 0, post = 0;
         CameraCallbacks.Instance.PreRender += () => pre++;
         CameraCallbacks.Instance.PostRender += () => post++;
@@ -608,7 +608,7 @@ public class VisualSoundTests : EngineTest
     [Fact]
     public void DraggingARowPlaysTheMovementSoundAndScrollsTheTilesOnThePath()
     {
-        var scene = LevelScene.Load(Map);
+        var scene = LevelScene.Load(Board);
         Live(Inactive<PlayerInputAudio>("Input Audio"), a => a.tileMovementAudioEvent = "event:/SFX/Move");
         foreach (var (x, y) in new[] { (2, 1), (2, 4) })
             Live(Inactive<TileScrollingAudioParameter>("Scroll Audio", scene.TileAt(x, y).transform), t => { t.scrollDeltaParameterEvent = $"event:/SFX/Scroll{y}"; t.whenToStartAudioEvent = TileScrollingAudioParameter.WhenToStartAudioEvent.OnDeltaChange; });

@@ -29,9 +29,6 @@ namespace UnityEngine
         /// <summary>Raised after LateUpdate, where a frame would be rendered.</summary>
         public static event Action Render;
 
-        /// <summary>Raised at the end of each frame, after end-of-frame coroutines and destroys.</summary>
-        public static event Action EndOfFrame;
-
         internal sealed class InvokeEntry
         {
             public MonoBehaviour Owner;
@@ -48,8 +45,8 @@ namespace UnityEngine
             public override SynchronizationContext CreateCopy() => this;
         }
 
-        /// <summary>Sets this thread up as the game's main thread, so `async` continuations run on frames.</summary>
-        public static void UseThisThread() => SynchronizationContext.SetSynchronizationContext(Context);
+        /// <summary>Makes this thread the game's main thread, so `async` continuations run on frames.</summary>
+        private static void UseThisThread() => SynchronizationContext.SetSynchronizationContext(Context);
 
         /// <summary>Destroys every object and clears all engine state (a new play session).</summary>
         public static void Reset()
@@ -124,7 +121,6 @@ namespace UnityEngine
 
             ResumeCoroutines(Coroutine.Phase.EndOfFrame);
             RunDestroys();
-            EndOfFrame?.Invoke();
         }
 
         /// <summary>Runs frames.</summary>

@@ -547,6 +547,19 @@ public class VisualBoardTests : EngineTest
         int renders = linked.renderCount;
         Host.Run(3);
         Assert.Equal(renders, linked.renderCount);
+
+        var canvas = Inactive<Canvas>("Canvas");
+        Live(canvas, c => { c.renderMode = RenderMode.ScreenSpaceCamera; c.worldCamera = scene.Camera; c.scaleFactor = 2f; });
+        var rect = Inactive<RectTransform>("Rect Panel", canvas.transform);
+        rect.anchoredPosition = new Vector2(100f, 50f);
+        Live(rect.gameObject.AddComponent<RenderPanelCamera_RectTransform>(), r => r.linkedCamera = linked);
+        Host.Step();
+        Vector3 corner = scene.Camera.ScreenToViewportPoint(rect.ScreenSpaceRect(canvas).position);
+        Assert.Equal(-new Vector3(corner.x * linked.aspect, corner.y, 0f) * 8f, recorder.positions.Last());
+        Assert.Equal(renders + 1, linked.renderCount);
+        rect.anchoredPosition = new Vector2(5000f, 0f);
+        Host.Run(3);
+        Assert.Equal(renders + 1, linked.renderCount);
     }
 }
 
@@ -625,6 +638,27 @@ public class VisualSoundTests : EngineTest
         EventInstance offPath = Assert.Single(RuntimeManager.InstancesOf("event:/SFX/Scroll4"));
         Assert.Equal(PLAYBACK_STATE.STOPPED, State(offPath));
         Assert.Equal(FMOD.RESULT.ERR_EVENT_NOTFOUND, offPath.getParameterByName("ScrollDelta", out _));
+    }
+
+    [Theory]
+    [InlineData(TileScrollingAudioParameter.WhenToStartAudioEvent.OnMovement, 0, InteractionManager.InteractionState.moving)]
+    [InlineData(TileScrollingAudioParameter.WhenToStartAudioEvent.OnMomentum, 0, InteractionManager.InteractionState.momentum)]
+    [InlineData(TileScrollingAudioParameter.WhenToStartAudioEvent.OnIdle, 1, InteractionManager.InteractionState.moving)]
+    public void TileSoundStartsInItsStateOnThePathAndStopsWhenTheTilesSettle(TileScrollingAudioParameter.WhenToStartAudioEvent start, int firstDrag, InteractionManager.InteractionState firstState)
+    {
+        var scene = LevelScene.Load(Board);
+        Live(Inactive<TileScrollingAudioParameter>("Scroll Audio", scene.TileAt(2, 1).transform), t => { t.scrollDeltaParameterEvent = "event:/SFX/Scroll"; t.whenToStartAudioEvent = start; t.whenToEndAudioEvent = TileScrollingAudioParameter.WhenToEndAudioEvent.OnIdle; });
+        Host.RunFor(0.2f);
+        EventInstance sound = Assert.Single(RuntimeManager.InstancesOf("event:/SFX/Scroll"));
+        var playing = new List<(int, InteractionManager.InteractionState)>();
+        int drag = 0;
+        ((GameStateManager)InteractionManager.Instance).OnScrollDeltaChanged += _ => { if (State(sound) == PLAYBACK_STATE.PLAYING) playing.Add((drag, InteractionManager.Instance.movementState)); };
+        for (; drag < 2; drag++)
+        {
+            Assert.True(scene.Drag(1, 1, Vector2.right));
+            Assert.Equal(PLAYBACK_STATE.STOPPED, State(sound));
+        }
+        Assert.Equal((firstDrag, firstState), playing[0]);
     }
 
     [Fact]

@@ -381,16 +381,15 @@ public class MenuPausedLevel
     public LevelScene Level;
     public PauseMenu Pause;
 
-    public static MenuPausedLevel Load()
+    /// <summary>Loads the example level (or the given map) with the interface system and its prefabs; setup may add tiles.</summary>
+    public static MenuPausedLevel Load(string map = null, System.Action<LevelScene> setup = null)
     {
         var result = new MenuPausedLevel();
-        result.Level = LevelScene.Load(MenuScenes.Map, scene =>
+        result.Level = InteractableScenes.Load(map ?? MenuScenes.Map, scene =>
         {
+            setup?.Invoke(scene);
             GameObject managers = scene.TileManager.gameObject;
             Canvas canvas = managers.GetComponent<GameStateManager>().canvas;
-            var system = managers.AddComponent<InteractableInterfaceSystem>();
-            system.cam = scene.Camera;
-            system.canvas = canvas;
             var pause = result.Pause = managers.AddComponent<PauseMenu>();
             pause.startMenuScene = MenuScenes.Ref(MenuScenes.TitlePath);
             pause.onPauseSfx = "event:/UI/Pause";

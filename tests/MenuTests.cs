@@ -285,6 +285,22 @@ public class MenuPauseTests : EngineTest
     }
 
     [Fact]
+    public void ThePauseKeyDoesNotUnpauseWhileATextWindowIsOpen()
+    {
+        // A sign (map value 6) right of the player. An open window already keeps interaction off, which
+        // refuses pausing; the window check is what keeps the key from unpausing.
+        var level = MenuPausedLevel.Load(MenuScenes.Map.Replace("2,1,3,1,1,1,2", "2,1,3,6,1,1,2"), s =>
+            InteractableScenes.AddTile<TextPrompt>(s, 6, p => p.textStrings.Add(InteractableScenes.Block("Sign/Two"))));
+        level.PressPause();
+        InteractableScenes.Live<TextPrompt>(level.Level).TriggerEventsManually();
+        Host.Step();
+        Assert.True(InteractableInterfaceSystem.Instance.IsAnyWindowVisible());
+        level.PressPause();
+        Assert.True(level.Pause.IsPaused());
+        Assert.Equal(0f, Time.timeScale);
+    }
+
+    [Fact]
     public void ReturnToStartScreenReloadAndTheDebugKeyWork()
     {
         var level = MenuPausedLevel.Load();

@@ -1,5 +1,3 @@
-using static EngineTest;
-using static LevelScene;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +9,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static EngineTest;
+using static LevelScene;
 
 /// <summary>
 /// The host's part for interactable tiles: the UI prefabs the interface system instantiates (an

@@ -1,4 +1,3 @@
-using static LevelScene;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static LevelScene;
 
 /// <summary>
 /// The host's part for a level with its own level script: the example's level scene plus what the

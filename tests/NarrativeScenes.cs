@@ -1,4 +1,3 @@
-using static LevelScene;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -10,6 +9,7 @@ using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
+using static LevelScene;
 
 /// <summary>Scene pieces for the narrative tests: timelines, the scroll-driven scene, a title card, a text window.</summary>
 public static class NarrativeScenes

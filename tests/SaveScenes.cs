@@ -1,4 +1,3 @@
-using static LevelScene;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static LevelScene;
 
 /// <summary>
 /// The host's part for the save tests: scenes that carry the managers every scene of the game holds
@@ -68,9 +68,19 @@ internal static class SaveScenes
         Host.Step();
     }
 
-    /// <summary>Runs frames until the game's LevelManager has made the scene at path the active one.</summary>
+    /// <summary>
+    /// Runs frames until the game's LevelManager has loaded the scene at path (again, when it is
+    /// the active one already) and finished loading.
+    /// </summary>
     public static bool Reached(string path)
-        => Host.RunUntil(() => SceneManager.GetActiveScene().path == path && !LevelManager.Instance.IsLoading(), 600);
+    {
+        bool loaded = false;
+        void OnLoaded(Scene scene, LoadSceneMode mode) => loaded |= scene.path == path;
+        SceneManager.sceneLoaded += OnLoaded;
+        bool reached = Host.RunUntil(() => loaded && !LevelManager.Instance.IsLoading(), 600);
+        SceneManager.sceneLoaded -= OnLoaded;
+        return reached;
+    }
 
     /// <summary>Simulates quitting without a save on destroy and starting a new process: a new engine and PlayerPrefs read from the file.</summary>
     public static SaveDataManager Reopen()

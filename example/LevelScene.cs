@@ -172,6 +172,13 @@ public class LevelScene
     /// </summary>
     public bool Drag(int x, int y, Vector2 direction, int frames = 8, float pixelsPerFrame = 40f)
     {
+        Press(x, y, direction, frames, pixelsPerFrame);
+        return Release();
+    }
+
+    /// <summary>The first half of a drag: press on a cell and move the cursor for some frames without letting go.</summary>
+    public void Press(int x, int y, Vector2 direction, int frames = 8, float pixelsPerFrame = 40f)
+    {
         Vector2 position = CellToScreen(x, y);
         MoveCursor(position);
         Host.Step();
@@ -185,6 +192,11 @@ public class LevelScene
             Action("MovementDelta").Perform(direction * pixelsPerFrame);
             Host.Step();
         }
+    }
+
+    /// <summary>The second half of a drag: let go, then run frames until the tiles settle (false when the cap was hit).</summary>
+    public bool Release()
+    {
         Action("MovementDelta").Cancel(Vector2.zero);
         Mouse.current.leftButton.Release();
         Action("PuzzleInteract").Cancel(0f);

@@ -61,33 +61,6 @@ public static class BoardObjectScenes
 
     public static Vector3 Cell(int x, int y) => new Vector3(x + 0.5f, 0f, y + 0.5f);
 
-    /// <summary>Presses on a cell and moves the cursor for some frames without letting go.</summary>
-    public static void Hold(this LevelScene scene, int x, int y, Vector2 direction, int frames)
-    {
-        Vector2 position = scene.CellToScreen(x, y);
-        scene.MoveCursor(position);
-        Host.Step();
-        Mouse.current.leftButton.Press();
-        scene.PlayerInput.actions.FindAction("PuzzleInteract").Start(1f);
-        Host.Step();
-        for (int i = 0; i < frames; i++)
-        {
-            position += direction * 40f;
-            scene.MoveCursor(position);
-            scene.PlayerInput.actions.FindAction("MovementDelta").Perform(direction * 40f);
-            Host.Step();
-        }
-    }
-
-    /// <summary>Lets go after Hold and runs frames until the tiles settle.</summary>
-    public static bool Release(this LevelScene scene)
-    {
-        scene.PlayerInput.actions.FindAction("MovementDelta").Cancel(Vector2.zero);
-        Mouse.current.leftButton.Release();
-        scene.PlayerInput.actions.FindAction("PuzzleInteract").Cancel(0f);
-        return Host.RunUntil(() => scene.TileManager.TilesAreSettled && InteractionManager.Instance.movementState == InteractionManager.InteractionState.idle, 1200);
-    }
-
     /// <summary>Vectors equal as Unity compares them (within 1e-5).</summary>
     public static void Close(Vector3 expected, Vector3 actual) => Xunit.Assert.True(expected == actual, $"expected {expected}, got {actual}");
 

@@ -227,7 +227,7 @@ public class BoardObjectSwapTests : EngineTest
             s.TileKind<SwapTilePositions>(6, t => t.startPositionsOfTilesToSwapWith = new[] { new Vector2Int(3, 3) }));
         var swapTile = (SwapTilePositions)scene.TileAt(1, 2);
         Tile other = scene.TileAt(3, 3);
-        scene.Hold(2, 2, Vector2.right, 4);
+        scene.Press(2, 2, Vector2.right, 4);
         List<Tile> path = PathManager.Instance.pathObject.path;
         int index = path.IndexOf(swapTile);
         Assert.Equal(InteractionManager.InteractionState.moving, InteractionManager.Instance.movementState);
@@ -365,7 +365,7 @@ public class BoardObjectPlacementTests : EngineTest
         Transform collider = Object.FindObjectOfType<TilePhysicsCollider>().transform;
         Assert.Equal("Tile Colliders", collider.parent.name);
 
-        scene.Hold(1, 2, Vector2.right, 6);
+        scene.Press(1, 2, Vector2.right, 6);
         Host.Run(2);
         Vector4[] lights = Shader.GetGlobalVectorArray("LightPositionArray");
         Assert.Equal(2, Shader.GetGlobalInt("LightPositionArrayLength"));
@@ -459,7 +459,7 @@ public class BoardObjectAntagonistTests : EngineTest
         Host.RunFor(1.1f);
         Close(start, homing.characterTransform.position);
 
-        scene.Hold(2, 2, Vector2.right, 3);
+        scene.Press(2, 2, Vector2.right, 3);
         Host.Run(10);
 
         Assert.True(homing.characterTransform.position.x < start.x);

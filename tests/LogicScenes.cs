@@ -59,33 +59,6 @@ public static class LogicScenes
         scene.TileManager.GetComponent<LogicConnectionManager>().logicConnections.logicConnectionObjects.Add(new LogicConnectionObject { triggerCoords = trigger, listenerCoords = listener });
     }
 
-    /// <summary>Presses on a cell and drags a few frames toward a screen direction without letting go (LevelScene.Drag's first half).</summary>
-    public static void Press(LevelScene scene, int x, int y, Vector2 direction, int frames = 8)
-    {
-        Vector2 position = scene.CellToScreen(x, y);
-        scene.MoveCursor(position);
-        Host.Step();
-        UnityEngine.InputSystem.Mouse.current.leftButton.Press();
-        scene.PlayerInput.actions.FindAction("PuzzleInteract").Start(1f);
-        Host.Step();
-        for (int i = 0; i < frames; i++)
-        {
-            position += direction * 40f;
-            scene.MoveCursor(position);
-            scene.PlayerInput.actions.FindAction("MovementDelta").Perform(direction * 40f);
-            Host.Step();
-        }
-    }
-
-    /// <summary>Lets go after <see cref="Press"/> and runs frames until the tiles settle.</summary>
-    public static bool Release(LevelScene scene)
-    {
-        scene.PlayerInput.actions.FindAction("MovementDelta").Cancel(Vector2.zero);
-        UnityEngine.InputSystem.Mouse.current.leftButton.Release();
-        scene.PlayerInput.actions.FindAction("PuzzleInteract").Cancel(0f);
-        return Host.RunUntil(() => scene.TileManager.TilesAreSettled && InteractionManager.Instance.movementState == InteractionManager.InteractionState.idle, 1200);
-    }
-
     /// <summary>Loads the level, then runs half a second so that every trigger and listener has registered and linked.</summary>
     public static LevelScene Load(string map, Action<LevelScene> beforeActivation)
     {

@@ -257,32 +257,6 @@ public class VisualRenderRecorder : MonoBehaviour
 /// <summary>Panel cameras, board textures and meshes for the shaders, ground compression, small behaviours, gizmos.</summary>
 public class VisualBoardTests : EngineTest
 {
-    /// <summary>Presses on a cell and drags a few frames without releasing (what LevelScene.Drag does before its release).</summary>
-    private static void BeginDrag(LevelScene scene, int x, int y, Vector2 direction)
-    {
-        Vector2 position = scene.CellToScreen(x, y);
-        scene.MoveCursor(position);
-        Host.Step();
-        UnityEngine.InputSystem.Mouse.current.leftButton.Press();
-        scene.PlayerInput.actions.FindAction("PuzzleInteract").Start(1f);
-        Host.Step();
-        for (int i = 0; i < 4; i++)
-        {
-            position += direction * 40f;
-            scene.MoveCursor(position);
-            scene.PlayerInput.actions.FindAction("MovementDelta").Perform(direction * 40f);
-            Host.Step();
-        }
-    }
-
-    private static void EndDrag(LevelScene scene)
-    {
-        scene.PlayerInput.actions.FindAction("MovementDelta").Cancel(Vector2.zero);
-        UnityEngine.InputSystem.Mouse.current.leftButton.Release();
-        scene.PlayerInput.actions.FindAction("PuzzleInteract").Cancel(0f);
-        Assert.True(Host.RunUntil(() => scene.TileManager.TilesAreSettled && InteractionManager.Instance.movementState == InteractionManager.InteractionState.idle, 1200));
-    }
-
     [Fact]
     public void BoardDataReachesTheShadersTexturesAndFloorMesh()
     {
@@ -327,13 +301,13 @@ public class VisualBoardTests : EngineTest
         Assert.Equal(35 * 4, combined.vertices.Count(v => v != Vector3.zero) + 1);
         Assert.Equal(3, combined.vertices.Count(v => v == new Vector3(5f, 0f, 2f)));
 
-        BeginDrag(scene, 1, 1, Vector2.right);
+        scene.Press(1, 1, Vector2.right, 4);
         Tile onPath = scene.TileAt(1, 1);
         Assert.True(onPath.isOnPath);
         Texture2D positions = (Texture2D)Graphics.calls.Last(c => c.material != null && c.material.name == "distance field generation material").source;
         Vector3 at = onPath.tileTransform.position;
         Assert.Equal(-1f, positions.GetPixel(Mathf.FloorToInt(at.x), Mathf.FloorToInt(at.z)).a);
-        EndDrag(scene);
+        Assert.True(scene.Release());
 
         Tile moved = scene.TileAt(2, 1);
         Color texel = positions.GetPixel(2, 1);

@@ -63,6 +63,12 @@ namespace UnityEngine
 
         internal virtual void OnAwake() { }
 
+        /// <summary>Awake (once) when the hierarchy becomes active; Behaviour adds OnEnable/OnDisable.</summary>
+        internal virtual void ActiveChanged(bool active)
+        {
+            if (active) AwakeOnce();
+        }
+
         internal override void DestroyNow()
         {
             if (destroyed) return;
@@ -109,7 +115,7 @@ namespace UnityEngine
         public bool isActiveAndEnabled => _enabled && gameObject != null && gameObject.activeInHierarchy;
 
         /// <summary>Runs Awake (once) and OnEnable/OnDisable as the hierarchy's activity changes.</summary>
-        internal void ActiveChanged(bool active)
+        internal override void ActiveChanged(bool active)
         {
             if (active)
             {

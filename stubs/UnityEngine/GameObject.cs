@@ -69,11 +69,7 @@ namespace UnityEngine
             {
                 bool now = go.activeInHierarchy;
                 if (now == before[go]) continue;
-                foreach (Component c in go.components.ToList())
-                {
-                    if (c is Behaviour b) b.ActiveChanged(now);
-                    else if (now) c.AwakeOnce();
-                }
+                foreach (Component c in go.components.ToList()) c.ActiveChanged(now);
             }
         }
 
@@ -107,11 +103,7 @@ namespace UnityEngine
             SerializedData.FillNulls(component);
             component.Attach(this);
             components.Add(component);
-            if (activeInHierarchy)
-            {
-                if (component is Behaviour b) b.ActiveChanged(true);
-                else component.AwakeOnce();
-            }
+            if (activeInHierarchy) component.ActiveChanged(true);
             return component;
         }
 

@@ -51,7 +51,6 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears all engine state (a new play session).</summary>
         public static void Reset()
         {
-            UseThisThread();
             foreach (GameObject go in GameObjects.Where(g => g.transform.parent == null).ToList())
                 go.DestroyNow();
             GameObjects.Clear();

@@ -149,11 +149,7 @@ namespace UnityEngine
             foreach (var (_, to) in pairs)
             {
                 if (!to.activeInHierarchy) continue;
-                foreach (Component c in to.components.ToList())
-                {
-                    if (c is Behaviour b) b.ActiveChanged(true);
-                    else c.AwakeOnce();
-                }
+                foreach (Component c in to.components.ToList()) c.ActiveChanged(true);
             }
             return (Object)map[original];
         }

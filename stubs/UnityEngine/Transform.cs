@@ -95,9 +95,7 @@ namespace UnityEngine
             {
                 // Activity follows the new parent, as SetActive would.
                 foreach (GameObject go in gameObject.Subtree())
-                    foreach (Component c in go.components.ToList())
-                        if (c is Behaviour b) b.ActiveChanged(go.activeInHierarchy);
-                        else if (go.activeInHierarchy) c.AwakeOnce();
+                    foreach (Component c in go.components.ToList()) c.ActiveChanged(go.activeInHierarchy);
             }
         }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-[CreateAssetMenu(fileName = "New Resolution LUT", menuName = "The Other Side/Lookup Tables/New Resolution LUT", order = 1)]
 public class ResolutionLookupTableScriptableObject : ScriptableObject
 {
     public List<ResolutionProfile> resolutionProfiles = new List<ResolutionProfile>();

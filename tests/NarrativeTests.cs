@@ -273,7 +273,9 @@ public class NarrativeTitleTests : EngineTest
 
         Host.RunFor(0.1f);
         title.LoadLevel();
+        Host.RunFor(title.fadeOutTime + 0.5f);
         Assert.False(LevelManager.Instance.IsLoading());
+        Assert.Equal(NarrativeTitle.ScenePath, SceneManager.GetActiveScene().path);
     }
 }
 

@@ -40,9 +40,28 @@ namespace UnityEngine
         private sealed class FrameContext : SynchronizationContext
         {
             internal readonly ConcurrentQueue<(SendOrPostCallback, object)> Queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
-            public override void Post(SendOrPostCallback d, object state) => Queue.Enqueue((d, state));
+            private readonly SemaphoreSlim _posted = new SemaphoreSlim(0);
+            private int _running;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Queue.Enqueue((d, state));
+                _posted.Release();
+            }
+
             public override void Send(SendOrPostCallback d, object state) => d(state);
             public override SynchronizationContext CreateCopy() => this;
+            public override void OperationStarted() => Interlocked.Increment(ref _running);
+            public override void OperationCompleted() => Interlocked.Decrement(ref _running);
+
+            /// <summary>
+            /// While an `async void` method awaits with nothing posted yet (a real-time delay), waits
+            /// for its continuation, so the frame count a wait takes never depends on the clock.
+            /// </summary>
+            internal void AwaitRunning()
+            {
+                while (Volatile.Read(ref _running) > 0 && Queue.IsEmpty && _posted.Wait(10000)) { }
+            }
         }
 
         /// <summary>Makes this thread the game's main thread, so `async` continuations run on frames.</summary>
@@ -95,6 +114,7 @@ namespace UnityEngine
         public static void Step(float deltaSeconds = 1f / 60f)
         {
             UseThisThread();
+            Context.AwaitRunning();
             Time.Advance(deltaSeconds);
 
             RunStarts();
@@ -135,17 +155,13 @@ namespace UnityEngine
             while (Time.unscaledTime < end) Step(deltaSeconds);
         }
 
-        /// <summary>
-        /// Runs frames until the condition holds, at most maxFrames; each frame also lets a
-        /// millisecond of real time pass, for awaited real-time delays. Returns whether it held.
-        /// </summary>
+        /// <summary>Runs frames until the condition holds, at most maxFrames. Returns whether it held.</summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames = 2000, float deltaSeconds = 1f / 60f)
         {
             for (int i = 0; i < maxFrames; i++)
             {
                 if (condition()) return true;
                 Step(deltaSeconds);
-                Thread.Sleep(1);
             }
             return condition();
         }

@@ -40,6 +40,7 @@ public class SceneTransitionManager : MonoBehaviour
         cam = GetComponent<Camera>();
 
         // Starts closed with _opaque true, so this first ToggleFade opens the pinhole.
+        PinholeSize = 0;
         PinholeMaterial.SetFloat(PINHOLE_SIZE_SHADER_PARAM, 0);
     
         ToggleFade();

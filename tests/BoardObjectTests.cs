@@ -384,6 +384,7 @@ public class BoardObjectPlacementTests : EngineTest
     [Fact]
     public void AWizardObstacleTakesItsCellAndTurnsTowardThePlayer()
     {
+        Transform prefabVisual = null;
         LevelScene scene = LevelScene.Load(Map(
             "2,2,2,2,2",
             "2,1,1,40,2",
@@ -394,13 +395,13 @@ public class BoardObjectPlacementTests : EngineTest
             wizard.SetActive(false);
             var obstacle = wizard.AddComponent<WizardObstacleImmovableTile>();
             obstacle.animator = wizard.AddComponent<Animator>();
-            obstacle.obstacleVisualTransform = obstacle.Child("Visual").transform;
+            prefabVisual = obstacle.obstacleVisualTransform = obstacle.Child("Visual").transform;
             s.Bespoke.bespokeImmovableTile2 = Host.MakePrefab(obstacle);
         });
         var placed = (WizardObstacleImmovableTile)Assert.Single(scene.TileManager.GetImmovableTileAtGridPosition(new Vector2Int(3, 2)));
         Transform visual = placed.obstacleVisualTransform;
         Vector3 toPlayer = scene.TileAt(1, 1).transform.position - visual.position;
-        Assert.True(Vector3.Angle(visual.forward, toPlayer) > 90f);
+        Assert.True(Vector3.Angle(prefabVisual.forward, toPlayer) > 90f);
 
         Host.RunFor(3f);
 

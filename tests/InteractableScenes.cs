@@ -57,6 +57,15 @@ public static class InteractableScenes
         return scene;
     }
 
+    /// <summary>Loads a level and runs frames until its tiles are loaded, without waiting for input (a prompt opened at load keeps it off).</summary>
+    public static LevelScene LoadWithoutInput(string map, Action<LevelScene> setup)
+    {
+        var scene = Register(LevelScene.ScenePath, map, setup);
+        SceneManager.LoadScene(LevelScene.ScenePath);
+        Host.RunUntil(() => scene.LoadLevel.AreTilesLoaded(), 60);
+        return scene;
+    }
+
     /// <summary>Runs frames until a level has loaded its tiles and allows input.</summary>
     public static bool Open(LevelScene scene) => Host.RunUntil(() => scene.LoadLevel != null && scene.LoadLevel.AreTilesLoaded()
         && InputManager.Instance != null && InputManager.Instance.AllowInteract && scene.TileManager.TilesAreSettled, 900);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Playables;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static LevelScriptScene;
 
@@ -295,6 +296,9 @@ public class LevelScriptTests : EngineTest
         CharacterCreationScriptableObject faces = FaceLibrary("Idle", "Idle Happy");
         CustomLogic_Chapter_5_Level_4 c = null;
         Sprite[] cloths = null;
+        var save = Make<SaveDataManager>();
+        save.AddValue("PLAYER_FACE", 1);
+        save.AddValue("PLAYER_CLOTH", 1);
         var scene = Load("#####/#PoT#/#####", s =>
         {
             s.Put('P', Character("Player"));
@@ -312,9 +316,6 @@ public class LevelScriptTests : EngineTest
                 c.toveHugVisuals = s.Thing("Hug", false);
             });
         });
-        SaveDataManager.Instance.AddValue("PLAYER_FACE", 1);
-        SaveDataManager.Instance.AddValue("PLAYER_CLOTH", 1);
-        Host.RunFor(0.6f);
         Assert.Same(faces.texturesList[1].sprites[1], c.snowmanFace.sprite);
         Assert.Same(cloths[1], c.snowmanBody.sprite);
 
@@ -382,6 +383,8 @@ public class LevelScriptTests : EngineTest
     public void Chapter7Level7CameraTurnsToThePictureFrameAndBrunaFades()
     {
         CustomLogic_Chapter_7_Level_7 c = null;
+        float startSize = 0f;
+        SceneManager.sceneLoaded += (_, _) => startSize = Camera.main.orthographicSize;
         var scene = Load("######/#oooo#/#ToBo#/######", s =>
         {
             s.Put('T', Character("Tove"));
@@ -397,7 +400,6 @@ public class LevelScriptTests : EngineTest
                 c.fadeOutDuration = 1f;
             });
         });
-        float startSize = scene.Camera.orthographicSize;
 
         Host.RunFor(2.4f);
         Assert.Equal(startSize * 0.8f, scene.Camera.orthographicSize, 0.02f);

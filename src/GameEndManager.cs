@@ -58,7 +58,7 @@ public class GameEndManager : MonoBehaviour
         return saveDataManager.GetAllDataEntriesContaining("_TimeSpentOnLevel")
             .Where(key => saveDataManager.CheckSavedFloat(key) != null)
             .Select(key => (float) saveDataManager.CheckSavedFloat(key).Value)
-            .ToList()
+            .DefaultIfEmpty()
             .Average();
     }
     

@@ -355,6 +355,20 @@ public class SaveTests : EngineTest
     }
 
     [Fact]
+    public void TheEndScreenFillsItsValuesWhenNoChapterWasTimed()
+    {
+        TMP_Text endText = null;
+        Load("Assets/Scenes/End.unity", roots =>
+        {
+            endText = Text("End Text", roots[0].transform, "Played {TIME_PLAYED}; {AVERAGE_CHAPTER_TIME} a chapter; longest: {CHAPTER_TOOK_LONGEST}");
+            roots[0].AddComponent<GameEndManager>().textComponent = endText;
+        });
+
+        Assert.Equal("Played 0 hours, 0 minutes and 0 seconds; 0 minutes and 0 seconds a chapter; longest: Chapter -1, completed in 0 minutes and 0 seconds", endText.text);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void ReplayingAnEarlierChapterKeepsTheHighestAndClearsChapterData()
     {
         var save = Make<SaveDataManager>();

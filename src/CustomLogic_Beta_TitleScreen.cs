@@ -462,6 +462,7 @@ public class CustomLogic_Beta_TitleScreen : MonoBehaviour
     }
 
     private IEnumerator _changeResolutionSequenceCoroutine = null;
+    private string _acceptChangeResolutionTextTemplate;
     /// <summary>
     /// Fades in the confirm panel, then counts down from 9 to 0 at one second per step, about ten
     /// seconds in all. It reverts unless the change is accepted first.
@@ -489,7 +490,7 @@ public class CustomLogic_Beta_TitleScreen : MonoBehaviour
         _eventSystem.enabled = true;
 
         // The label's text is a format template, and {0} receives the seconds left.
-        var acceptChangeResolutionTextString = acceptChangeResolutionText.text;
+        var acceptChangeResolutionTextString = _acceptChangeResolutionTextTemplate ??= acceptChangeResolutionText.text;
         for (int countdown = 9; countdown >= 0; countdown--)
         {
             acceptChangeResolutionText.text = string.Format(acceptChangeResolutionTextString, countdown);

@@ -106,6 +106,12 @@ public class MenuBetaTitleTests : EngineTest
         Assert.Equal(2, title.resolutionDropdown.value);
         Assert.Equal(0f, title.validateScreenSettingsCanvasGroup.alpha);
         Assert.Equal(2, SaveDataManager.Instance.CheckSavedInt("Options_Resolution"));
+
+        title.resolutionDropdown.value = 1;
+        Host.RunFor(0.5f);
+        Assert.Equal("Keep these settings? Reverting in 9 s", title.acceptChangeResolutionText.text);
+        Host.RunFor(5f);
+        Assert.Equal("Keep these settings? Reverting in 4 s", title.acceptChangeResolutionText.text);
     }
 
     [Fact]

@@ -65,6 +65,7 @@ public class SwapTilePositions : Tile
         else
         {
             UpdateCurrentPathForSwap(this, t);
+            (gridPosition, t.gridPosition) = (t.gridPosition, gridPosition);
         }
     }
 

@@ -89,6 +89,7 @@ public class SwapTiles : MonoBehaviour
         else
         {
             UpdateCurrentPathForSwap(targetTile, swapTile);
+            (targetTile.gridPosition, swapTile.gridPosition) = (swapTile.gridPosition, targetTile.gridPosition);
         } 
         hasSwapped = true;
     }

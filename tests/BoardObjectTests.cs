@@ -226,7 +226,7 @@ public class BoardObjectSwapTests : EngineTest
         LevelScene scene = LevelScene.Load(SwapMap, s =>
             s.TileKind<SwapTilePositions>(6, t => t.startPositionsOfTilesToSwapWith = new[] { new Vector2Int(3, 3) }));
         var swapTile = (SwapTilePositions)scene.TileAt(1, 2);
-        Tile other = scene.TileAt(3, 3);
+        Tile other = scene.TileAt(3, 3), b = scene.TileAt(2, 2), c = scene.TileAt(3, 2);
         scene.Press(2, 2, Vector2.right, 4);
         List<Tile> path = PathManager.Instance.pathObject.path;
         int index = path.IndexOf(swapTile);
@@ -237,6 +237,31 @@ public class BoardObjectSwapTests : EngineTest
 
         Assert.Same(other, path[index]);
         Assert.DoesNotContain(swapTile, path);
+        Assert.True(scene.Release());
+        Assert.Equal(new[] { c, other, b, swapTile }, new[] { scene.TileAt(1, 2), scene.TileAt(2, 2), scene.TileAt(3, 2), scene.TileAt(3, 3) });
+        NoErrors();
+    }
+
+    [Fact]
+    public void ASwapOfTwoTilesOnTheDraggedRowCarriesEachAlongTheOthersPath()
+    {
+        SwapTiles swap = null;
+        LevelScene scene = LevelScene.Load(SwapMap, s =>
+        {
+            s.TileKind<Tile>(6);
+            swap = SceneObject<SwapTiles>("Swap", Vector3.zero, c =>
+            {
+                c.targetTileCoords = new Vector2Int(1, 2);
+                c.tileCoordsToSwapWith = new[] { new Vector2Int(3, 2) };
+            });
+        });
+        Tile a = scene.TileAt(1, 2), b = scene.TileAt(2, 2), c = scene.TileAt(3, 2);
+        scene.Press(2, 2, Vector2.right, 4);
+
+        swap.SwapTilesFromList();
+
+        Assert.True(scene.Release());
+        Assert.Equal(new[] { a, c, b }, new[] { scene.TileAt(1, 2), scene.TileAt(2, 2), scene.TileAt(3, 2) });
         NoErrors();
     }
 }

@@ -51,15 +51,15 @@ public class MirrorAntagonist : MonoBehaviour {
         var playerPosition = playerTile.tileTransform.position;
         var moveDelta = Vector3.Scale(playerPosition - _prevPlayerPosition, _mirrorAxis);
         var pos = _thisTransform.position;
-        var closestTile = TileManager.Instance.GetTileClosestToPosition(pos);
+        var closestCell = TileManager.AlignVector3(pos);
         
         // only move if player moved a single grid unit
-        if (Mathf.Abs(moveDelta.magnitude) < 2f && IsNeighbourTileInDirectionMovable(closestTile, moveDelta)) {
+        if (Mathf.Abs(moveDelta.magnitude) < 2f && IsNeighbourTileInDirectionMovable(pos + moveDelta, moveDelta)) {
             pos += moveDelta;
         }
-        // Eases toward the nearest tile's grid position every frame, so moves settle onto the
+        // Eases toward the centre of the cell it stands in every frame, so moves settle onto the
         // grid.
-        pos = Vector3.Lerp(pos, closestTile.gridPosition, Time.deltaTime * lerpToClosestTileSpeed);
+        pos = Vector3.Lerp(pos, closestCell, Time.deltaTime * lerpToClosestTileSpeed);
         
         _thisTransform.position = pos;
         // This is updated even when a step is refused, so a refused step is dropped and not
@@ -67,9 +67,10 @@ public class MirrorAntagonist : MonoBehaviour {
         _prevPlayerPosition = playerPosition;
     }
 
-    private static bool IsNeighbourTileInDirectionMovable(Tile closestTile, Vector3 direction) {
+    private static bool IsNeighbourTileInDirectionMovable(Vector3 position, Vector3 direction) {
         bool movable = true;
-        var neighbourTile = closestTile.GetNeighbourInDirection(ToCardinalDirection(direction.normalized)).absoluteNeighbourTile;
+        // The cell its leading edge, half a cell ahead of the moved position, would be in.
+        var neighbourTile = TileManager.Instance.GetTileAtGridPosition(TileManager.AlignVector3(position + ToCardinalDirection(direction.normalized) * 0.5f));
         // The neighbour must be an empty cell (no tile); a grid limit is a tile, so it blocks too.
         if (neighbourTile != null) {
             movable = false;

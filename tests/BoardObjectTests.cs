@@ -533,21 +533,32 @@ public class BoardObjectAntagonistTests : EngineTest
 public class BoardObjectMirrorRuleTests : EngineTest
 {
     [Fact]
-    public void TheMirrorAntagonistRefusesAStepIntoACellThatHoldsATile()
+    public void FromAnEmptyCellTheMirrorAntagonistRefusesAStepIntoATileMirrorsTwoStepsAndStaysOnItsCell()
     {
         MirrorAntagonist mirror = null;
         LevelScene scene = LevelScene.Load(Map(
             "2,2,2,2,2",
+            "2,0,1,1,2",
+            "2,0,1,1,2",
+            "2,0,1,3,2",
+            "2,0,1,1,2",
             "2,1,1,1,2",
-            "2,1,0,1,2",
-            "2,1,1,3,2",
-            "2,2,2,2,2"), s => mirror = SceneObject<MirrorAntagonist>("Mirror", Cell(1, 3)));
+            "2,2,2,2,2"), s => mirror = SceneObject<MirrorAntagonist>("Mirror", Cell(1, 2), m => m.lerpToClosestTileSpeed = 5f));
         Host.RunFor(0.2f);
 
-        Assert.True(scene.Drag(3, 1, Vector2.up));
+        Assert.True(scene.Drag(3, 3, Vector2.up));
+        Host.RunFor(1f);
+        Assert.IsType<PlayerTile>(scene.TileAt(3, 4));
+        Assert.InRange(Vector3.Distance(Cell(1, 2), mirror.transform.position), 0f, 0.05f);
 
-        Assert.IsType<PlayerTile>(scene.TileAt(3, 2));
-        Assert.InRange(Vector3.Distance(Cell(1, 3), mirror.transform.position), 0f, 0.01f);
+        foreach (int y in new[] { 3, 4 })
+        {
+            Assert.True(scene.Drag(3, y + 1, Vector2.down));
+            Host.RunFor(1f);
+            Assert.InRange(Vector3.Distance(Cell(1, y), mirror.transform.position), 0f, 0.05f);
+        }
+        Host.RunFor(5f);
+        Assert.InRange(Vector3.Distance(Cell(1, 4), mirror.transform.position), 0f, 0.01f);
         NoErrors();
     }
 }

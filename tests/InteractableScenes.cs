@@ -58,7 +58,7 @@ public static class InteractableScenes
     }
 
     /// <summary>Loads a level and runs frames until its tiles are loaded, without waiting for input (a prompt opened at load keeps it off).</summary>
-    public static LevelScene LoadWithoutInput(string map, Action<LevelScene> setup)
+    public static LevelScene LoadWithoutInput(string map, Action<LevelScene> setup = null)
     {
         var scene = Register(LevelScene.ScenePath, map, setup);
         SceneManager.LoadScene(LevelScene.ScenePath);

@@ -82,7 +82,7 @@ public class ObstacleMeshCreator : MonoBehaviour
 
     private void Start()
     {
-        _obstacleMesh = new Mesh { name = "Obstacle Mesh" };
+        _obstacleMesh = new Mesh { name = "Obstacle Mesh", indexFormat = IndexFormat.UInt32 };
         _obstacleMesh.MarkDynamic();
         _floorMesh = new Mesh { name = "Floor Mesh" };
         _floorMesh.MarkDynamic();
@@ -341,8 +341,9 @@ public class ObstacleMeshCreator : MonoBehaviour
         computeShader.SetFloat("NodesPerAxis", nodesInRow);
     }
 
-    void OnDisable()
+    void OnDestroy()
     {
+        if (_tileManager != null) _tileManager.CheckTilesAreSettled -= OnTilesAreSettled;
         Destroy(_floorMesh);
         Destroy(_obstacleMesh);
         Destroy(_combinedMesh);

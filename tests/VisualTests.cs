@@ -312,6 +312,15 @@ public class VisualBoardTests : EngineTest
         Tile moved = scene.TileAt(2, 1);
         Color texel = positions.GetPixel(2, 1);
         Assert.Equal((moved.tileTransform.position.x, moved.tileTransform.position.z, 1f), (texel.r, texel.b, texel.a));
+
+        // Settles that change the tilemap reach a disabled creator but no longer a destroyed one.
+        obstacles.enabled = false;
+        scene.TileAt(2, 4).tileState = Tile.TileState.Immovable;
+        Assert.True(scene.Drag(1, 1, Vector2.left, 4));
+        Object.Destroy(obstacles);
+        scene.TileAt(3, 4).tileState = Tile.TileState.Immovable;
+        Assert.True(scene.Drag(1, 1, Vector2.right, 4));
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]

@@ -109,9 +109,10 @@ public class GridVisualiser_JFA_OLD : MonoBehaviour
             _tilePositions.Add(position);
         }
 
-        // Passes the last valid index, not the count; it is -1 when no tiles were added.
+        // Passes the last valid index, not the count; it is -1 when no tiles were added, and the
+        // array is then left as it was, since an empty array cannot be set.
         Shader.SetGlobalInt("PositionArrayLength", _tilePositions.Count - 1);
-        Shader.SetGlobalVectorArray("PositionArray", _tilePositions.ToArray());
+        if (_tilePositions.Count > 0) { Shader.SetGlobalVectorArray("PositionArray", _tilePositions.ToArray()); }
     }
 
     private RenderTexture BuildDistanceField(RenderTexture sourceTex)
@@ -131,7 +132,7 @@ public class GridVisualiser_JFA_OLD : MonoBehaviour
 
         Graphics.Blit(sourceTex, buff1, _material, PASS_INIT);
 
-        for (int i = Mathf.RoundToInt(Mathf.Pow(steps - 1, 2)); i != 0; i /= 2)
+        for (int i = Mathf.RoundToInt(Mathf.Pow(2, steps - 1)); i != 0; i /= 2)
         {
             _material.SetFloat("_Step", i);
             Graphics.Blit(buff1, buff2, _material, PASS_JUMP);

@@ -4,7 +4,8 @@ using UnityEngine;
 public class GridVisualiser_OLD : MonoBehaviour
 {
     /// <summary>
-    /// The first instance to start claims this. Later instances skip the rest of Start.
+    /// The first instance to start claims this. Later instances skip the rest of Start and do
+    /// nothing when rendered.
     /// </summary>
     public static GridVisualiser_OLD instance;
     
@@ -58,6 +59,8 @@ public class GridVisualiser_OLD : MonoBehaviour
     // Called every time the background is rendered (aka every frame)
     private void OnWillRenderObject()
     {
+        if (instance != this)
+            return;
         UpdateMaterialColors();
         UpdateTilePositions();
     }
@@ -113,8 +116,10 @@ public class GridVisualiser_OLD : MonoBehaviour
             _tilePositions.Add(pos);
         }
 
-        // This is the index of the last entry, not the count. With no tiles it is -1.
+        // This is the index of the last entry, not the count. With no tiles it is -1, and the
+        // array is left as it was, since an empty array cannot be set.
         Shader.SetGlobalInt(TilePositionsLengthShaderParam, _tilePositions.Count - 1);
-        Shader.SetGlobalVectorArray(TilePositionsShaderParam, _tilePositions.ToArray());
+        if (_tilePositions.Count > 0)
+            Shader.SetGlobalVectorArray(TilePositionsShaderParam, _tilePositions.ToArray());
     }
 }

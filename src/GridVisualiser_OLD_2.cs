@@ -171,9 +171,10 @@ public class GridVisualiser_OLD_2 : MonoBehaviour
             _tilePositions.Add(position);
         }
 
-        // Last valid index rather than count; -1 when no tiles were added.
+        // Last valid index rather than count; -1 when no tiles were added, and then the array is
+        // left as it was, since an empty array cannot be set.
         Shader.SetGlobalInt(TilePositionsLengthShaderParam, _tilePositions.Count - 1);
-        Shader.SetGlobalVectorArray(TilePositionsShaderParam, _tilePositions.ToArray());
+        if (_tilePositions.Count > 0) Shader.SetGlobalVectorArray(TilePositionsShaderParam, _tilePositions.ToArray());
     }
 
     private void OnValidate()

@@ -324,6 +324,22 @@ public class VisualBoardTests : EngineTest
     }
 
     [Fact]
+    public void OldGridVisualisersFloodTheWholeFieldAndASecondFloorStaysIdle()
+    {
+        LevelScene.Load(Board);
+        Make<GridVisualiser_JFA_OLD>().jfaShader = Shader.Find("Hidden/JFA");
+        RendererWithMaterial("Floor", "Floor").gameObject.AddComponent<GridVisualiser_OLD>();
+        RendererWithMaterial("Second Floor", "Floor").gameObject.AddComponent<GridVisualiser_OLD>();
+        Host.RunFor(0.2f);
+        Graphics.calls.Clear();
+        Host.Step();
+
+        // The default twelve steps jump 2048, 1024, ... 1 texels across the 1024-texel field.
+        Assert.Equal(12, Graphics.calls.Count(c => c.pass == 1));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void GroundCompressionSetsItsSplatMapGlobalsAndMaterialValues()
     {
         LevelScene.Load(Board);

@@ -91,8 +91,9 @@ public static class GizmoUtils
         var lastArcPointPos = Quaternion.AngleAxis(angle, normal) * (arcPointPos - position) + position;
 
         // The step is floored to whole degrees. With 32 sides, 360 / 32 = 11.25 becomes 11, so a
-        // full circle takes 32 steps to 352 degrees and the last line closes the gap to 360.
-        var circleStep = Mathf.FloorToInt(360f / numberOfSides); 
+        // full circle takes 32 steps to 352 degrees and the last line closes the gap to 360. It
+        // takes the angle's sign, so a negative arc steps the other way.
+        var circleStep = Mathf.FloorToInt(360f / numberOfSides) * (int)Mathf.Sign(angle); 
         // Number of whole steps inside the arc. For a 90 degree arc with 11 degree steps this is 8
         // segments, and the final line covers the remaining 2 degrees.
         var lastLineSegment = Mathf.FloorToInt(angle / circleStep);
@@ -278,18 +279,18 @@ public static class GizmoUtils
     {
         // Calculate the radial direction pointing half the angle.
         var arcPointMiddlePos = position + radius * radialDir.normalized;
-        // Point rotated back by half the angle, so the radii drawn next lie symmetrically around
-        // radialDir.
+        // Point rotated back by half the angle, so the radii and the arc drawn next lie
+        // symmetrically around radialDir.
         var middleDir = Quaternion.AngleAxis(-angle/2, normal) * (arcPointMiddlePos - position) + position;
 
         // Converts the rotated point back into a direction relative to the centre.
         DrawAngleLines(position, normal, middleDir - position, radius, angle);
         
         // Calculate the angle arrow head.
-        DrawCircleArc(position, normal, radialDir, radius*arrowRadius, 32, angle);
+        DrawCircleArc(position, normal, middleDir - position, radius*arrowRadius, 32, angle);
         
         // Calculate the angle arrow-head
-        var from = position + radius * arrowRadius * radialDir.normalized;
+        var from = position + radius * arrowRadius * (middleDir - position).normalized;
         var to = Quaternion.AngleAxis(angle, normal) * (from - position) + position;
         
         var clockwise = Mathf.Sign(angle) * Vector3.Cross(normal, (to - position).normalized);

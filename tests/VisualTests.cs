@@ -477,6 +477,13 @@ public class VisualBoardTests : EngineTest
         Assert.Contains(Gizmos.drawn, g => g.method == "DrawWireCube" && g.from == tile.transform.position && g.to == new Vector3(1f, 0f, 1f) && g.color == Color.white);
         Assert.Contains(Gizmos.drawn, g => g.method == "DrawWireCube" && g.color == Color.red && g.matrix == scene.Camera.transform.localToWorldMatrix);
         Assert.Contains(Gizmos.drawn, g => g.method == "DrawLine" && g.to == spleen.transform.position && g.color == Color.white);
+
+        Gizmos.drawn.Clear();
+        GizmoUtils.DrawCircleArc(Vector3.zero, Vector3.up, Vector3.forward, 1f, 32, -90f);
+        Assert.Equal(9, Gizmos.drawn.Count);
+        Gizmos.drawn.Clear();
+        GizmoUtils.DrawCenteredAngle(Vector3.zero, Vector3.up, Vector3.forward, 2f, 90f, 0.5f);
+        Assert.True(Gizmos.drawn[2].from * 2f == Gizmos.drawn[0].from && Gizmos.drawn[10].to * 2f == Gizmos.drawn[1].from);
     }
 
     [Theory]

@@ -34,6 +34,7 @@ public class ScreenShakeHandler : MonoBehaviour {
         if (_coroutine != null) {
             StopCoroutine(_coroutine);
             _thisTransform.position = _startPosition;
+            _coroutine = null;
         }
 
         // Continuous shake offsets from the position captured here until StopContinuousScreenShake
@@ -46,6 +47,7 @@ public class ScreenShakeHandler : MonoBehaviour {
         if (_coroutine != null) {
             StopCoroutine(_coroutine);
             _thisTransform.position = _startPosition;
+            _coroutine = null;
         }
 
         _doContinuousUpdate = false;
@@ -63,7 +65,8 @@ public class ScreenShakeHandler : MonoBehaviour {
     }
 
     private IEnumerator ScreenShake() {
-        _startPosition = _thisTransform.position;
+        // A continuous shake keeps its own start, as the current position is already shaken.
+        if (!_doContinuousUpdate) _startPosition = _thisTransform.position;
         float time = 0f;
         // Uses scaled deltaTime, so the shake does not advance while Time.timeScale is 0. The
         // amplitude is scaled by the curve sampled at progress 0..1.
@@ -77,5 +80,6 @@ public class ScreenShakeHandler : MonoBehaviour {
         }
 
         _thisTransform.position = _startPosition;
+        _coroutine = null;
     }
 }

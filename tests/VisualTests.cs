@@ -237,10 +237,17 @@ public class VisualPaletteAndCameraTests : EngineTest
         Assert.NotEqual(new Vector3(1f, 2f, 3f), shake.transform.position);
         Host.RunFor(0.2f);
         Assert.Equal(new Vector3(1f, 2f, 3f), shake.transform.position);
+        shake.transform.position = new Vector3(1f, 2f, 4f);
+        shake.DoScreenShake();
+        Host.RunFor(0.2f);
+        Assert.Equal(new Vector3(1f, 2f, 4f), shake.transform.position);
+        shake.transform.position = new Vector3(1f, 2f, 3f);
 
         shake.StartContinuousScreenShake();
         Host.Run(2);
         Assert.True((shake.transform.position - new Vector3(1f, 2f, 3f)).magnitude is > 0f and <= 0.87f);
+        shake.DoScreenShake();
+        Host.RunFor(0.2f);
         shake.StopContinuousScreenShake();
         Host.Step();
         Assert.Equal(new Vector3(1f, 2f, 3f), shake.transform.position);

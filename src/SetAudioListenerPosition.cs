@@ -48,10 +48,10 @@ public class SetAudioListenerPosition : MonoBehaviour {
         // and when the plane is behind the ray dist is negative.
         plane.Raycast(ray, out float dist);
 
-        // Clamps on magnitude but always sets +50. A large negative distance therefore puts the
-        // listener 50 units ahead along forward.
+        // Clamps on magnitude and keeps the sign, so a plane far behind the ray puts the
+        // listener 50 units back along forward.
         if (Mathf.Abs(dist) > 50f) {
-            dist = 50f;
+            dist = Mathf.Sign(dist) * 50f;
         }
         return ray.GetPoint(dist);
     }

@@ -24,8 +24,8 @@ public class SetPanelGroupCameraSize : MonoBehaviour
         GetSixteenByNineOrthoSize();
         GetCurrentOrthoSize();
         // Example: selected profile size 6 against 16:9 size 5 gives 1.2, enlarging both
-        // orthographic size and field of view by 20%.
-        float ratio = currentOrthoSize / sixteenByNineOrthoSize;
+        // orthographic size and field of view by 20%. Without a 16:9 size the camera is left as it is.
+        float ratio = sixteenByNineOrthoSize > 0f ? currentOrthoSize / sixteenByNineOrthoSize : 1f;
         thisCamera.orthographicSize *= ratio;
         thisCamera.fieldOfView *= ratio;
     }

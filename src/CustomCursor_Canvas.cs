@@ -67,6 +67,12 @@ public class CustomCursor_Canvas : MonoBehaviour
         _initialized = true;
     }
 
+    private void OnEnable()
+    {
+        // Start subscribes the first time; this subscribes again after a disable.
+        if (_initialized) Canvas.preWillRenderCanvases += UpdateCursorPosition;
+    }
+
     private void OnDisable()
     {
         if (_initialized) Canvas.preWillRenderCanvases -= UpdateCursorPosition;

@@ -63,8 +63,9 @@ public class CustomLogic_Beta_TitleScreen : MonoBehaviour
     public TMP_Text buildVersioNumber;
 
     /// <summary>
-    /// Every show or hide adds a cancel handler here. Hiding any panel detaches all of them, so
-    /// after a hide no cancel handler stays attached until a panel is shown again.
+    /// Every show or hide adds a cancel handler here. Showing or hiding any panel detaches all of
+    /// them, and a show then attaches its own, so cancel presses only the last shown panel's back
+    /// button. After a hide no cancel handler stays attached until a panel is shown again.
     /// </summary>
     private readonly List<Action<UnityEngine.InputSystem.InputAction.CallbackContext>> _cancelPerformedActions = new()
     {
@@ -125,6 +126,7 @@ public class CustomLogic_Beta_TitleScreen : MonoBehaviour
                 return;
             }
 
+            _shouldClearChapterSpecificData = false;
             _continueGameScenePath = lastLevelLoaded;
             SetupStartGameButtons(true);
         }
@@ -270,16 +272,14 @@ public class CustomLogic_Beta_TitleScreen : MonoBehaviour
         var newCancelActionPerformed = CancelPerformed(backButton);
         _cancelPerformedActions.Add(newCancelActionPerformed);
 
+        foreach (var cancelAction in _cancelPerformedActions)
+        {
+            currentInputModule.cancel.action.performed -= cancelAction;
+        }
+
         if (show)
         {
             currentInputModule.cancel.action.performed += newCancelActionPerformed;
-        }
-        else
-        {
-            foreach (var cancelAction in _cancelPerformedActions)
-            {
-                currentInputModule.cancel.action.performed -= cancelAction;
-            }
         }
         
         _eventSystem.enabled = true;

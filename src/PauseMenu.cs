@@ -101,7 +101,7 @@ public class PauseMenu : MonoBehaviour {
         while (time <= unpauseTime) {
             float lerpVal = time / unpauseTime;
             pauseCanvasGroup.alpha = (paused ? lerpVal : (1 - lerpVal));
-            Time.timeScale = (paused ? lerpVal : (1 - lerpVal));
+            Time.timeScale = (paused ? (1 - lerpVal) : lerpVal);
             time += Time.unscaledDeltaTime;
             
             yield return new WaitForEndOfFrame();

@@ -189,9 +189,9 @@ public class ScrollRectSnap : MonoBehaviour, IBeginDragHandler, IEndDragHandler 
     private RectTransform GetClosestChild(float movementDirection = 0) {
         // A virtual middle point of the scroll area
         Vector3 virtualMiddle = _scrollRect.viewport.position;
-        // A 300 px drag shifts the probe 300 × 0.0075 = 2.25 units. Larger drags are capped by
-        // bounds drawn from Random.Range on each call.
-        movementDirection = Mathf.Clamp(movementDirection * MovementDistanceMultiplier, Random.Range(-4, -6), Random.Range(4, 6));
+        // A 300 px drag shifts the probe 300 × 0.0075 = 2.25 units. Larger drags are capped at 5
+        // units either way.
+        movementDirection = Mathf.Clamp(movementDirection * MovementDistanceMultiplier, -5, 5);
         virtualMiddle += Vector3.right * movementDirection;
         var nearestValue = float.MaxValue;
         RectTransform nearestTransform = null;

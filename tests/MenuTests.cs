@@ -27,7 +27,7 @@ public class MenuBetaTitleTests : EngineTest
     [Theory]
     [InlineData(1, "", 1, true)]     // a chapter alone resumes at that chapter's button, clearing chapter data
     [InlineData(1, "level", 2, false)] // a saved level name wins and keeps chapter data
-    [InlineData(-1, "level", 2, true)] // a level name with no chapter also clears
+    [InlineData(-1, "level", 2, false)] // a level name with no chapter keeps chapter data too
     [InlineData(7, "", -1, true)]    // no button carries the chapter: chapter select opens instead
     public void ContinueResumesTheSavedPlace(int chapter, string level, int expectedChapter, bool clearsKeys)
     {
@@ -201,6 +201,15 @@ public class MenuBetaTitleTests : EngineTest
         cancel.Perform(1f);
         Host.RunFor(0.5f);
         Assert.Equal(0f, title.optionsCanvasGroup.alpha);
+
+        // The reset dialog over the options panel: cancel closes only the dialog.
+        MenuScenes.Click(title.optionsButton);
+        Host.RunFor(0.5f);
+        title.ResetSaveData();
+        Host.RunFor(0.5f);
+        cancel.Perform(1f);
+        Host.RunFor(0.5f);
+        Assert.Equal((0f, 1f), (title.validateDeleteSaveDataCanvasGroup.alpha, title.optionsCanvasGroup.alpha));
     }
 }
 
@@ -264,7 +273,10 @@ public class MenuPauseTests : EngineTest
     {
         var level = MenuPausedLevel.Load();
         var pause = level.Pause;
-        level.PressPause();
+        level.Level.PlayerInput.actions.FindAction("TogglePause").Perform(1f);
+        Host.RunFor(0.1f); // the game slows down as the menu fades in
+        Assert.InRange(Time.timeScale, 0.01f, 0.5f);
+        Host.RunFor(0.3f);
         Assert.True(pause.IsPaused());
         Assert.Equal((0f, 1f), (Time.timeScale, pause.pauseCanvasGroup.alpha));
         Assert.True(pause.pauseCanvasGroup.interactable);
@@ -272,7 +284,10 @@ public class MenuPauseTests : EngineTest
         Assert.True(pause.snapshotEmitter.IsPlaying());
         Assert.Equal(pause.firstSelectedUiObject, EventSystem.current.currentSelectedGameObject);
 
-        level.PressPause();
+        level.Level.PlayerInput.actions.FindAction("TogglePause").Perform(1f);
+        Host.RunFor(0.1f);
+        Assert.InRange(Time.timeScale, 0.5f, 0.99f);
+        Host.RunFor(0.3f);
         Assert.False(pause.IsPaused());
         Assert.Equal((1f, 0f), (Time.timeScale, pause.pauseCanvasGroup.alpha));
         Assert.True(InputManager.Instance.AllowInteract);
@@ -384,6 +399,16 @@ public class MenuLevelSelectTests : EngineTest
         scene.Drag(-700f, 0.6f); // a slow drag: the content follows the pointer, then snaps to the nearest
         Assert.Equal(-6700f, scene.ContentX, 0);
         AssertAt(scene, 7);
+
+        // Long slow drags probe 5 units past the centre, here 0.5 beyond the midway between two
+        // panels, and land on the same panel every time.
+        for (int i = 0; i < 4; i++)
+        {
+            scene.Drag(-1495.5f, 0.6f);
+            AssertAt(scene, 9);
+            scene.Drag(1495.5f, 0.6f);
+            AssertAt(scene, 7);
+        }
     }
 
     [Fact]
@@ -441,6 +466,12 @@ public class MenuCursorTests : EngineTest
         scene.PlayerInput.currentControlScheme = "Relative Position Cursor";
         Host.Step();
         Assert.True(image.enabled);
+
+        image.gameObject.SetActive(false); // once enabled again it follows the mouse again
+        image.gameObject.SetActive(true);
+        scene.MoveCursor(new Vector2(300f, 400f));
+        Host.Step();
+        Assert.Equal(new Vector2(300f - 960f, 400f - 540f), rect.anchoredPosition);
     }
 
     [Fact]

@@ -86,6 +86,8 @@ public class CustomLogic_Chapter_10_Level_0 : MonoBehaviour
             time += Time.deltaTime;
             yield return new WaitForEndOfFrame();
         }
+
+        endOfLevelTriggerVisuals.localScale = toScale;
     }
 
     [ContextMenu("Partially Reveal Sendak")]
@@ -116,6 +118,8 @@ public class CustomLogic_Chapter_10_Level_0 : MonoBehaviour
             time += Time.deltaTime;
             yield return new WaitForEndOfFrame();
         }
+
+        sendakVisualsBogey.localPosition = endPosition;
     }
 
     [ContextMenu("Unlock Sendak Tile")]

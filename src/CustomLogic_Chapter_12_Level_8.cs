@@ -40,10 +40,10 @@ public class CustomLogic_Chapter_12_Level_8 : MonoBehaviour
     private IEnumerator LockSendakInPlace()
     {
         // Rechecks after 0.1 s so that a brief settle while tiles are still moving does not lock
-        // Sendak.
+        // Sendak, and stops if a check started by an earlier settle has locked him meanwhile.
         yield return new WaitForSeconds(0.1f);
 
-        if (!TileManager.Instance.TilesAreSettled)
+        if (!TileManager.Instance.TilesAreSettled || sendakLockedInPlace)
         {
             yield break;
         }

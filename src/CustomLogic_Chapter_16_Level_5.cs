@@ -6,12 +6,11 @@ public class CustomLogic_Chapter_16_Level_5 : MonoBehaviour
     public float fadeOutDuration = 6f;
     public LoadNextLevel loadNextLevel;
 
-    private IEnumerator _toveFadeOutCoroutine;
+    private Coroutine _toveFadeOutCoroutine;
 
     public void FadeOutTove()
     {
-        _toveFadeOutCoroutine = DoFadeOut();
-        StartCoroutine(_toveFadeOutCoroutine);
+        _toveFadeOutCoroutine = StartCoroutine(DoFadeOut());
     }
 
     public void EndLevel()
@@ -21,12 +20,12 @@ public class CustomLogic_Chapter_16_Level_5 : MonoBehaviour
     }
 
     /// <summary>
-    /// FadeOutTove must run before this. This steps the same enumerator that FadeOutTove stored
-    /// until it reports completion, and only then locks input and loads the next level.
+    /// FadeOutTove must run before this. This waits for the fade that FadeOutTove started to
+    /// finish, and only then locks input and loads the next level.
     /// </summary>
     private IEnumerator DoEndLevel()
     {
-        while (_toveFadeOutCoroutine.MoveNext()) yield return new WaitForEndOfFrame();
+        yield return _toveFadeOutCoroutine;
         
         InputManager.Instance.AllowInteract = false;
         SceneTransitionManager.Instance.SetFadeTime(3);

@@ -133,6 +133,8 @@ public class CustomLogic_Chapter_1_Level_5 : MonoBehaviour
         LerpCameraLookAt(0.0f);
         camera.orthographicSize = _startFov;   // this scripts needs to be happy with this being reset, the dynamic zoom script
         _setMinimumCameraSizeComponent.enabled = true;
+        // An interrupted zoom never got to turn the interface updates back on.
+        InteractableInterfaceSystem.Instance.updateInterfaceUIElements = true;
 
         // And if that wasn't enough, we also need to turn on input.
         InputManager.Instance.AllowInteract = true;

@@ -89,6 +89,12 @@ public class LevelScriptTests : EngineTest
         Assert.Equal(startSize, scene.Camera.orthographicSize);
         Near(new Vector3(3.5f, 0.25f, 2.5f), scene.LookPoint(0.25f));
         Assert.True(minimumSize.enabled);
+
+        c.DoMirrorPickupSequence(); // ended mid-zoom, the interface still updates again
+        Host.RunFor(1f);
+        c.EndMirrorPickupSequence();
+        Host.RunFor(1.1f);
+        Assert.True(scene.Interface.updateInterfaceUIElements);
         NoErrors();
     }
 
@@ -459,9 +465,9 @@ public class LevelScriptTests : EngineTest
         c.RevealSendakEndOfLevelTrigger();
         Host.RunFor(0.6f);
         c.UnlockSendakTile();
-        Near(new Vector3(-1f, 0.25f, 0f), c.sendakVisualsBogey.localPosition, 0.1f);
+        Near(new Vector3(-1f, 0.25f, 0f), c.sendakVisualsBogey.localPosition);
         Assert.True(exit.GetComponent<PlayerBoundsTrigger>().enabled);
-        Assert.True(exit.transform.GetChild(0).localScale.x > 0.95f);
+        Assert.Equal(Vector3.one, exit.transform.GetChild(0).localScale);
         Assert.Equal(Tile.TileState.Movable, scene.TileAt(5, 3).tileState);
         Assert.True(InputManager.Instance.AllowInteract);
         NoErrors();
@@ -564,8 +570,11 @@ public class LevelScriptTests : EngineTest
         Host.RunFor(0.3f);
         var sendak = (PlayerTile)scene.TileAt(1, 2);
         var fake = scene.ImmovableAt(4, 3);
+        int presses = 0;
+        sendak.GetComponent<TextPrompt>().interfaceElement.button.buttonComponent.onClick.AddListener(() => presses++);
 
         Assert.True(scene.Level.Drag(1, 2, Vector2.right));
+        TileManager.Instance.RefreshTiles(); // a second settle within the 0.1 s recheck
         Host.RunFor(0.2f);
         Assert.True(c.sendakLockedInPlace);
         Assert.False(sendak.canInteract);
@@ -574,6 +583,7 @@ public class LevelScriptTests : EngineTest
         Assert.False(sendak.GetComponent<TextPrompt>().interfaceElement.IsWindowVisible());
         Host.RunFor(1f);
         Assert.True(sendak.GetComponent<TextPrompt>().interfaceElement.IsWindowVisible());
+        Assert.Equal(1, presses);
         NoErrors();
     }
 
@@ -733,7 +743,9 @@ public class LevelScriptTests : EngineTest
         Host.RunFor(0.5f);
         Assert.All(renderers, r => Assert.InRange(r.material.GetFloat("_Alpha"), 0.4f, 0.6f));
         c.EndLevel();
-        Host.RunFor(0.5f);
+        Host.RunFor(0.2f); // the fade keeps its pace
+        Assert.All(renderers, r => Assert.InRange(r.material.GetFloat("_Alpha"), 0.2f, 0.4f));
+        Host.RunFor(0.4f);
         Assert.All(renderers, r => Assert.Equal(0f, r.material.GetFloat("_Alpha")));
         Assert.False(InputManager.Instance.AllowInteract);
         Assert.Equal(3f, SceneTransitionManager.Instance.fadeTime);

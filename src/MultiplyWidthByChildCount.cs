@@ -21,21 +21,20 @@ public class MultiplyWidthByChildCount : MonoBehaviour {
             return;
         }
 
-        // The result is n*(w + spacing + padding) - spacing - padding. For w=100, spacing 10,
-        // padding 20 and 3 children: 130*3 - 30 = 360.
+        // The result is n*(w + spacing) - spacing + padding. For w=100, spacing 10, padding 20
+        // and 3 children: 110*3 - 10 + 20 = 340.
         float width = rectWidthToMultiply.rect.width;
 
         _horizontalLayoutGroup = GetComponent<HorizontalLayoutGroup>();
         if (_horizontalLayoutGroup != null) {
             width += _horizontalLayoutGroup.spacing;
-            width += _horizontalLayoutGroup.padding.horizontal;
         }
 
         width *= transform.childCount;
 
         if (_horizontalLayoutGroup != null) {
             width -= _horizontalLayoutGroup.spacing;
-            width -= _horizontalLayoutGroup.padding.horizontal;
+            width += _horizontalLayoutGroup.padding.horizontal;
         }
         
         var rectTrans = GetComponent<RectTransform>();

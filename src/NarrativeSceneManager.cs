@@ -64,7 +64,7 @@ public class NarrativeSceneManager : InteractionManager
         
         UpdatePlayableDirector(0f);
 
-        _tutorialTimer = Time.time;
+        _tutorialTimer = 0f;
 
         base.Initialize();
     }

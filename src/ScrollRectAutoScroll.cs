@@ -49,8 +49,8 @@ public class ScrollRectAutoScroll : MonoBehaviour {
 
         var currentElementIndex = _elements.IndexOf(currentButton);
         // Index 0 maps to 1 (top) and the last index to 0 (bottom). With 5 elements, index 1 gives
-        // 0.75. A single element divides 0 by 0 and yields NaN.
-        float elementIndexAsPercentage = 1f - currentElementIndex / (float) (_elements.Count - 1);
+        // 0.75. A single element stays at the top.
+        float elementIndexAsPercentage = _elements.Count > 1 ? 1f - currentElementIndex / (float) (_elements.Count - 1) : 1f;
 
         // Mathf.Lerp clamps its factor, so a _lerpTime of 0 snaps straight to the target.
         _scrollRect.verticalNormalizedPosition =

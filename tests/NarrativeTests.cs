@@ -61,7 +61,10 @@ public class NarrativeSceneTests : EngineTest
     [Fact]
     public void IdleHintWaitsThreeSecondsThenNineAndOnlyInTheFirstThird()
     {
+        Host.RunFor(4f); // the game has run longer than the hint's wait before the scene starts
         var scene = NarrativeScene.Load(NarrativeScenes.PanelTimeline(out _));
+        Host.RunFor(1f);
+        Assert.False(scene.Hint.isPlaying);
         scene.Scroll(0.4f);
         Host.RunFor(4f);
         Assert.False(scene.Hint.isPlaying);
@@ -463,6 +466,11 @@ public class NarrativeUiHelperTests : EngineTest
         EventSystem.current.SetSelectedGameObject(buttons[0]);
         Host.Step();
         Assert.Equal(0f, scroll.verticalNormalizedPosition, 3);
+
+        scroll.GetComponent<ScrollRectAutoScroll>()._elements.RemoveRange(1, 4); // a list of one stays at the top
+        playerInput.currentControlScheme = "Gamepad";
+        Host.Step();
+        Assert.Equal(1f, scroll.verticalNormalizedPosition, 3);
     }
 
     [Fact]
@@ -521,10 +529,10 @@ public class NarrativeUiHelperTests : EngineTest
         for (int i = 0; i < 3; i++) UiRect("Child " + i, rect, new Vector2(100f, 50f));
         go.SetActive(true);
         Host.RunFor(0.15f);
-        Assert.Equal(360f, rect.sizeDelta.x, 3);
+        Assert.Equal(340f, rect.sizeDelta.x, 3); // 3 × 100 + 2 × 10 spacing + 20 padding
 
         UiRect("Child 3", rect, new Vector2(100f, 50f));
-        Assert.Equal(490f, rect.sizeDelta.x, 3);
+        Assert.Equal(450f, rect.sizeDelta.x, 3);
     }
 
     [Theory]

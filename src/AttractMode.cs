@@ -56,6 +56,7 @@ public class AttractMode : MonoBehaviour
                 {
                     StopAttractMode();
                     _timeAtLastInput = Time.timeSinceLevelLoad;
+                    return;
                 }
                 else
                 {

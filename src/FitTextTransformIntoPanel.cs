@@ -14,7 +14,7 @@ public class FitTextTransformIntoPanel : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (rectTransform is null || rendererToMatch is null)
+        if (rectTransform == null || rendererToMatch == null)
         {
             return;
         }

@@ -70,7 +70,6 @@ public class AnimatorTrigger_Autonomous : MonoBehaviour
                 break;
             case ParameterType.Trigger:
                 animator.SetTrigger(parameterName);
-                animator.ResetTrigger(parameterName);
                 break;
         }
     }

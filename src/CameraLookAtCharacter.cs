@@ -106,8 +106,9 @@ public class CameraLookAtCharacter : MonoBehaviour
 
     private Vector3 GetCharacterMidpoint()
     {
-        // The sum is divided by the full list count, including entries that resolved to null.
-        return charactersToLookAt
+        // Characters without a runtime tile are left out of the sum and the count. With none found,
+        // the camera keeps its current centre.
+        var characterTiles = charactersToLookAt
             .Select(character =>
                 character switch
                 {
@@ -132,10 +133,13 @@ public class CameraLookAtCharacter : MonoBehaviour
                 }
             )
             .Where(characterTile => characterTile != null)
+            .ToList();
+        if (characterTiles.Count == 0) return GetCameraCentreOnPlane();
+        return characterTiles
             .Aggregate(
                 Vector3.zero,
                 (current, characterTile) =>
                     current + characterTile.tileTransform.position
-                ) / charactersToLookAt.Count;
+                ) / characterTiles.Count;
     }
 }

@@ -188,6 +188,7 @@ public class VisualPaletteAndCameraTests : EngineTest
             l.continuousLookAtCharacters = true;
             l.continuousLookAtCharactersLerpSpeed = 0.1f;
             l.charactersToLookAt.Add(AttachToTile.CharacterToAttachTo.PlayerCharacter);
+            l.charactersToLookAt.Add(AttachToTile.CharacterToAttachTo.PlayerReflection);
         });
         Host.RunFor(4f);
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class LerpcolorPalettesListener : Listener
+public class LerpColorPalettesListener : Listener
 {
     public ColorPaletteScriptableObject palette1;
     public ColorPaletteScriptableObject palette2;

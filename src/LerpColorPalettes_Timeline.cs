@@ -66,8 +66,9 @@ public class LerpColorPalettes_Timeline : MonoBehaviour
         temp.name = "runtime temp";
         _postProcessingComponent.SetColorPalette(temp);
         _initialized = true;
-        // Applies t = 0 at once. Blend values sent before initialisation were dropped.
-        ValueChanged(0);
+        // Applies the current blend at once, since a value set before initialisation raised its
+        // change event while it was still dropped.
+        ValueChanged(SampleTime);
     }
 
     private void ValueChanged(float newValue)

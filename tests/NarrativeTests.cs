@@ -324,6 +324,12 @@ public class NarrativePaletteTests : EngineTest
         blend.serializedTime = 1f;
         Host.Step();
         AssertBlend(1f);
+
+        var early = LevelScene.Inactive("Early Blend").AddComponent<LerpColorPalettes_Timeline>();
+        (early.palette1, early.palette2, early.serializedTime) = (palette1, palette2, 0.75f);
+        early.gameObject.SetActive(true);
+        Host.Run(10);
+        AssertBlend(0.75f);
         Assert.Empty(Host.Errors);
     }
 }

@@ -25,7 +25,7 @@ public class RenderPanelCamera : MonoBehaviour
         _mainCamera = Camera.main;
         _cameraCallbacks = CameraCallbacks.Instance;
 
-        if (panelRenderer is null)
+        if (panelRenderer == null)
         {
             panelRenderer = GetComponent<Renderer>();
         }
@@ -34,11 +34,19 @@ public class RenderPanelCamera : MonoBehaviour
         if (panelRenderer is SpriteRenderer) alwaysRenderPanelCamera = true;
 
         // Subscribes only if a linked camera is set at Start. The flag stops OnDisable from
-        // removing a handler that was never added.
+        // removing, and OnEnable from re-adding, a handler that was never added.
         if (linkedCamera != null)
         {
             _cameraCallbacks.PreRender += MaybeRenderCamera;
             _hasSetupCallback = true;
+        }
+    }
+
+    private void OnEnable()
+    {
+        if (_hasSetupCallback)
+        {
+            _cameraCallbacks.PreRender += MaybeRenderCamera;
         }
     }
 

@@ -31,11 +31,19 @@ public class RenderPanelCamera_RectTransform : MonoBehaviour
         _cameraCallbacks = CameraCallbacks.Instance;
 
         // Subscribes only if a linked camera is set at Start. The flag stops OnDisable from
-        // removing a handler that was never added.
+        // removing, and OnEnable from re-adding, a handler that was never added.
         if (linkedCamera != null)
         {
             _cameraCallbacks.PreRender += MaybeRenderCamera;
             _hasSetupCallback = true;
+        }
+    }
+
+    private void OnEnable()
+    {
+        if (_hasSetupCallback)
+        {
+            _cameraCallbacks.PreRender += MaybeRenderCamera;
         }
     }
 

@@ -561,6 +561,10 @@ public class VisualBoardTests : EngineTest
         int renders = linked.renderCount;
         Host.Run(3);
         Assert.Equal(renders, linked.renderCount);
+        window.gameObject.SetActive(true);
+        Host.Step();
+        window.gameObject.SetActive(false);
+        Assert.Equal(++renders, linked.renderCount);
 
         var canvas = Inactive<Canvas>("Canvas");
         Live(canvas, c => { c.renderMode = RenderMode.ScreenSpaceCamera; c.worldCamera = scene.Camera; c.scaleFactor = 2f; });
@@ -571,9 +575,13 @@ public class VisualBoardTests : EngineTest
         Vector3 corner = scene.Camera.ScreenToViewportPoint(rect.ScreenSpaceRect(canvas).position);
         Assert.Equal(-new Vector3(corner.x * linked.aspect, corner.y, 0f) * 8f, recorder.positions.Last());
         Assert.Equal(renders + 1, linked.renderCount);
+        rect.gameObject.SetActive(false);
+        rect.gameObject.SetActive(true);
+        Host.Step();
+        Assert.Equal(renders + 2, linked.renderCount);
         rect.anchoredPosition = new Vector2(5000f, 0f);
         Host.Run(3);
-        Assert.Equal(renders + 1, linked.renderCount);
+        Assert.Equal(renders + 2, linked.renderCount);
     }
 }
 

@@ -34,4 +34,12 @@ public class FaceMainCamera : MonoBehaviour
         }
         transform.LookAt(camPos);
     }
+
+    private void OnDestroy()
+    {
+        if (updateRotationContinuously == true)
+        {
+            CameraCallbacks.Instance.PreRender -= UpdateRotation;
+        }
+    }
 }

@@ -431,6 +431,14 @@ public class VisualBoardTests : EngineTest
         Assert.Equal(new Vector3(1.5f, 0f, 0f), rope.GetPosition(1));
         Assert.Equal((4f, 10f), (light.intensity, light.range));
         Assert.Equal(3100, queue.sharedMaterial.renderQueue);
+
+        var turning = Live(Inactive<FaceMainCamera>("Turning"), f => f.updateRotationContinuously = true);
+        Host.Step();
+        Object.Destroy(turning.gameObject);
+        Host.Step();
+        turning.transform.rotation = Quaternion.identity;
+        Host.Step();
+        Assert.Equal(Quaternion.identity, turning.transform.rotation);
         tile.isTeleporting = false;
         Host.Step();
         Assert.True(hidden.activeSelf);

@@ -177,6 +177,7 @@ public class TileScrollingAudioParameter : MonoBehaviour
         }
 
         _playScrollDeltaAudioEvent.stop(STOP_MODE.ALLOWFADEOUT);
+        _playScrollDeltaAudioEvent.release();
     }
 
     private void OnScrollDeltaChanged(float delta)

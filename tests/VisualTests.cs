@@ -668,6 +668,10 @@ public class VisualSoundTests : EngineTest
         EventInstance offPath = Assert.Single(RuntimeManager.InstancesOf("event:/SFX/Scroll4"));
         Assert.Equal(PLAYBACK_STATE.STOPPED, State(offPath));
         Assert.Equal(FMOD.RESULT.ERR_EVENT_NOTFOUND, offPath.getParameterByName("ScrollDelta", out _));
+
+        Object.Destroy(Object.FindObjectsOfType<TileScrollingAudioParameter>().First(t => t.scrollDeltaParameterEvent == "event:/SFX/Scroll1"));
+        Host.Step();
+        Assert.False(onPath.isValid());
     }
 
     [Theory]

@@ -28,6 +28,12 @@ public class MatchMainCamera : MonoBehaviour {
     public bool planarReflection = false;
     public float planarReflectionYOffset = 0;
 
+    private void Awake() {
+        if (matchCamera == WhenToMatchCamera.OnAwake) {
+            DoMatch();
+        }
+    }
+
     private void Start() {
         if (matchCamera == WhenToMatchCamera.AtStart) {
             DoMatch();

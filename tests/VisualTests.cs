@@ -137,6 +137,9 @@ public class VisualPaletteAndCameraTests : EngineTest
             m.colorChannelToUse = PostProcessing.ColorChannel.Background;
             m.ignoreMainCameraDepth = true;
         });
+        var awake = Inactive<Camera>("Awake Camera");
+        Live(awake.gameObject.AddComponent<MatchMainCamera>(), m => m.matchCamera = MatchMainCamera.WhenToMatchCamera.OnAwake);
+        Assert.Equal((scene.Camera.orthographicSize, scene.Camera.transform.position), (awake.orthographicSize, awake.transform.position));
         var hud = Inactive<AttachToMainCamera>("Hud");
         hud.transform.localPosition = new Vector3(1f, 2f, 3f);
         Live(hud, h => h.keepTransformOffset = true);

@@ -84,4 +84,10 @@ public class CreatePanelRenderTexture : MonoBehaviour
     }
 
     private PostProcessing _postProcessing;
+
+    private void OnDestroy()
+    {
+        Destroy(_renderTexture);
+        Destroy(_materialInstance);
+    }
 }

@@ -49,6 +49,8 @@ public class DrawToCompressionTexture : MonoBehaviour {
 
     private void OnDisable() {
         Shader.SetGlobalInt("UseCompressionTexture", 0);
+        CancelInvoke();
+        _initialized = false;
         DestroyImmediate(_material);
     }
 }

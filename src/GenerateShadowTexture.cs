@@ -66,10 +66,11 @@ public class GenerateShadowTexture : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the flag is cleared; ShadowTexture stays bound.
+    /// Only the flag is cleared (and a pending setup cancelled); ShadowTexture stays bound.
     /// </summary>
     private void OnDisable()
     {
+        CancelInvoke(nameof(SetCameraSize));
         Shader.SetGlobalInt("UseShadows", 0);
     }
 }

@@ -137,6 +137,9 @@ public class VisualPaletteAndCameraTests : EngineTest
             m.colorChannelToUse = PostProcessing.ColorChannel.Background;
             m.ignoreMainCameraDepth = true;
         });
+        var awake = Inactive<Camera>("Awake Camera");
+        Live(awake.gameObject.AddComponent<MatchMainCamera>(), m => m.matchCamera = MatchMainCamera.WhenToMatchCamera.OnAwake);
+        Assert.Equal((scene.Camera.orthographicSize, scene.Camera.transform.position), (awake.orthographicSize, awake.transform.position));
         var hud = Inactive<AttachToMainCamera>("Hud");
         hud.transform.localPosition = new Vector3(1f, 2f, 3f);
         Live(hud, h => h.keepTransformOffset = true);
@@ -188,6 +191,7 @@ public class VisualPaletteAndCameraTests : EngineTest
             l.continuousLookAtCharacters = true;
             l.continuousLookAtCharactersLerpSpeed = 0.1f;
             l.charactersToLookAt.Add(AttachToTile.CharacterToAttachTo.PlayerCharacter);
+            l.charactersToLookAt.Add(AttachToTile.CharacterToAttachTo.PlayerReflection);
         });
         Host.RunFor(4f);
 
@@ -430,6 +434,14 @@ public class VisualBoardTests : EngineTest
         Assert.Equal(new Vector3(1.5f, 0f, 0f), rope.GetPosition(1));
         Assert.Equal((4f, 10f), (light.intensity, light.range));
         Assert.Equal(3100, queue.sharedMaterial.renderQueue);
+
+        var turning = Live(Inactive<FaceMainCamera>("Turning"), f => f.updateRotationContinuously = true);
+        Host.Step();
+        Object.Destroy(turning.gameObject);
+        Host.Step();
+        turning.transform.rotation = Quaternion.identity;
+        Host.Step();
+        Assert.Equal(Quaternion.identity, turning.transform.rotation);
         tile.isTeleporting = false;
         Host.Step();
         Assert.True(hidden.activeSelf);
@@ -560,6 +572,10 @@ public class VisualBoardTests : EngineTest
         int renders = linked.renderCount;
         Host.Run(3);
         Assert.Equal(renders, linked.renderCount);
+        window.gameObject.SetActive(true);
+        Host.Step();
+        window.gameObject.SetActive(false);
+        Assert.Equal(++renders, linked.renderCount);
 
         var canvas = Inactive<Canvas>("Canvas");
         Live(canvas, c => { c.renderMode = RenderMode.ScreenSpaceCamera; c.worldCamera = scene.Camera; c.scaleFactor = 2f; });
@@ -570,9 +586,13 @@ public class VisualBoardTests : EngineTest
         Vector3 corner = scene.Camera.ScreenToViewportPoint(rect.ScreenSpaceRect(canvas).position);
         Assert.Equal(-new Vector3(corner.x * linked.aspect, corner.y, 0f) * 8f, recorder.positions.Last());
         Assert.Equal(renders + 1, linked.renderCount);
+        rect.gameObject.SetActive(false);
+        rect.gameObject.SetActive(true);
+        Host.Step();
+        Assert.Equal(renders + 2, linked.renderCount);
         rect.anchoredPosition = new Vector2(5000f, 0f);
         Host.Run(3);
-        Assert.Equal(renders + 1, linked.renderCount);
+        Assert.Equal(renders + 2, linked.renderCount);
     }
 }
 
@@ -651,6 +671,10 @@ public class VisualSoundTests : EngineTest
         EventInstance offPath = Assert.Single(RuntimeManager.InstancesOf("event:/SFX/Scroll4"));
         Assert.Equal(PLAYBACK_STATE.STOPPED, State(offPath));
         Assert.Equal(FMOD.RESULT.ERR_EVENT_NOTFOUND, offPath.getParameterByName("ScrollDelta", out _));
+
+        Object.Destroy(Object.FindObjectsOfType<TileScrollingAudioParameter>().First(t => t.scrollDeltaParameterEvent == "event:/SFX/Scroll1"));
+        Host.Step();
+        Assert.False(onPath.isValid());
     }
 
     [Theory]

@@ -46,8 +46,9 @@ public class InteractableButton : MonoBehaviour {
         var tileIsHighlighted = false;
         if(_interactable != null) {
             // Immovable tiles are matched by grid position, other tiles by reference.
+            // The selector has no tile until it initialises, 0.1 s after its Start.
             tileIsHighlighted = _interactable.isImmovableTile
-                ? TileSelector.Instance.selectedTile.gridPosition == _interactable.immovableTile.gridPosition
+                ? TileSelector.Instance.selectedTile != null && TileSelector.Instance.selectedTile.gridPosition == _interactable.immovableTile.gridPosition
                 : TileSelector.Instance.selectedTile == _interactable.thisTile;
         }
 
@@ -88,13 +89,14 @@ public class InteractableButton : MonoBehaviour {
         // hidden button keeps its old state, so the sound plays once it shows again.
         if (state == _currentInteractIdx || !animator.GetBool("Visible")) return;
         
-        // State 1 plays no sound.
+        // State 1 plays no sound. An element without an interactable sits at the world origin.
+        var sfxPosition = _interactable != null ? _interactable.transform.position : Vector3.zero;
         switch (_currentInteractIdx) {
             case 0:
-                RuntimeManager.PlayOneShot(canInteractSfx, _interactable.transform.position);
+                RuntimeManager.PlayOneShot(canInteractSfx, sfxPosition);
                 break;
             case 2:
-                RuntimeManager.PlayOneShot(pressToInteractSfx, _interactable.transform.position);
+                RuntimeManager.PlayOneShot(pressToInteractSfx, sfxPosition);
                 break;
         }
 
@@ -118,6 +120,6 @@ public class InteractableButton : MonoBehaviour {
         // window opens.
         if (!shouldDisplayTextPromptIndicator) return;
 
-        RuntimeManager.PlayOneShot(onInteractSfx, _interactable.transform.position);
+        RuntimeManager.PlayOneShot(onInteractSfx, _interactable != null ? _interactable.transform.position : Vector3.zero);
     }
 }

@@ -22,9 +22,12 @@ public class ItemDisplayUI : MonoBehaviour
 
     private void Start()
     {
-        SaveDataManager.Instance.OnIntChanged += TryDisplayNewItem;
-
         DisplayCurrentItems();
+    }
+
+    private void OnEnable()
+    {
+        SaveDataManager.Instance.OnIntChanged += TryDisplayNewItem;
     }
 
     private void OnDisable()
@@ -77,6 +80,9 @@ public class ItemDisplayUI : MonoBehaviour
         newObject.transform.localScale = Vector3.zero;
         // The newest item is placed first in the sibling order.
         newObject.transform.SetAsFirstSibling();
+        // The object joins the list at once, so a removal during its growth can pick it. The growth
+        // then stops and leaves the object to the removal.
+        itemPrefab.instantiatedPrefabs.Add(newObject);
         float scale = 0;
         while (scale < 1)
         {
@@ -86,11 +92,9 @@ public class ItemDisplayUI : MonoBehaviour
             scale += Time.deltaTime / 0.064f;
             newObject.transform.localScale = Vector3.one * scale;
             yield return new WaitForEndOfFrame();
+            if (!itemPrefab.instantiatedPrefabs.Contains(newObject)) yield break;
         }
         newObject.transform.localScale = Vector3.one;
-        // The object joins the list only after growing, so a removal during those frames can't
-        // pick it.
-        itemPrefab.instantiatedPrefabs.Add(newObject);
     }
 
     private IEnumerator RemoveObject(ItemPrefab itemPrefab)
@@ -100,8 +104,8 @@ public class ItemDisplayUI : MonoBehaviour
             yield break;
         }
         
-        // The last finished object is taken. It leaves the list before shrinking, so a second
-        // removal picks a different one.
+        // The last object is taken, even one still growing. It leaves the list before shrinking,
+        // so a second removal picks a different one.
         GameObject objectToRemove = itemPrefab.instantiatedPrefabs[itemPrefab.instantiatedPrefabs.Count - 1];
         itemPrefab.instantiatedPrefabs.Remove(objectToRemove);
         

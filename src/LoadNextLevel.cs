@@ -13,6 +13,10 @@ public class LoadNextLevel : MonoBehaviour {
 
     /// <summary> Immediately loads the level.Be sure to call this only after ToggleFade()! </summary>
     public void LoadSceneImmediately() {
-        LevelManager.Instance.LoadScene(levelToLoad, true);
+        // With the flag set, the scene after the active one in the build settings is loaded instead
+        // of levelToLoad.
+        LevelManager.Instance.LoadScene(loadNextLevelInBuildSettings
+            ? SceneUtility.GetScenePathByBuildIndex(SceneManager.GetActiveScene().buildIndex + 1)
+            : levelToLoad, true);
     }
 }

@@ -14,6 +14,7 @@ namespace UnityEngine.SceneManagement
     {
         public string path { get; internal set; }
         public string name => path == null ? "" : Path.GetFileNameWithoutExtension(path);
+        public int buildIndex => SceneUtility.GetBuildIndexByScenePath(path);
     }
 
     public static class SceneManager
@@ -85,6 +86,9 @@ namespace UnityEngine.SceneManagement
     public static class SceneUtility
     {
         public static int GetBuildIndexByScenePath(string scenePath) => SceneManager.Registered.FindIndex(s => s.path == scenePath);
+
+        public static string GetScenePathByBuildIndex(int buildIndex)
+            => buildIndex >= 0 && buildIndex < SceneManager.Registered.Count ? SceneManager.Registered[buildIndex].path : "";
     }
 }
 

@@ -16,6 +16,7 @@ public class LineRendererManager : MonoBehaviour {
     public Vector3 positionOffset = Vector3.up * 0.2f;
 
     private List<LineRenderer> lineRendererPool = new List<LineRenderer>();
+    private HashSet<LineRenderer> fadingLineRenderers = new HashSet<LineRenderer>();
     private float lineRendererDefaultWidth = 0.25f;
 
     private const int poolSize = 10;
@@ -127,9 +128,9 @@ public class LineRendererManager : MonoBehaviour {
 
     public void ClearLineRenderers() {
         foreach (var lineRenderer in lineRendererPool) {
-            if (lineRenderer.gameObject.activeInHierarchy) {
+            if (lineRenderer.gameObject.activeInHierarchy && fadingLineRenderers.Add(lineRenderer)) {
                 // Renderers stay active while they fade, so they remain reserved until
-                // FadeOutLineRenderer deactivates them.
+                // FadeOutLineRenderer deactivates them. One already fading gets no second fade.
                 StartCoroutine(FadeOutLineRenderer(lineRenderer));
             }
         }
@@ -149,6 +150,7 @@ public class LineRendererManager : MonoBehaviour {
         lineRenderer.gameObject.SetActive(false);
         lineRenderer.widthMultiplier = lineRendererDefaultWidth;
         lineRenderer.positionCount = 0;
+        fadingLineRenderers.Remove(lineRenderer);
         yield return null;
     }
 

@@ -83,7 +83,7 @@ public class SaveDataManager : RegisterGlobalParameters
             "PLAYER_NAME" => CheckSavedString("PLAYER_NAME") ?? LocalizationManager.GetTranslation("Player defined parameters/PlayerDefined_DefaultName_1"),
             "PLAYER_NICKNAME" => CheckSavedString("PLAYER_NICKNAME") ?? LocalizationManager.GetTranslation("Player defined parameters/PlayerDefined_DefaultNickname_1"),
             "PLAYER_AGE" => CheckSavedInt("PLAYER_AGE")?.ToString() ?? "12",
-            "PLAYER_SEASON" => CheckSavedInt("PLAYER_AGE")?.ToString() ?? "12",
+            "PLAYER_SEASON" => CheckSavedInt("PLAYER_SEASON")?.ToString() ?? "12",
             "PLAYER_DRINK" => CheckSavedString("PLAYER_DRINK") ?? LocalizationManager.GetTranslation("Player defined parameters/PlayerDefined_DefaultDrink_1"),
             "PLAYER_MEAL" => CheckSavedString("PLAYER_MEAL") ?? LocalizationManager.GetTranslation("Player defined parameters/PlayerDefined_DefaultMeal_1"),
             _ => null

@@ -181,6 +181,8 @@ public class SaveTests : EngineTest
         save.AddValue("PLAYER_MEAL", "Sopa");
         Assert.Equal("Robin", (string)characterName);
         Assert.Equal("Bebida & Sopa, 12", new LocalizedString { mTerm = "Save tests/Order" }.ToString());
+        save.AddValue("PLAYER_SEASON", 2);
+        Assert.Equal("2", save.GetParameterValue("PLAYER_SEASON"));
         Assert.Empty(Host.Errors);
     }
 

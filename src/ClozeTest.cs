@@ -180,10 +180,11 @@ public class ClozeTest : MonoBehaviour
         {
             // update the user with an error message
             UpdateCantUseNamesText(invalidNameString);
-            // Canvas alpha stands in for shown or hidden, so the fade and its sound start only
-            // when the state crosses over, not on every re-parse.
-            if (nameNotAllowedMessageCanvas.alpha < 0.5f)
+            // The fade and its sound start only when the shown state crosses over, not on every
+            // re-parse, also when the last fade is still running.
+            if (!_namesWeCantUseMessageShown)
             {
+                _namesWeCantUseMessageShown = true;
                 // Stop the running fade first, or two coroutines would write alpha in opposite
                 // directions.
                 if (_showHideNamesWeCantUseMessageCoroutine != null)
@@ -198,8 +199,9 @@ public class ClozeTest : MonoBehaviour
                 RuntimeManager.PlayOneShot(enteredUnusableNameSfx);
             }
         }
-        else if (nameNotAllowedMessageCanvas.alpha > 0.5f)
+        else if (_namesWeCantUseMessageShown)
         {
+            _namesWeCantUseMessageShown = false;
             if (_showHideNamesWeCantUseMessageCoroutine != null)
             {
                 StopCoroutine(_showHideNamesWeCantUseMessageCoroutine);
@@ -224,6 +226,7 @@ public class ClozeTest : MonoBehaviour
     }
 
     private IEnumerator _showHideNamesWeCantUseMessageCoroutine;
+    private bool _namesWeCantUseMessageShown;
     /// <summary>
     /// Linear fade over fadeTime seconds, which must be positive. With 0.25 s, at 0.1 s alpha is
     /// 0.4 when showing and 0.6 when hiding. Interactivity and raycast blocking change only at the

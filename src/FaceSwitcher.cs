@@ -407,7 +407,7 @@ public class FaceSwitcher : MonoBehaviour
 
         if (spriteRenderer != null)
         {
-            spriteRenderer.sprite = _idle;
+            SetIdle();
         }
 
         SetEmotion(emotionToDisplay);

@@ -291,6 +291,7 @@ public class InteractableInterfaceSystem : MonoBehaviour {
                 button.SetVisible(visible);
             }
             _buttonVisible = visible;
+            _buttonCanInteract = visible;
         }
 
         // Set if the button can be interacted with. This only acts when the target value differs from the current one.

@@ -213,13 +213,14 @@ public class PlayerCharacterManager : MonoBehaviour
     public void SetEmotion_Player(string emotion)
     {
         // Unity's == also treats a destroyed FaceSwitcher as null, so a destroyed face is looked
-        // up again from the tile.
+        // up again from the tile. A character absent from this level has none, and the call is
+        // skipped.
         if (playerCharacter.face == null)
         {
             playerCharacter.face = GetFaceSwitcher(playerCharacter.runtimeTileReference, FaceSwitcher.SpriteType.Face);
         }
 
-        playerCharacter.face.SetEmotion(emotion);
+        playerCharacter.face?.SetEmotion(emotion);
     }
 
     /// <summary>
@@ -234,11 +235,11 @@ public class PlayerCharacterManager : MonoBehaviour
 
         if (lookLeft)
         {
-            playerCharacter.face.SetLookLeft();
+            playerCharacter.face?.SetLookLeft();
         }
         else
         {
-            playerCharacter.face.SetLookRight();
+            playerCharacter.face?.SetLookRight();
         }
     }
 
@@ -249,7 +250,7 @@ public class PlayerCharacterManager : MonoBehaviour
             reflectionCharacter.face = GetFaceSwitcher(reflectionCharacter.runtimeTileReference, FaceSwitcher.SpriteType.Face);
         }
 
-        reflectionCharacter.face.SetEmotion(emotion);
+        reflectionCharacter.face?.SetEmotion(emotion);
     }
 
     public void SetLookLeft_Reflection(bool lookLeft)
@@ -261,11 +262,11 @@ public class PlayerCharacterManager : MonoBehaviour
 
         if (lookLeft)
         {
-            reflectionCharacter.face.SetLookLeft();
+            reflectionCharacter.face?.SetLookLeft();
         }
         else
         {
-            reflectionCharacter.face.SetLookRight();
+            reflectionCharacter.face?.SetLookRight();
         }
     }
 
@@ -276,7 +277,7 @@ public class PlayerCharacterManager : MonoBehaviour
             tove.face = GetFaceSwitcher(tove.runtimeTileReference, FaceSwitcher.SpriteType.Face);
         }
 
-        tove.face.SetEmotion(emotion);
+        tove.face?.SetEmotion(emotion);
     }
 
     public void SetLookLeft_Tove(bool lookLeft)
@@ -288,11 +289,11 @@ public class PlayerCharacterManager : MonoBehaviour
 
         if (lookLeft)
         {
-            tove.face.SetLookLeft();
+            tove.face?.SetLookLeft();
         }
         else
         {
-            tove.face.SetLookRight();
+            tove.face?.SetLookRight();
         }
     }
 
@@ -303,7 +304,7 @@ public class PlayerCharacterManager : MonoBehaviour
             bruna.face = GetFaceSwitcher(bruna.runtimeTileReference, FaceSwitcher.SpriteType.Face);
         }
 
-        bruna.face.SetEmotion(emotion);
+        bruna.face?.SetEmotion(emotion);
     }
 
     public void SetLookLeft_Bruna(bool lookLeft)
@@ -315,11 +316,11 @@ public class PlayerCharacterManager : MonoBehaviour
 
         if (lookLeft)
         {
-            bruna.face.SetLookLeft();
+            bruna.face?.SetLookLeft();
         }
         else
         {
-            bruna.face.SetLookRight();
+            bruna.face?.SetLookRight();
         }
     }
 
@@ -330,7 +331,7 @@ public class PlayerCharacterManager : MonoBehaviour
             exupery.face = GetFaceSwitcher(exupery.runtimeTileReference, FaceSwitcher.SpriteType.Face);
         }
 
-        exupery.face.SetEmotion(emotion);
+        exupery.face?.SetEmotion(emotion);
     }
 
     public void SetLookLeft_Exupery(bool lookLeft)
@@ -342,11 +343,11 @@ public class PlayerCharacterManager : MonoBehaviour
 
         if (lookLeft)
         {
-            exupery.face.SetLookLeft();
+            exupery.face?.SetLookLeft();
         }
         else
         {
-            exupery.face.SetLookRight();
+            exupery.face?.SetLookRight();
         }
     }
 
@@ -357,7 +358,7 @@ public class PlayerCharacterManager : MonoBehaviour
             sendak.face = GetFaceSwitcher(sendak.runtimeTileReference, FaceSwitcher.SpriteType.Face);
         }
 
-        sendak.face.SetEmotion(emotion);
+        sendak.face?.SetEmotion(emotion);
     }
 
     public void SetLookLeft_Sendak(bool lookLeft)
@@ -369,11 +370,11 @@ public class PlayerCharacterManager : MonoBehaviour
 
         if (lookLeft)
         {
-            sendak.face.SetLookLeft();
+            sendak.face?.SetLookLeft();
         }
         else
         {
-            sendak.face.SetLookRight();
+            sendak.face?.SetLookRight();
         }
     }
 
@@ -384,7 +385,7 @@ public class PlayerCharacterManager : MonoBehaviour
             tomi.face = GetFaceSwitcher(tomi.runtimeTileReference, FaceSwitcher.SpriteType.Face);
         }
 
-        tomi.face.SetEmotion(emotion);
+        tomi.face?.SetEmotion(emotion);
     }
 
     public void SetLookLeft_Tomi(bool lookLeft)
@@ -396,11 +397,11 @@ public class PlayerCharacterManager : MonoBehaviour
 
         if (lookLeft)
         {
-            tomi.face.SetLookLeft();
+            tomi.face?.SetLookLeft();
         }
         else
         {
-            tomi.face.SetLookRight();
+            tomi.face?.SetLookRight();
         }
     }
 
@@ -411,7 +412,7 @@ public class PlayerCharacterManager : MonoBehaviour
             lindgren.face = GetFaceSwitcher(lindgren.runtimeTileReference, FaceSwitcher.SpriteType.Face);
         }
 
-        lindgren.face.SetEmotion(emotion);
+        lindgren.face?.SetEmotion(emotion);
     }
 
     public void SetLookLeft_Lindgren(bool lookLeft)
@@ -423,11 +424,11 @@ public class PlayerCharacterManager : MonoBehaviour
 
         if (lookLeft)
         {
-            lindgren.face.SetLookLeft();
+            lindgren.face?.SetLookLeft();
         }
         else
         {
-            lindgren.face.SetLookRight();
+            lindgren.face?.SetLookRight();
         }
     }
 

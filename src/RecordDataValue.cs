@@ -28,6 +28,7 @@ public class RecordDataValue : MonoBehaviour {
         }
 
         if ( tileForSceneEvent.isGhostTile) { // ghost tiles -  don't want to save these
+            saveSceneEvent = false;
             return;
         }
 

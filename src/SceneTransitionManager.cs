@@ -190,7 +190,7 @@ public class SceneTransitionManager : MonoBehaviour
         GL.TexCoord2(0 + offsetXProportion, 1 - offsetXPixels);
         GL.Vertex3(1 - offsetXProportion, 1 - offsetXPixels, depthOffset);
         
-        GL.TexCoord2(0 - offsetXProportion, 0 + offsetXPixels);
+        GL.TexCoord2(0 + offsetXProportion, 0 + offsetXPixels);
         GL.Vertex3(1 - offsetXProportion , 0 + offsetXPixels, depthOffset);
         
         GL.End();

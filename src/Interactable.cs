@@ -115,6 +115,7 @@ public class Interactable : MonoBehaviour
     {
         InteractableInterfaceSystem interfaceSystem = InteractableInterfaceSystem.Instance;
         interfaceElement = interfaceSystem.SetupNewInteractable(this);
+        eventsToTriggerAtInteraction.AddListener(() => _eventsHaveTriggered = true);
     }
 
     /// <summary>

@@ -92,6 +92,7 @@ public class InteractableButton : MonoBehaviour {
         // State 1 plays no sound. An element without an interactable sits at the world origin.
         var sfxPosition = _interactable != null ? _interactable.transform.position : Vector3.zero;
         switch (_currentInteractIdx) {
+            // On gamepad a shown button that can interact stays at 0 until its tile is selected.
             case 0:
                 RuntimeManager.PlayOneShot(canInteractSfx, sfxPosition);
                 break;

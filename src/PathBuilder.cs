@@ -105,9 +105,9 @@ public static class PathBuilder
 
 	/// <summary>
 	/// Retry ladder. With no initialStartTileForSecondPass, it retries once from the next tile in
-	/// the swipe direction and passes the original tile along. After that it rotates the screen
-	/// direction 90 degrees, up to two times. Past that, the result is left as it was and only a
-	/// log is written.
+	/// the swipe direction and passes the original tile along; an empty cell there skips that
+	/// retry. After that it rotates the screen direction 90 degrees, up to two times. Past that,
+	/// the result is left as it was and only a log is written.
 	/// </summary>
 	private static void PathFailedToResolve(
 		Tile startTile,
@@ -123,6 +123,12 @@ public static class PathBuilder
 			// we didn't find a path so let's try again from the next tile in the player's direction
 			var movementDirection     = ConvertScreenSpaceDirectionToMovementDirection(startTile, screenSpaceDirection);
 			var nextTile              = startTile.GetNeighbourInDirection(movementDirection).absoluteNeighbourTile;
+			if (nextTile == null)
+			{
+				// With no tile there, go straight to the rotated tries from this tile.
+				PathFailedToResolve(startTile, screenSpaceDirection, ref input, bestPathType, obstacleBehaviour, startTile, tryPerpendicularDirection);
+				return;
+			}
 
 			Debug.Log("<b><color=yellow>Trying second path-building iteration by starting from the next tile in the player's movement direction.</color></b>");
 			input = BuildPath(nextTile, screenSpaceDirection, bestPathType, obstacleBehaviour, startTile, tryPerpendicularDirection);

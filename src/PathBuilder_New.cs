@@ -55,8 +55,9 @@ public static class PathBuilder_New
     }
 
     /// <summary>
-    /// Fallback order: retry the swipe from the neighbour in the swipe direction, then from the
-    /// original tile rotated 90°, then rotated 90° again. Any further failure returns null.
+    /// Fallback order: retry the swipe from the neighbour in the swipe direction (skipped when that
+    /// cell is empty), then from the original tile rotated 90°, then rotated 90° again. Any further
+    /// failure returns null.
     /// </summary>
     private static PathManager.PathObject PathFailedToResolve(Tile startTile, Vector2 screenSpaceDirection,
         Tile initialStartTileForSecondPass, int iteratePerpendicularDirection)
@@ -65,7 +66,12 @@ public static class PathBuilder_New
         {
             var inputDirection = ScreenSpaceDirectionToWSDirection(startTile, screenSpaceDirection);
             var recursiveStartTile = startTile.GetNeighbourInDirection(inputDirection).absoluteNeighbourTile;
-            
+            if (recursiveStartTile == null)
+            {
+                // With no tile there, go straight to the rotated tries from this tile.
+                return PathFailedToResolve(startTile, screenSpaceDirection, startTile, iteratePerpendicularDirection);
+            }
+
             return BuildPath(recursiveStartTile, screenSpaceDirection, startTile, iteratePerpendicularDirection);
         }
 

@@ -26,6 +26,16 @@ public class PathRulesTests : EngineTest
         Assert.Equal(-1, none.startTile);
     }
 
+    [Fact]
+    public void AnEmptyCellAheadGoesStraightToTheQuarterTurn()
+    {
+        var scene = LevelScene.Load(Map("2,2,2,2,2", "2,1,1,1,2", "2,1,1,0,2", "2,3,1,1,2", "2,2,2,2,2"));
+        Tile[] column = { scene.TileAt(2, 3), scene.TileAt(2, 2), scene.TileAt(2, 1) };
+
+        Assert.Equal(column, PathBuilder.BuildPath(scene.TileAt(2, 2), Vector2.right).path);
+        Assert.Equal(column, PathBuilder_New.BuildPath(scene.TileAt(2, 2), Vector2.right).path);
+    }
+
     private static Tile PathTile(float x, float z, Tile.TileState state = Tile.TileState.Movable)
     {
         var tile = Make<Tile>();

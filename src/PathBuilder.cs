@@ -95,7 +95,7 @@ public static class PathBuilder
 		{
 			PathFailedToResolve(startTile, screenSpaceDirection, ref result, bestPathType, obstacleBehaviour, initialStartTileForSecondPass, tryPerpendicularDirection);
 		}
-		else if (firstPath != null && secondPath == null)
+		else
 		{
 			PathFailedToResolve(startTile, screenSpaceDirection, ref result, bestPathType, obstacleBehaviour, initialStartTileForSecondPass, tryPerpendicularDirection);
 		}

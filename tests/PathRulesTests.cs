@@ -36,6 +36,23 @@ public class PathRulesTests : EngineTest
         Assert.Equal(column, PathBuilder_New.BuildPath(scene.TileAt(2, 2), Vector2.right).path);
     }
 
+    [Fact]
+    public void ASecondPassThatLoopsAfterAFullFirstPassGoesToTheRetry()
+    {
+        string limits = "2,2,2,2,2,2,2", row = "2,1,1,1,1,1,2";
+        var scene = LevelScene.Load(Map(limits, row, row, row, "2,1,1,3,1,1,2", row, limits));
+        // Rightward the start runs straight to the edge; leftward it can only go round this ring.
+        var loop = new[] { new Vector2Int(3, 2), new Vector2Int(2, 2), new Vector2Int(2, 3), new Vector2Int(2, 4), new Vector2Int(3, 4), new Vector2Int(3, 3) };
+        foreach (Tile tile in scene.TileManager.allTiles.Where(t => !t.isGridLimit && !loop.Contains(t.initialCoordinates) && t.initialCoordinates.y != 2))
+            tile.tileState = Tile.TileState.Immovable;
+        scene.TileAt(1, 2).tileState = Tile.TileState.Immovable;
+
+        PathManager.PathObject path = PathBuilder.BuildPath(scene.TileAt(3, 2), Vector2.right);
+
+        Assert.Equal(PathManager.PathObject.PathCompleteState.PathLooping, path.pathCompleteState);
+        Assert.Equal(loop, path.path.Select(t => t.initialCoordinates));
+    }
+
     private static Tile PathTile(float x, float z, Tile.TileState state = Tile.TileState.Movable)
     {
         var tile = Make<Tile>();

@@ -62,10 +62,10 @@ public static class PathBuilderHelper
 	public static PotentialPath GetPathClosestToPlayerDirection(List<PotentialPath> completedPaths, Vector3 worldSpaceMovementDirection)
 	{
 		PotentialPath bestPath                = completedPaths[0];
-		PotentialPath bestPathWithPortalCheck = bestPath;
+		PotentialPath bestPathWithPortalCheck = null;
 
-		float maximumAlignWithMovementDirection = -1;
-		float currentMaxWithPortalCheck         = -1;
+		float maximumAlignWithMovementDirection = 0;
+		float currentMaxWithPortalCheck         = 0;
 
 		for (int i = 0; i < completedPaths.Count; i++)
 		{
@@ -97,7 +97,8 @@ public static class PathBuilderHelper
 		// We're checking for portal as P.O. wants to have a preference for those, modify this as needed
 		if (bestPathWithPortalCheck != null && bestPathWithPortalCheck != bestPath)
 		{
-			// The best-scoring portal path replaces the best-aligned path whenever the two differ.
+			// The best-scoring portal path, if one was found, replaces the best-aligned path whenever
+			// the two differ.
 			Debug.LogFormat("Best path with portal is different from best path without portal. Selecting best path with portal nonetheless. Best path <i>without</i> portal dot: {0}; best path <i>with</i> portal dot: {1}", maximumAlignWithMovementDirection, currentMaxWithPortalCheck);
 			bestPath = bestPathWithPortalCheck;
 		}

@@ -568,9 +568,9 @@ public static class PathBuilder_New
         Vector3 worldSpaceMovementDirection)
     {
         var bestPath = completedPaths.First();
-        var bestPathWithPortal = bestPath;
-        var bestDot = -1f;
-        var bestPortalDot = -1f;
+        PotentialPath bestPathWithPortal = null;
+        var bestDot = 0f;
+        var bestPortalDot = 0f;
 
         foreach (var path in completedPaths)
         {

@@ -53,6 +53,26 @@ public class PathRulesTests : EngineTest
         Assert.Equal(loop, path.path.Select(t => t.initialCoordinates));
     }
 
+    private static PotentialPath Scored(bool hasPortal, params Vector3[] directions)
+    {
+        var path = new PotentialPath(null, 0, Vector3.zero, hasPortal);
+        foreach (Vector3 direction in directions) path.breadcrumbs.Add(new PotentialPath.Breadcrumb(null, direction));
+        return path;
+    }
+
+    [Fact]
+    public void TheBestAlignedPathWinsUnlessAPortalPathWasFound()
+    {
+        PotentialPath turning = Scored(false, Vector3.right, Vector3.forward), straight = Scored(false, Vector3.right, Vector3.right);
+        PotentialPath portal = Scored(true, Vector3.right, Vector3.forward, Vector3.forward);
+        var pickNew = typeof(PathBuilder_New).GetMethod("GetPathClosestToPlayerDirection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+
+        Assert.Same(straight, PathBuilderHelper.GetPathClosestToPlayerDirection(new List<PotentialPath> { turning, straight }, Vector3.left));
+        Assert.Same(portal, PathBuilderHelper.GetPathClosestToPlayerDirection(new List<PotentialPath> { straight, portal }, Vector3.left));
+        Assert.Same(straight, pickNew.Invoke(null, new object[] { new HashSet<PotentialPath> { turning, straight }, Vector3.left }));
+        Assert.Same(portal, pickNew.Invoke(null, new object[] { new HashSet<PotentialPath> { straight, portal }, Vector3.left }));
+    }
+
     private static Tile PathTile(float x, float z, Tile.TileState state = Tile.TileState.Movable)
     {
         var tile = Make<Tile>();

@@ -453,7 +453,7 @@ public static class PathBuilder_New
         }
 
         // Check if end tile is connected to a portal that is an end-of-grid
-        if (path.tile is PortalTile portalTile && portalTile.connectedPortal.isGridLimit)
+        if (path.tile is PortalTile portalTile && portalTile.connectedPortal != null && portalTile.connectedPortal.isGridLimit)
         {
             completedPaths.Add(path);
             return true;

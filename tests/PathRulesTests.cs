@@ -37,6 +37,16 @@ public class PathRulesTests : EngineTest
     }
 
     [Fact]
+    public void TheNewBuilderBuildsARowFromAPortalNotYetLinked()
+    {
+        var scene = LevelScene.Load(Map("2,2,2,2,2", "2,1,4,1,2", "2,1,5,1,2", "2,2,2,2,2"));
+
+        PathManager.PathObject row = PathBuilder_New.BuildPath(scene.TileAt(2, 2), Vector2.right);
+
+        Assert.Same(scene.TileAt(2, 2), row.path[row.startTile]);
+    }
+
+    [Fact]
     public void ASecondPassThatLoopsAfterAFullFirstPassGoesToTheRetry()
     {
         string limits = "2,2,2,2,2,2,2", row = "2,1,1,1,1,1,2";

@@ -68,7 +68,8 @@ public class PortalTile : Tile
     
     /// <summary>
     /// Entering a portal yields the tile one step past the connected portal in the same direction.
-    /// Both portals record the same previous and next tile.
+    /// Both portals record the same previous and next tile. With no partner in the scene it yields
+    /// null.
     /// </summary>
     protected override Tile ReturnTileToAdd(Tile previousTile, Vector3 direction)
     {
@@ -79,6 +80,7 @@ public class PortalTile : Tile
         if (connectedPortal == null)
         {
             connectedPortal = FindConnectedPortal();
+            if (connectedPortal == null) return null;
             // The link is written both ways so the partner skips its own search.
             connectedPortal.connectedPortal = this;
         }

@@ -63,6 +63,16 @@ public class LevelTests : EngineTest
         Assert.IsType<PortalTile>(scene.TileAt(3, 3));
     }
 
+    [Fact]
+    public void APortalWithoutAPartnerEndsTheSearchWithoutThrowing()
+    {
+        var scene = LevelScene.Load(Map("2,2,2,2,2", "2,1,3,4,2", "2,1,1,1,2", "2,2,2,2,2"));
+
+        Assert.True(scene.Drag(2, 2, Vector2.right));
+
+        Assert.DoesNotContain(Host.Errors, e => e.Contains("Exception"));
+    }
+
     [Theory]
     [InlineData(Tile.TileState.Immovable)]
     [InlineData(Tile.TileState.Raised)]

@@ -26,6 +26,63 @@ public class PathRulesTests : EngineTest
         Assert.Equal(-1, none.startTile);
     }
 
+    [Fact]
+    public void AnEmptyCellAheadGoesStraightToTheQuarterTurn()
+    {
+        var scene = LevelScene.Load(Map("2,2,2,2,2", "2,1,1,1,2", "2,1,1,0,2", "2,3,1,1,2", "2,2,2,2,2"));
+        Tile[] column = { scene.TileAt(2, 3), scene.TileAt(2, 2), scene.TileAt(2, 1) };
+
+        Assert.Equal(column, PathBuilder.BuildPath(scene.TileAt(2, 2), Vector2.right).path);
+        Assert.Equal(column, PathBuilder_New.BuildPath(scene.TileAt(2, 2), Vector2.right).path);
+    }
+
+    [Fact]
+    public void TheNewBuilderBuildsARowFromAPortalNotYetLinked()
+    {
+        var scene = LevelScene.Load(Map("2,2,2,2,2", "2,1,4,1,2", "2,1,5,1,2", "2,2,2,2,2"));
+
+        PathManager.PathObject row = PathBuilder_New.BuildPath(scene.TileAt(2, 2), Vector2.right);
+
+        Assert.Same(scene.TileAt(2, 2), row.path[row.startTile]);
+    }
+
+    [Fact]
+    public void ASecondPassThatLoopsAfterAFullFirstPassGoesToTheRetry()
+    {
+        string limits = "2,2,2,2,2,2,2", row = "2,1,1,1,1,1,2";
+        var scene = LevelScene.Load(Map(limits, row, row, row, "2,1,1,3,1,1,2", row, limits));
+        // Rightward the start runs straight to the edge; leftward it can only go round this ring.
+        var loop = new[] { new Vector2Int(3, 2), new Vector2Int(2, 2), new Vector2Int(2, 3), new Vector2Int(2, 4), new Vector2Int(3, 4), new Vector2Int(3, 3) };
+        foreach (Tile tile in scene.TileManager.allTiles.Where(t => !t.isGridLimit && !loop.Contains(t.initialCoordinates) && t.initialCoordinates.y != 2))
+            tile.tileState = Tile.TileState.Immovable;
+        scene.TileAt(1, 2).tileState = Tile.TileState.Immovable;
+
+        PathManager.PathObject path = PathBuilder.BuildPath(scene.TileAt(3, 2), Vector2.right);
+
+        Assert.Equal(PathManager.PathObject.PathCompleteState.PathLooping, path.pathCompleteState);
+        Assert.Equal(loop, path.path.Select(t => t.initialCoordinates));
+    }
+
+    private static PotentialPath Scored(bool hasPortal, params Vector3[] directions)
+    {
+        var path = new PotentialPath(null, 0, Vector3.zero, hasPortal);
+        foreach (Vector3 direction in directions) path.breadcrumbs.Add(new PotentialPath.Breadcrumb(null, direction));
+        return path;
+    }
+
+    [Fact]
+    public void TheBestAlignedPathWinsUnlessAPortalPathWasFound()
+    {
+        PotentialPath turning = Scored(false, Vector3.right, Vector3.forward), straight = Scored(false, Vector3.right, Vector3.right);
+        PotentialPath portal = Scored(true, Vector3.right, Vector3.forward, Vector3.forward);
+        var pickNew = typeof(PathBuilder_New).GetMethod("GetPathClosestToPlayerDirection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+
+        Assert.Same(straight, PathBuilderHelper.GetPathClosestToPlayerDirection(new List<PotentialPath> { turning, straight }, Vector3.left));
+        Assert.Same(portal, PathBuilderHelper.GetPathClosestToPlayerDirection(new List<PotentialPath> { straight, portal }, Vector3.left));
+        Assert.Same(straight, pickNew.Invoke(null, new object[] { new HashSet<PotentialPath> { turning, straight }, Vector3.left }));
+        Assert.Same(portal, pickNew.Invoke(null, new object[] { new HashSet<PotentialPath> { straight, portal }, Vector3.left }));
+    }
+
     private static Tile PathTile(float x, float z, Tile.TileState state = Tile.TileState.Movable)
     {
         var tile = Make<Tile>();

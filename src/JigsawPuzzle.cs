@@ -70,7 +70,7 @@ public class JigsawPuzzle : Trigger
         
         foreach (JigsawPieceListElement jigsawPiece in _jigsawPieces)
         {
-            if (!jigsawPiece.jigsawPiece.IsPieceConnectedToNeighbours())
+            if (jigsawPiece.jigsawPiece != null && !jigsawPiece.jigsawPiece.IsPieceConnectedToNeighbours())
             {
                 // Any disconnected piece sends 0 to the listener.
                 OnTriggerUpdateReceived(0);
@@ -80,13 +80,17 @@ public class JigsawPuzzle : Trigger
 
         Debug.Log("<color=cyan>PUZZLE COMPLETED</color>");
         
-        // Every entry needs both a piece and a clone here. Each pair is reparented to this object
-        // so it no longer follows its tile while shrinking.
+        // Entries without a piece are skipped, and a piece that got no clone sinks alone. Each piece
+        // and clone is reparented to this object so it no longer follows its tile while shrinking.
         foreach (JigsawPieceListElement jigsawPiece in _jigsawPieces)
         {
+            if (jigsawPiece.jigsawPiece == null)
+                continue;
+
             Transform pieceTransform = jigsawPiece.jigsawPiece.transform;
             pieceTransform.SetParent(transform);
-            jigsawPiece.cloneJigsawPiece.transform.SetParent(transform);
+            if (jigsawPiece.cloneJigsawPiece != null)
+                jigsawPiece.cloneJigsawPiece.transform.SetParent(transform);
 
             IEnumerator lerpRoutine = LerpJigsawPieceIntoGround(jigsawPiece, 0.3f);
             StartCoroutine(lerpRoutine);
@@ -98,8 +102,8 @@ public class JigsawPuzzle : Trigger
     }
 
     /// <summary>
-    /// Shrinks the piece and its clone from full size to zero. The last step can push time/duration
-    /// past 1, which Vector3.Lerp clamps to zero scale.
+    /// Shrinks the piece and its clone, if it has one, from full size to zero. The last step can
+    /// push time/duration past 1, which Vector3.Lerp clamps to zero scale.
     /// </summary>
     IEnumerator LerpJigsawPieceIntoGround(JigsawPieceListElement piece, float duration)
     {
@@ -108,7 +112,8 @@ public class JigsawPuzzle : Trigger
         {
             time += Time.deltaTime;
             piece.jigsawPiece.transform.localScale = Vector3.Lerp(Vector3.one,Vector3.zero,time/duration);
-            piece.cloneJigsawPiece.transform.localScale = Vector3.Lerp(Vector3.one,Vector3.zero,time/duration);
+            if (piece.cloneJigsawPiece != null)
+                piece.cloneJigsawPiece.transform.localScale = Vector3.Lerp(Vector3.one,Vector3.zero,time/duration);
             yield return new WaitForEndOfFrame();
         }
     }

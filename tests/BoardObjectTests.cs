@@ -169,6 +169,45 @@ public class BoardObjectJigsawTests : EngineTest
         NoErrors();
     }
 
+    [Fact]
+    public void AnEntryWithoutAPieceAndAPieceWithoutATileAtItsCellDoNotKeepThePuzzleFromCompleting()
+    {
+        Listener listener = null;
+        LevelScene scene = LevelScene.Load(Map(
+            "2,2,2,2,2",
+            "2,0,6,1,2",
+            "2,1,1,1,2",
+            "2,3,1,1,2",
+            "2,2,2,2,2"), s =>
+        {
+            s.TileKind<Tile>(6, t =>
+            {
+                var puzzle = t.gameObject.AddComponent<JigsawPuzzle>();
+                var left = t.Child("Left piece").AddComponent<JigsawPiece>();
+                var right = t.Child("Right piece").AddComponent<JigsawPiece>();
+                var lone = t.Child("Lone piece").AddComponent<JigsawPiece>();
+                left.Right = right;
+                right.Left = left;
+                lone.Back = left;
+                puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = left, gridCoordinates = new Vector2Int(1, 2) });
+                puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = right, gridCoordinates = new Vector2Int(3, 2) });
+                puzzle._jigsawPieces.Add(new JigsawPieceListElement());
+                puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = lone, gridCoordinates = new Vector2Int(1, 3) });
+            });
+            s.Link(2, 3, 0, 0);
+            listener = ListenerAt(0, 0);
+        });
+        Host.RunFor(0.2f);
+        JigsawPieceListElement lonePiece = scene.TileAt(2, 3).GetComponent<JigsawPuzzle>()._jigsawPieces[3];
+        Assert.Null(lonePiece.cloneJigsawPiece);
+
+        Assert.True(scene.Drag(1, 2, Vector2.right));
+        Assert.Equal(1f, listener.ListenerValue);
+        Host.RunFor(0.5f);
+        Close(Vector3.zero, lonePiece.jigsawPiece.transform.localScale);
+        NoErrors();
+    }
+
     [Theory]
     [InlineData(1f, true)]
     [InlineData(1.5f, false)]

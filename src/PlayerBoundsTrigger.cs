@@ -42,6 +42,9 @@ public class PlayerBoundsTrigger : MonoBehaviour
     
     private void Update()
     {
+        // Nothing is checked before Initialize has gathered the player tiles and the box.
+        if (_playerTiles.Count < 1) return;
+
         // Once mode stops for good after either event has fired.
         if (triggerType == TriggerType.Once)
         {

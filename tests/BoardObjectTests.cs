@@ -631,17 +631,20 @@ public class BoardObjectEventTests : EngineTest
             var playerRegion = SceneObject<PlayerBoundsTrigger>("Player Region", Cell(2, 2), b => b.transform.localScale = new Vector3(0.9f, 1f, 0.9f));
             playerRegion.eventsToTriggerWhenInBounds.AddListener(Note("player in"));
             playerRegion.eventsToTriggerWhenOutBounds.AddListener(Note("player out"));
+            var startRegion = SceneObject<PlayerBoundsTrigger>("Start Region", Cell(1, 2), b => b.triggerType = PlayerBoundsTrigger.TriggerType.Once);
+            startRegion.eventsToTriggerWhenInBounds.AddListener(Note("player at start"));
+            startRegion.eventsToTriggerWhenOutBounds.AddListener(Note("player left start"));
             var settle = SceneObject<TilesSettledTrigger>("Settle", Vector3.zero);
             settle.eventsToFireOnTilesMoving.AddListener(Note("moving"));
             settle.eventsToFireOnTilesSettled.AddListener(Note("settled"));
         });
         Host.RunFor(0.3f);
-        Assert.Equal(new[] { "player out" }, fired);
+        Assert.Equal(new[] { "player out", "player at start" }, fired);
 
         Assert.True(scene.Drag(1, 2, Vector2.right));
         Host.Run(2);
 
-        Assert.Equal(new[] { "player out", "moving", "player in", "marker in region", "settled" }, fired);
+        Assert.Equal(new[] { "player out", "player at start", "moving", "player in", "marker in region", "settled" }, fired);
         NoErrors();
     }
 

@@ -31,7 +31,7 @@ public class PlayerReflectionTile : Tile
         // No need for this animation to happen if the mirror is a ghost tile
         if (isGhostTile)
         {
-            yield return null;
+            yield break;
         }
 
         // We need to wait for all other tiles to finish their start before we can animate
@@ -60,6 +60,9 @@ public class PlayerReflectionTile : Tile
     /// </summary>
     protected void OnDisable()
     {
+        // A ghost skips all of Start, so it has no fade, subscription or cloth renderer to reset.
+        if (isGhostTile) return;
+
         this.StopAllCoroutines();
 
         SaveDataManager.Instance.OnIntChanged -= OnSaveDataChange;

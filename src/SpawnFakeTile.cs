@@ -43,8 +43,8 @@ public class SpawnFakeTile : MonoBehaviour
         fakeTile.transform.rotation = transform.rotation;
         fakeTile.transform.parent = transform;
 
-        Destroy(fakeTile.GetComponent<Tile>());
-        Destroy(fakeTile.GetComponent<Collider>());
+        DestroyImmediate(fakeTile.GetComponent<Tile>());
+        DestroyImmediate(fakeTile.GetComponent<Collider>());
         
         var meshRenderers = fakeTile.GetComponentsInChildren<MeshRenderer>();
         foreach (var meshRenderer in meshRenderers)
@@ -52,7 +52,7 @@ public class SpawnFakeTile : MonoBehaviour
             // Only child renderers tagged "Floor DepthMask" are removed. All other visuals are
             // kept.
             if (meshRenderer.tag != "Floor DepthMask") continue;
-            Destroy(meshRenderer.gameObject);
+            DestroyImmediate(meshRenderer.gameObject);
         }
         
         if (parentTile != null && !parentTile.isGhostTile)

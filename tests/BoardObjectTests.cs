@@ -379,7 +379,7 @@ public class BoardObjectPlacementTests : EngineTest
         Tile fakeHolder = scene.TileAt(1, 2);
         GameObject lookAlike = fakeHolder.transform.Find("Fake/fake tile").gameObject;
         Assert.Null(lookAlike.GetComponent<Tile>());
-        Assert.NotNull(fakeHolder.ghostTile.transform.Find("Fake/fake tile(Clone)"));
+        Assert.Null(fakeHolder.ghostTile.transform.Find("Fake/fake tile(Clone)").GetComponent<Tile>());
 
         Tile[] decorated = scene.TileManager.allTiles.Where(t => t.transform.Find("Model") != null).ToArray();
         float[] turns = decorated.Select(t => t.transform.Find("Model").localEulerAngles.y).ToArray();

@@ -53,14 +53,14 @@ public class SwapTiles : MonoBehaviour
     {
         if (!repeat && hasSwapped) return;
 
-        // Never returns the current index. For example, with max 4 and except 1, draws of 1, 2 and
-        // 3 become 2, 3 and 0. A draw of 0, the target itself, leaves everything in place.
-        int randomIndex = RandomExcept(0, tilesToSwapWith.Count, currentIdx);
-        if (randomIndex == currentIdx)
+        // Never returns index 0, the target itself, unless it is the only entry. For example, with
+        // max 4 and except 0, draws of 0, 1 and 2 become 1, 2 and 3.
+        int randomIndex = RandomExcept(0, tilesToSwapWith.Count, 0);
+        if (randomIndex == currentIdx && tilesToSwapWith.Count > 1)
         {
-            // Only reachable with a single entry: Repeat(1, 1) gives 0 again, so the target is
-            // swapped with itself.
-            randomIndex = (int) Mathf.Repeat(randomIndex + 1, tilesToSwapWith.Count);
+            // A repeat of the previous pick moves one on past the target, e.g. with 4 entries a
+            // repeat of 3 becomes 1. With one tile to swap with, that tile is picked again.
+            randomIndex = randomIndex % (tilesToSwapWith.Count - 1) + 1;
         }
         currentIdx = randomIndex;
 
@@ -117,7 +117,7 @@ public class SwapTiles : MonoBehaviour
 
     public int RandomExcept(int min, int max, int except) 
     {
-        int random = Random.Range(min, max);
+        int random = Random.Range(min, max - 1);
         if (random >= except) 
             random = (random + 1) % max;
         return random;

@@ -35,10 +35,10 @@ public class SwapTilePositions : Tile
 
     public void SwapWithTileFromList()
     {
-        // Never draws this tile's own index. A repeat of the previous pick moves one on, e.g. with
-        // 3 entries a repeat of 1 becomes 2.
+        // Never draws this tile's own index 0. A repeat of the previous pick moves one on past this
+        // tile, e.g. with 3 entries a repeat of 1 becomes 2 and a repeat of 2 becomes 1.
         int randomIdx = RandomExcept(0, tilesToSwapWith.Count, tilesToSwapWith.IndexOf(this));
-        if (randomIdx == currentIdx) randomIdx = (int)Mathf.Repeat(randomIdx + 1, tilesToSwapWith.Count);
+        if (randomIdx == currentIdx && tilesToSwapWith.Count > 1) randomIdx = randomIdx % (tilesToSwapWith.Count - 1) + 1;
         currentIdx = randomIdx;
         
         Transform tileTransform_A = transform;

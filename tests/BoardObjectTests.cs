@@ -256,6 +256,11 @@ public class BoardObjectSwapTests : EngineTest
         Assert.Same(other, scene.TileAt(1, 2));
         Assert.Same(target, scene.TileAt(3, 3));
         Assert.True(scene.TileManager.TilesAreSettled);
+
+        swapEvent.ExecuteEvents();
+
+        Assert.Same(target, scene.TileAt(1, 2));
+        Assert.Same(other, scene.TileAt(3, 3));
         NoErrors();
     }
 
@@ -278,6 +283,10 @@ public class BoardObjectSwapTests : EngineTest
         Assert.DoesNotContain(swapTile, path);
         Assert.True(scene.Release());
         Assert.Equal(new[] { c, other, b, swapTile }, new[] { scene.TileAt(1, 2), scene.TileAt(2, 2), scene.TileAt(3, 2), scene.TileAt(3, 3) });
+
+        swapTile.SwapWithTileFromList();
+
+        Assert.Equal(new[] { swapTile, other }, new[] { scene.TileAt(2, 2), scene.TileAt(3, 3) });
         NoErrors();
     }
 

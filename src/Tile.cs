@@ -163,7 +163,7 @@ public class Tile : MonoBehaviour
 
         gridPosition = (TileManager.Instance.WorldToGrid(pos));
 
-        if (ghostTile is null) return;
+        if (ghostTile == null) return;
         
         var tr = ghostTile.transform;
         // Parks the ghost 1000 units away on every axis, out of view.

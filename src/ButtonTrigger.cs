@@ -34,9 +34,10 @@ public class ButtonTrigger : Trigger
 
         var boundsTransform = transform;
         Bounds groundBounds = new Bounds(boundsTransform.position, Vector3.one * boundsSize);
-        // The first player inside decides. An inactive reflection found first releases the button
-        // even if another player is inside.
-        var playerTile = _playerTiles.FirstOrDefault(player => groundBounds.Contains(player.transform.position));
+        // The first player inside decides, inactive reflections last, so an inactive reflection
+        // releases the button only when no other player is inside.
+        var playerTile = _playerTiles.OrderBy(player => player is PlayerReflectionTile reflection && !reflection.reflectionIsActive)
+            .FirstOrDefault(player => groundBounds.Contains(player.transform.position));
 
         if (playerTile != null)
         {

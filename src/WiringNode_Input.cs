@@ -30,7 +30,9 @@ public class WiringNode_Input : MonoBehaviour {
     }
 
     private void OnDisable() {
-        Instance = null;
+        // Only the copy that claimed Instance clears it; a ghost copy never claims it.
+        if (Instance == this)
+            Instance = null;
     }
 
     private void GatherWiringNodes() {

@@ -66,6 +66,8 @@ public class BoardObjectWiringTests : EngineTest
         Animator outputAnimator = scene.TileAt(3, 2).GetComponent<Animator>();
         Assert.Equal(1f, door.ListenerValue);
         Assert.True(outputAnimator.GetBool("IsPowered"));
+        scene.TileAt(1, 2).ghostTile.gameObject.SetActive(false);
+        Assert.Same(scene.TileAt(1, 2).GetComponent<WiringNode_Input>(), WiringNode_Input.Instance);
 
         Assert.True(scene.Drag(2, 2, Vector2.up));
         Host.Run(3);

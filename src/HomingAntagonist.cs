@@ -91,7 +91,6 @@ public class HomingAntagonist : MonoBehaviour
     private void ReloadLevel()
     {
         LevelManager.Instance.LoadScene(SceneManager.GetActiveScene().name, true);
-        LevelManager.Instance.LoadScene(SceneManager.GetActiveScene().name, true);
     }
 
     private void AntagonistCloseToTarget(Tile target)

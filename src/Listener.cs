@@ -40,6 +40,11 @@ public class Listener : MonoBehaviour
         Invoke("Init", 0.1f);
     }
 
+    private void OnDisable()
+    {
+        OnValueChanged -= ValueChanged;
+    }
+
     protected virtual void Init()
     {
         Vector3 gridPos = TileManager.Instance.WorldToGrid(transform.position);

@@ -18,6 +18,11 @@ public class TilesSettledTrigger : MonoBehaviour
         TileManager.Instance.CheckTilesAreSettled += OnTilesSettledChanged;
     }
 
+    private void OnDestroy()
+    {
+        TileManager.Instance.CheckTilesAreSettled -= OnTilesSettledChanged;
+    }
+
     private void OnTilesSettledChanged(bool settled)
     {
         if (settled)

@@ -66,6 +66,8 @@ public class BoardObjectWiringTests : EngineTest
         Animator outputAnimator = scene.TileAt(3, 2).GetComponent<Animator>();
         Assert.Equal(1f, door.ListenerValue);
         Assert.True(outputAnimator.GetBool("IsPowered"));
+        scene.TileAt(1, 2).ghostTile.gameObject.SetActive(false);
+        Assert.Same(scene.TileAt(1, 2).GetComponent<WiringNode_Input>(), WiringNode_Input.Instance);
 
         Assert.True(scene.Drag(2, 2, Vector2.up));
         Host.Run(3);
@@ -169,6 +171,45 @@ public class BoardObjectJigsawTests : EngineTest
         NoErrors();
     }
 
+    [Fact]
+    public void AnEntryWithoutAPieceAndAPieceWithoutATileAtItsCellDoNotKeepThePuzzleFromCompleting()
+    {
+        Listener listener = null;
+        LevelScene scene = LevelScene.Load(Map(
+            "2,2,2,2,2",
+            "2,0,6,1,2",
+            "2,1,1,1,2",
+            "2,3,1,1,2",
+            "2,2,2,2,2"), s =>
+        {
+            s.TileKind<Tile>(6, t =>
+            {
+                var puzzle = t.gameObject.AddComponent<JigsawPuzzle>();
+                var left = t.Child("Left piece").AddComponent<JigsawPiece>();
+                var right = t.Child("Right piece").AddComponent<JigsawPiece>();
+                var lone = t.Child("Lone piece").AddComponent<JigsawPiece>();
+                left.Right = right;
+                right.Left = left;
+                lone.Back = left;
+                puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = left, gridCoordinates = new Vector2Int(1, 2) });
+                puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = right, gridCoordinates = new Vector2Int(3, 2) });
+                puzzle._jigsawPieces.Add(new JigsawPieceListElement());
+                puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = lone, gridCoordinates = new Vector2Int(1, 3) });
+            });
+            s.Link(2, 3, 0, 0);
+            listener = ListenerAt(0, 0);
+        });
+        Host.RunFor(0.2f);
+        JigsawPieceListElement lonePiece = scene.TileAt(2, 3).GetComponent<JigsawPuzzle>()._jigsawPieces[3];
+        Assert.Null(lonePiece.cloneJigsawPiece);
+
+        Assert.True(scene.Drag(1, 2, Vector2.right));
+        Assert.Equal(1f, listener.ListenerValue);
+        Host.RunFor(0.5f);
+        Close(Vector3.zero, lonePiece.jigsawPiece.transform.localScale);
+        NoErrors();
+    }
+
     [Theory]
     [InlineData(1f, true)]
     [InlineData(1.5f, false)]
@@ -217,6 +258,11 @@ public class BoardObjectSwapTests : EngineTest
         Assert.Same(other, scene.TileAt(1, 2));
         Assert.Same(target, scene.TileAt(3, 3));
         Assert.True(scene.TileManager.TilesAreSettled);
+
+        swapEvent.ExecuteEvents();
+
+        Assert.Same(target, scene.TileAt(1, 2));
+        Assert.Same(other, scene.TileAt(3, 3));
         NoErrors();
     }
 
@@ -239,6 +285,10 @@ public class BoardObjectSwapTests : EngineTest
         Assert.DoesNotContain(swapTile, path);
         Assert.True(scene.Release());
         Assert.Equal(new[] { c, other, b, swapTile }, new[] { scene.TileAt(1, 2), scene.TileAt(2, 2), scene.TileAt(3, 2), scene.TileAt(3, 3) });
+
+        swapTile.SwapWithTileFromList();
+
+        Assert.Equal(new[] { swapTile, other }, new[] { scene.TileAt(2, 2), scene.TileAt(3, 3) });
         NoErrors();
     }
 
@@ -340,7 +390,7 @@ public class BoardObjectPlacementTests : EngineTest
         Tile fakeHolder = scene.TileAt(1, 2);
         GameObject lookAlike = fakeHolder.transform.Find("Fake/fake tile").gameObject;
         Assert.Null(lookAlike.GetComponent<Tile>());
-        Assert.NotNull(fakeHolder.ghostTile.transform.Find("Fake/fake tile(Clone)"));
+        Assert.Null(fakeHolder.ghostTile.transform.Find("Fake/fake tile(Clone)").GetComponent<Tile>());
 
         Tile[] decorated = scene.TileManager.allTiles.Where(t => t.transform.Find("Model") != null).ToArray();
         float[] turns = decorated.Select(t => t.transform.Find("Model").localEulerAngles.y).ToArray();
@@ -592,17 +642,20 @@ public class BoardObjectEventTests : EngineTest
             var playerRegion = SceneObject<PlayerBoundsTrigger>("Player Region", Cell(2, 2), b => b.transform.localScale = new Vector3(0.9f, 1f, 0.9f));
             playerRegion.eventsToTriggerWhenInBounds.AddListener(Note("player in"));
             playerRegion.eventsToTriggerWhenOutBounds.AddListener(Note("player out"));
+            var startRegion = SceneObject<PlayerBoundsTrigger>("Start Region", Cell(1, 2), b => b.triggerType = PlayerBoundsTrigger.TriggerType.Once);
+            startRegion.eventsToTriggerWhenInBounds.AddListener(Note("player at start"));
+            startRegion.eventsToTriggerWhenOutBounds.AddListener(Note("player left start"));
             var settle = SceneObject<TilesSettledTrigger>("Settle", Vector3.zero);
             settle.eventsToFireOnTilesMoving.AddListener(Note("moving"));
             settle.eventsToFireOnTilesSettled.AddListener(Note("settled"));
         });
         Host.RunFor(0.3f);
-        Assert.Equal(new[] { "player out" }, fired);
+        Assert.Equal(new[] { "player out", "player at start" }, fired);
 
         Assert.True(scene.Drag(1, 2, Vector2.right));
         Host.Run(2);
 
-        Assert.Equal(new[] { "player out", "moving", "player in", "marker in region", "settled" }, fired);
+        Assert.Equal(new[] { "player out", "player at start", "moving", "player in", "marker in region", "settled" }, fired);
         NoErrors();
     }
 

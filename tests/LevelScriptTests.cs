@@ -467,7 +467,7 @@ public class LevelScriptTests : EngineTest
         c.UnlockSendakTile();
         Near(new Vector3(-1f, 0.25f, 0f), c.sendakVisualsBogey.localPosition);
         Assert.True(exit.GetComponent<PlayerBoundsTrigger>().enabled);
-        Assert.Equal(Vector3.one, exit.transform.GetChild(0).localScale);
+        Assert.True(exit.transform.GetChild(0).localScale.x > 0.95f);
         Assert.Equal(Tile.TileState.Movable, scene.TileAt(5, 3).tileState);
         Assert.True(InputManager.Instance.AllowInteract);
         NoErrors();

@@ -133,13 +133,13 @@ public class BoardObjectWiringTests : EngineTest
 
 public class BoardObjectJigsawTests : EngineTest
 {
-    [Fact]
-    public void PiecesRideTheirTilesAndTheFinishedPuzzleSendsOneAndSinks()
+    /// <summary>A puzzle on the tile at 2,3 with a left and a right piece at 1,2 and 3,2, linked to a listener at 0,0.</summary>
+    private static (LevelScene scene, Listener listener) LoadPuzzle(string secondRow, System.Action<JigsawPuzzle, Tile, JigsawPiece> addMore = null)
     {
         Listener listener = null;
         LevelScene scene = LevelScene.Load(Map(
             "2,2,2,2,2",
-            "2,1,6,1,2",
+            secondRow,
             "2,1,1,1,2",
             "2,3,1,1,2",
             "2,2,2,2,2"), s =>
@@ -153,10 +153,18 @@ public class BoardObjectJigsawTests : EngineTest
                 right.Left = left;
                 puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = left, gridCoordinates = new Vector2Int(1, 2) });
                 puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = right, gridCoordinates = new Vector2Int(3, 2) });
+                addMore?.Invoke(puzzle, t, left);
             });
             s.Link(2, 3, 0, 0);
             listener = ListenerAt(0, 0);
         });
+        return (scene, listener);
+    }
+
+    [Fact]
+    public void PiecesRideTheirTilesAndTheFinishedPuzzleSendsOneAndSinks()
+    {
+        var (scene, listener) = LoadPuzzle("2,1,6,1,2");
         Host.RunFor(0.2f);
         List<JigsawPieceListElement> pieces = scene.TileAt(2, 3).GetComponent<JigsawPuzzle>()._jigsawPieces;
         Assert.Same(scene.TileAt(1, 2).transform, pieces[0].jigsawPiece.transform.parent);
@@ -174,30 +182,12 @@ public class BoardObjectJigsawTests : EngineTest
     [Fact]
     public void AnEntryWithoutAPieceAndAPieceWithoutATileAtItsCellDoNotKeepThePuzzleFromCompleting()
     {
-        Listener listener = null;
-        LevelScene scene = LevelScene.Load(Map(
-            "2,2,2,2,2",
-            "2,0,6,1,2",
-            "2,1,1,1,2",
-            "2,3,1,1,2",
-            "2,2,2,2,2"), s =>
+        var (scene, listener) = LoadPuzzle("2,0,6,1,2", (puzzle, t, left) =>
         {
-            s.TileKind<Tile>(6, t =>
-            {
-                var puzzle = t.gameObject.AddComponent<JigsawPuzzle>();
-                var left = t.Child("Left piece").AddComponent<JigsawPiece>();
-                var right = t.Child("Right piece").AddComponent<JigsawPiece>();
-                var lone = t.Child("Lone piece").AddComponent<JigsawPiece>();
-                left.Right = right;
-                right.Left = left;
-                lone.Back = left;
-                puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = left, gridCoordinates = new Vector2Int(1, 2) });
-                puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = right, gridCoordinates = new Vector2Int(3, 2) });
-                puzzle._jigsawPieces.Add(new JigsawPieceListElement());
-                puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = lone, gridCoordinates = new Vector2Int(1, 3) });
-            });
-            s.Link(2, 3, 0, 0);
-            listener = ListenerAt(0, 0);
+            var lone = t.Child("Lone piece").AddComponent<JigsawPiece>();
+            lone.Back = left;
+            puzzle._jigsawPieces.Add(new JigsawPieceListElement());
+            puzzle._jigsawPieces.Add(new JigsawPieceListElement { jigsawPiece = lone, gridCoordinates = new Vector2Int(1, 3) });
         });
         Host.RunFor(0.2f);
         JigsawPieceListElement lonePiece = scene.TileAt(2, 3).GetComponent<JigsawPuzzle>()._jigsawPieces[3];

@@ -27,7 +27,7 @@ public static class MomentumStateManager
         newAccumulatedScrollValue = Mathf.Round(newAccumulatedScrollValue * distance) / distance;
         
         // Once we know where a player wants to go, we set up the tween
-        gameState.momentumTween = new Klak.Math.DTween(gameState.GetAccumulatedScrollValue(), 25f);
+        gameState.momentumTween = new Klak.Math.DTween(gameState.GetAccumulatedScrollValue(), GameStateManager.SpringDampener);
         gameState.SetAccumulatedScrollValue(newAccumulatedScrollValue);
         gameState.StartTile = null;
         

@@ -96,7 +96,7 @@ public static class MovementStateManager
         {
             // The jitter is ±0.04 of one tile, so a length-5 path gives ±0.008. The accumulated
             // value isn't changed, so the jitter never builds up.
-            float scrollValue = UnityEngine.Random.Range(-0.04f, 0.04f)/pathLength;
+            float scrollValue = UnityEngine.Random.Range(-GameStateManager.NegativeFeedbackAmplitude, GameStateManager.NegativeFeedbackAmplitude)/pathLength;
             PathLerper.LerpTiles(PathManager.Instance.pathObject, scrollValue);
             gameState.UpdateVibration(scrollValue);
         }
@@ -107,7 +107,7 @@ public static class MovementStateManager
             // Add the drag distance, scaled by the path length, to the accumulated scroll value
             float newScrollValue = currentScrollValue +
                                    (gameState.DeltaScreenToWorldSpace(deltaTranslation).magnitude *
-                                    (1f * gameState.scrollDirection / pathLength));
+                                    (GameStateManager.SpeedMultiplier * gameState.scrollDirection / pathLength));
 
             // Snapping happens before clamping, so the limits have the final say.
             SnapToClosestTile(deltaTranslation, ref newScrollValue, pathLength);

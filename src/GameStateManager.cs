@@ -95,11 +95,11 @@ public class GameStateManager : InteractionManager {
     }
 
     public override void UpdateTileSelectorPosition_CursorInput(UnityEngine.Vector2 screenPosition) {
-        UnityEngine.Ray r = camera.ScreenPointToRay(screenPosition);
+        UnityEngine.Ray ray = camera.ScreenPointToRay(screenPosition);
 
         UnityEngine.Plane xzPlane = new UnityEngine.Plane(UnityEngine.Vector3.up, UnityEngine.Vector3.zero);
-        xzPlane.Raycast(r, out float ray);
-        UnityEngine.Vector3 hitPosition = r.GetPoint(ray);
+        xzPlane.Raycast(ray, out float hitDistance);
+        UnityEngine.Vector3 hitPosition = ray.GetPoint(hitDistance);
 
         // If no tile is found, the previous selection stays.
         Tile tileClosestToPosition = TileManager.Instance.GetTileClosestToPositionRealTime(hitPosition);
@@ -214,12 +214,12 @@ public class GameStateManager : InteractionManager {
     float CalculateMagnitudeInWorldSpace(UnityEngine.Vector2 inputDelta) {
         UnityEngine.Vector2 absoluteDelta = inputDelta * canvas.scaleFactor;
         UnityEngine.Plane xzPlane = new UnityEngine.Plane(UnityEngine.Vector3.up, UnityEngine.Vector3.zero);
-        UnityEngine.Ray r = camera.ScreenPointToRay(UnityEngine.Vector3.zero);
-        xzPlane.Raycast(r, out float ray);
-        UnityEngine.Ray r2 = camera.ScreenPointToRay(absoluteDelta);
-        xzPlane.Raycast(r2, out float ray2);
-        UnityEngine.Vector3 hitPosition = r.GetPoint(ray);
-        UnityEngine.Vector3 hitPosition2 = r2.GetPoint(ray2);
+        UnityEngine.Ray ray = camera.ScreenPointToRay(UnityEngine.Vector3.zero);
+        xzPlane.Raycast(ray, out float hitDistance);
+        UnityEngine.Ray ray2 = camera.ScreenPointToRay(absoluteDelta);
+        xzPlane.Raycast(ray2, out float hitDistance2);
+        UnityEngine.Vector3 hitPosition = ray.GetPoint(hitDistance);
+        UnityEngine.Vector3 hitPosition2 = ray2.GetPoint(hitDistance2);
 
         float magnitude = (hitPosition - hitPosition2).magnitude;
         return magnitude;

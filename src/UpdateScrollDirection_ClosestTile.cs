@@ -18,14 +18,14 @@ public static class UpdateScrollDirection_ClosestTile {
         // Ground plane at y = 0. A ray that runs parallel to it or points away from it gives no
         // hit, and the direction is kept.
         var xzPlane = new UnityEngine.Plane(UnityEngine.Vector3.up, UnityEngine.Vector3.zero);
-        UnityEngine.Ray r = camera.ScreenPointToRay(touchLocation);
-        float ray;
-        bool planeHasBeenIntersected = xzPlane.Raycast(r, out ray);
+        UnityEngine.Ray ray = camera.ScreenPointToRay(touchLocation);
+        float hitDistance;
+        bool planeHasBeenIntersected = xzPlane.Raycast(ray, out hitDistance);
 
         if (!planeHasBeenIntersected) {
             return;
         }
-        UnityEngine.Vector3 hitPosition = r.GetPoint(ray);
+        UnityEngine.Vector3 hitPosition = ray.GetPoint(hitDistance);
         UnityEngine.Vector3 worldSpaceMovementDirection =
             camera.transform.TransformDirection(deltaTranslation.x, deltaTranslation.y, 0f);
         // The vertical part is dropped so the swipe is compared with tile offsets on the XZ plane
@@ -88,10 +88,10 @@ public static class UpdateScrollDirection_ClosestTile {
     /// </summary>
     static float GetNeighbourPathNodeDot(int closestTileIdx, int valueToAddToIdx, UnityEngine.Vector3 startTilePos,
         UnityEngine.Vector3 movementDirection) {
-        UnityEngine.Vector3 dirToPrevTilePos = PathManager.Instance.PathPositions()
+        UnityEngine.Vector3 dirToNeighbourTilePos = PathManager.Instance.PathPositions()
             [closestTileIdx + valueToAddToIdx] - startTilePos;
-        dirToPrevTilePos /= dirToPrevTilePos.magnitude;
-        return UnityEngine.Vector3.Dot(dirToPrevTilePos, movementDirection);
+        dirToNeighbourTilePos /= dirToNeighbourTilePos.magnitude;
+        return UnityEngine.Vector3.Dot(dirToNeighbourTilePos, movementDirection);
     }
 
     static UnityEngine.Vector3 GetDirection(UnityEngine.Vector3 from, UnityEngine.Vector3 to, bool normalized = true) {

@@ -115,7 +115,7 @@ public class InputManager : UnityEngine.MonoBehaviour {
         }
 
         // On gamepad the selector steps between tiles. Other schemes follow the cursor.
-        bool cursorOnly = playerInput.currentControlScheme == "Gamepad";
+        bool isUsingGamepad = playerInput.currentControlScheme == "Gamepad";
 
         switch (gestureType) {
             case GestureType.Drag:
@@ -126,7 +126,7 @@ public class InputManager : UnityEngine.MonoBehaviour {
             default:
                 // The selector stays put while pressed, so the press target does not shift.
                 if (!_isInteracting) {
-                    if (cursorOnly) {
+                    if (isUsingGamepad) {
                         InteractionManager.Instance.UpdateTileSelectorPosition_DirectInput(_movementDelta);
                     }
                     else {
@@ -139,7 +139,7 @@ public class InputManager : UnityEngine.MonoBehaviour {
         }
 
         if (TileSelector.Instance != null)
-            TileSelector.Instance.DisplayTileSelectorVisual(cursorOnly || _isInteracting);
+            TileSelector.Instance.DisplayTileSelectorVisual(isUsingGamepad || _isInteracting);
     }
 
     /// <summary>

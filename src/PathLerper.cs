@@ -178,11 +178,11 @@ public static class PathLerper
         
         //Lerp between two tiles, causing a teleportation effect when pseudo-tiles swap between orbitals
         time = CalculateLerpTime(t, tileIdx, path.Count);
-        var lerp = (int)Mathf.Repeat(Mathf.FloorToInt(time), path.Count);
+        var targetIdx = (int)Mathf.Repeat(Mathf.FloorToInt(time), path.Count);
 
         // The first segment that holds the target tile wins. If no segment holds it, both outputs
         // are null.
-        targetPathSegment = pathSegments.FirstOrDefault(list => list.FirstOrDefault(node => node.tile == path[lerp]) != null);
-        targetTileLerperPathNode = targetPathSegment?.FirstOrDefault(node => node.tile == path[lerp]);
+        targetPathSegment = pathSegments.FirstOrDefault(list => list.FirstOrDefault(node => node.tile == path[targetIdx]) != null);
+        targetTileLerperPathNode = targetPathSegment?.FirstOrDefault(node => node.tile == path[targetIdx]);
     }
 }

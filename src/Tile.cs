@@ -181,15 +181,15 @@ public class Tile : MonoBehaviour
         
         // The x margin is half the padding, and the y margin is scaled by aspect ratio, e.g.
         // padding 0.2 at 16:9 gives x 0.1 and y about 0.178.
-        float _padding = padding * 0.5f;
+        float paddingX = padding * 0.5f;
         float aspectRatio = (float) Screen.width / Screen.height;
         float paddingY = padding * 0.5f * aspectRatio;
         
         Vector2 viewportPos = cam.WorldToViewportPoint(gridPosition);
 
         // The outer grid rows also count. With gridSize.x 8, x 0 is a limit but x 7 is not.
-        isGridLimit = viewportPos.x < _padding ||
-                      viewportPos.x > 1 - _padding ||
+        isGridLimit = viewportPos.x < paddingX ||
+                      viewportPos.x > 1 - paddingX ||
                       viewportPos.y < paddingY ||
                       viewportPos.y > 1 - paddingY ||
                       gridPosition.x < 1 || gridPosition.x > TileManager.Instance.gridSize.x - 1 ||

@@ -200,16 +200,16 @@ public class TileManager : MonoBehaviour
     public Tile GetTileClosestToPosition(Vector3 position)
     {
         Tile closestTile = null;
-        var closestPosition = float.MaxValue;
+        var closestDistance = float.MaxValue;
 
         foreach (var tile in allTiles)
         {
             var distance = Vector3.Distance(tile.gridPosition, position);
 
-            if (distance < closestPosition)
+            if (distance < closestDistance)
             {
                 closestTile = tile;
-                closestPosition = distance;
+                closestDistance = distance;
             }
         }
 
@@ -219,17 +219,17 @@ public class TileManager : MonoBehaviour
     public Tile GetTileClosestToPositionRealTime(Vector3 position)
     {
         Tile closestTile = null;
-        var closestPosition = float.MaxValue;
+        var closestDistance = float.MaxValue;
 
         foreach (var tile in allTiles)
         {
             // Uses where the tile is drawn now, not its logical gridPosition.
             var distance = Vector3.Distance(tile.tileTransform.position, position);
 
-            if (distance < closestPosition)
+            if (distance < closestDistance)
             {
                 closestTile = tile;
-                closestPosition = distance;
+                closestDistance = distance;
             }
         }
 

@@ -42,16 +42,16 @@ public class TilePhysicsCollisionUpdater : MonoBehaviour
     private void Initialize()
     {
         var colliderHolder = new GameObject("Tile Colliders").transform;
-        foreach (var allTile in TileManager.Instance.allTiles)
+        foreach (var tile in TileManager.Instance.allTiles)
         {
             //Get the collider transform that is on the tile.
-            var colliderTrans = allTile.GetComponentInChildren<TilePhysicsCollider>()?.transform;
+            var colliderTrans = tile.GetComponentInChildren<TilePhysicsCollider>()?.transform;
             if (colliderTrans != null)
             {
                 // Reparenting detaches the collider from its tile, so it no longer follows the
                 // tile's transform. FixedUpdate moves it instead.
                 colliderTrans.parent = colliderHolder;
-                _colliderTransforms.Add(new ColliderTransform(colliderTrans, allTile));
+                _colliderTransforms.Add(new ColliderTransform(colliderTrans, tile));
             }
         }
     }

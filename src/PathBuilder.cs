@@ -391,18 +391,18 @@ public static class PathBuilder
 				continue;
 			}
 
-			var valueDirection   = (orthogonalNeighbour.tile.transform.position - currentPath.tile.transform.position).normalized;
-			if (!visited.Contains(orthogonalNeighbour.tile) && orthogonalNeighbour.tile.CanMoveInDirection(valueDirection) && Mathf.Abs(Vector3.Dot(valueDirection, directionToCompareTo)) < 1)
+			var directionToNeighbour = (orthogonalNeighbour.tile.transform.position - currentPath.tile.transform.position).normalized;
+			if (!visited.Contains(orthogonalNeighbour.tile) && orthogonalNeighbour.tile.CanMoveInDirection(directionToNeighbour) && Mathf.Abs(Vector3.Dot(directionToNeighbour, directionToCompareTo)) < 1)
 			{
 				PotentialPath accountForPreviousBreadcrumb = currentPath;
 				bool          shouldAddCurrentBreadcrumb   = true;
 				bool          breadcrumbHasPortal          = currentPath.hasPortal;
 
-				int count = 1;
+				int penaltyToAdd = 1;
 
 				if (orthogonalNeighbour.absoluteNeighbourTile is PortalTile portalTile)
 				{
-					count                      = 0;
+					penaltyToAdd               = 0;
 					breadcrumbHasPortal        = true;
 
 					var enterPortalPath = new PotentialPath(portalTile, currentPath.distance, DirectionToAxis(orthogonalNeighbour.direction), true);
@@ -416,7 +416,7 @@ public static class PathBuilder
 				}
 
 
-				var path = new PotentialPath(orthogonalNeighbour.tile, currentPath.distance + count, DirectionToAxis(valueDirection), breadcrumbHasPortal);
+				var path = new PotentialPath(orthogonalNeighbour.tile, currentPath.distance + penaltyToAdd, DirectionToAxis(directionToNeighbour), breadcrumbHasPortal);
 				path.AddBreadcrumb(accountForPreviousBreadcrumb, shouldAddCurrentBreadcrumb);
 				priorityQueue.Add(path);
 			}
@@ -513,8 +513,8 @@ public static class PathBuilder
 	/// </summary>
 	private static List<PotentialPath.Breadcrumb> RetracePath(Tile startTile, PotentialPath firstPassPath, PotentialPath secondPassPath)
 	{
-		var firstPassBreadcrumbs  = new List<PotentialPath.Breadcrumb>();
 		var secondPassBreadcrumbs = new List<PotentialPath.Breadcrumb>();
+		var retracedBreadcrumbs   = new List<PotentialPath.Breadcrumb>();
 
 
 		if (startTile is null || firstPassPath == null || secondPassPath == null)
@@ -523,7 +523,7 @@ public static class PathBuilder
 		}
 
 
-		var firstPassTiles = firstPassPath.breadcrumbs.ToList();
+		var firstPassBreadcrumbs = firstPassPath.breadcrumbs.ToList();
 
 		// Loop over the second pass and append the tiles until we
 		// hit the start tile - this way we can advance backwards
@@ -538,21 +538,21 @@ public static class PathBuilder
 			}
 
 			var retracedBreadcrumb = new PotentialPath.Breadcrumb(tile, breadcrumb.direction, breadcrumb.moveTileAlongPath);
-			firstPassBreadcrumbs.Add(retracedBreadcrumb);
+			secondPassBreadcrumbs.Add(retracedBreadcrumb);
 		}
 
-		firstPassBreadcrumbs.Reverse();
+		secondPassBreadcrumbs.Reverse();
 
 		// concatenate the first pass to the second pass
-		secondPassBreadcrumbs.AddRange(firstPassBreadcrumbs);
-		secondPassBreadcrumbs.AddRange(firstPassTiles);
+		retracedBreadcrumbs.AddRange(secondPassBreadcrumbs);
+		retracedBreadcrumbs.AddRange(firstPassBreadcrumbs);
 		
-		foreach (var pathBreadcrumb in secondPassBreadcrumbs)
+		foreach (var pathBreadcrumb in retracedBreadcrumbs)
 		{
 			pathBreadcrumb.tile.movementDirection = pathBreadcrumb.direction;
 		}
 		
-		return secondPassBreadcrumbs;
+		return retracedBreadcrumbs;
 	}
 
 	/// <summary>

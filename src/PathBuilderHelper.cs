@@ -75,8 +75,8 @@ public static class PathBuilderHelper
 			for (int j = 0; j < completedPaths[i].breadcrumbs.Count; j++)
 			{
 				PotentialPath.Breadcrumb breadcrumb                 = path.breadcrumbs[j];
-				float                    breadcrumbAlignmentAverage = Vector3.Dot(worldSpaceMovementDirection, breadcrumb.direction);
-				totalBreadcrumbAlignmentCount += breadcrumbAlignmentAverage;
+				float                    breadcrumbAlignment        = Vector3.Dot(worldSpaceMovementDirection, breadcrumb.direction);
+				totalBreadcrumbAlignmentCount += breadcrumbAlignment;
 			}
 
 			totalBreadcrumbAlignmentCount /= completedPaths[i].breadcrumbs.Count;
@@ -117,7 +117,7 @@ public static class PathBuilderHelper
 
 		for (int i = 0; i < completedPaths.Count; i++)
 		{
-			int           turnAngle    = 0;
+			int           turnCount    = 0;
 			PotentialPath path         = completedPaths[i];
 			Vector3       pathDirection = path.breadcrumbs[0].direction;
 			
@@ -128,13 +128,13 @@ public static class PathBuilderHelper
 				if (breadcrumb.direction != pathDirection)
 				{
 					pathDirection =  breadcrumb.direction;
-					turnAngle++;
+					turnCount++;
 				}
 			}
 
-			if (turnAngle < minimumTurnNumber)
+			if (turnCount < minimumTurnNumber)
 			{
-				minimumTurnNumber = turnAngle;
+				minimumTurnNumber = turnCount;
 				bestPath          = path;
 			}
 		}

@@ -221,8 +221,7 @@ public class GameStateManager : InteractionManager {
         UnityEngine.Vector3 hitPosition = ray.GetPoint(hitDistance);
         UnityEngine.Vector3 hitPosition2 = ray2.GetPoint(hitDistance2);
 
-        float magnitude = (hitPosition - hitPosition2).magnitude;
-        return magnitude;
+        return (hitPosition - hitPosition2).magnitude;
     }
 
     public void SetAccumulatedScrollValue(float f) {

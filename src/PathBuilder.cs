@@ -612,8 +612,7 @@ public static class PathBuilder
 	
 	private static List<Vector3> RetrievePathPositionsFromBreadcrumbs(List<PotentialPath.Breadcrumb> path)
 	{
-		var pathPositions = path.Select(breadcrumb => breadcrumb.tile.transform.position).ToList();
-		return pathPositions;
+		return path.Select(breadcrumb => breadcrumb.tile.transform.position).ToList();
 	}
 
 	/// <summary>

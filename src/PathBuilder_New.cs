@@ -636,8 +636,6 @@ public static class PathBuilder_New
     {
         // Includes every breadcrumb, portal tiles too, so this list can be longer than the tile
         // list.
-        var list = path.Select(breadcrumb => breadcrumb.tile.transform.position).ToList();
-
-        return list;
+        return path.Select(breadcrumb => breadcrumb.tile.transform.position).ToList();
     }
 }

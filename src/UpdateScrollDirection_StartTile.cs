@@ -12,9 +12,7 @@ public static class UpdateScrollDirection_StartTile {
         UnityEngine.Vector3 startTilePos =
             PathManager.Instance.pathObject.path[PathManager.Instance.pathObject.startTile].transform.position;
 
-        float scrollDir = HandleNormalPath(worldSpaceMovementDirection, startTilePos);
-
-        return scrollDir;
+        return HandleNormalPath(worldSpaceMovementDirection, startTilePos);
     }
 
     /// <summary>

@@ -23,7 +23,7 @@ public class JigsawPuzzle : Trigger
         if (_thisTile.isGhostTile || !TileManager.Instance.allTiles.Contains(_thisTile))
             return;
         
-        TileManager.Instance.CheckTilesAreSettled += IsJigsawPuzzleComplete;
+        TileManager.Instance.CheckTilesAreSettled += CheckIfJigsawPuzzleComplete;
 
         Invoke("AttachJigsawPiecesToTiles", 0.05f);
     }
@@ -59,10 +59,10 @@ public class JigsawPuzzle : Trigger
 
     private void OnDestroy()
     {
-        TileManager.Instance.CheckTilesAreSettled -= IsJigsawPuzzleComplete;
+        TileManager.Instance.CheckTilesAreSettled -= CheckIfJigsawPuzzleComplete;
     }
 
-    void IsJigsawPuzzleComplete(bool settled)
+    void CheckIfJigsawPuzzleComplete(bool settled)
     {
         // Only settled reports are checked.
         if (!settled || _puzzleCompleted)

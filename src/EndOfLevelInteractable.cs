@@ -15,7 +15,7 @@ public class EndOfLevelInteractable : Interactable {
     private static readonly int LockedDoorAnimatorParam = Animator.StringToHash("isLocked");
     private static readonly int DoorOpenAnimParam = Animator.StringToHash("doorOpen");
     private LoadNextLevel _loadNextLevelComponent;
-    private bool _internal_isLocked;
+    private bool _isLocked;
     private bool _doUnlockAnimation;
     private bool _setupLockedDoorInteractionCompleted;
 
@@ -38,10 +38,10 @@ public class EndOfLevelInteractable : Interactable {
     /// Every assignment raises OnLockStateChanged, even when the value does not change.
     /// </summary>
     private bool IsLocked {
-        get => _internal_isLocked;
+        get => _isLocked;
         set {
-            _internal_isLocked = value;
-            OnLockStateChanged?.Invoke(_internal_isLocked);
+            _isLocked = value;
+            OnLockStateChanged?.Invoke(_isLocked);
         }
     }
 

@@ -8,19 +8,19 @@ public class InteractionManager : MonoBehaviour
 { 
     public static InteractionManager Instance;
     
-    private InteractionState _prevInteractionState = InteractionState.idle;
+    private InteractionState _interactionState = InteractionState.idle;
 
     public event InteractionStateChangedDelegate OnInteractionStateChanged;
 
     public InteractionState movementState
     {
-        get => _prevInteractionState;
+        get => _interactionState;
         set
         {
             // Setting the same state again raises no event.
-            if (_prevInteractionState == value) return;
-            _prevInteractionState = value;
-            OnInteractionStateChanged?.Invoke(_prevInteractionState);
+            if (_interactionState == value) return;
+            _interactionState = value;
+            OnInteractionStateChanged?.Invoke(_interactionState);
         }
     }
     

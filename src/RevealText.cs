@@ -370,9 +370,9 @@ public class RevealText : MonoBehaviour {
     static void PlayTextAudio(EventInstance audioEvent) {
         // A playing instance is rewound to timeline position 0 rather than started again. A
         // stopped one is started.
-        audioEvent.getPlaybackState(out FMOD.Studio.PLAYBACK_STATE fadevent_playbackState);
+        audioEvent.getPlaybackState(out FMOD.Studio.PLAYBACK_STATE playbackState);
 
-        if (fadevent_playbackState == PLAYBACK_STATE.PLAYING) audioEvent.setTimelinePosition(0);
+        if (playbackState == PLAYBACK_STATE.PLAYING) audioEvent.setTimelinePosition(0);
         else audioEvent.start();
     }
     

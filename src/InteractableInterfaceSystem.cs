@@ -136,10 +136,10 @@ public class InteractableInterfaceSystem : MonoBehaviour {
 
         // Converts the screen point to a canvas-local point and back to world space through the
         // canvas camera, so the button lands over the tile.
-        var viewportPosition = cam.WorldToScreenPoint(tilePos);
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, viewportPosition, canvas.worldCamera, out var screenPosition);
+        var screenPoint = cam.WorldToScreenPoint(tilePos);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, screenPoint, canvas.worldCamera, out var localPoint);
         
-        var buttonPosition = canvas.transform.TransformPoint(screenPosition);
+        var buttonPosition = canvas.transform.TransformPoint(localPoint);
 
         interfaceElement.button.transform.position = buttonPosition;
     }
@@ -150,17 +150,17 @@ public class InteractableInterfaceSystem : MonoBehaviour {
     /// gives bottom right.
     /// </summary>
     private void HandleWindowCornerPosition(InteractableInterfaceElement interfaceElement) {
-        var leftSide = true;
-        var topSide = true;
+        var right = true;
+        var bottom = true;
         
         switch (interfaceElement.textWindow.revealText.forceTextWindowCorner) {
-            case RevealText.ForceTextWindowCorner.TopLeft: leftSide = false; topSide = false; break;
-            case RevealText.ForceTextWindowCorner.TopRight: topSide = false; break;
-            case RevealText.ForceTextWindowCorner.BottomLeft: leftSide = false; break;
+            case RevealText.ForceTextWindowCorner.TopLeft: right = false; bottom = false; break;
+            case RevealText.ForceTextWindowCorner.TopRight: bottom = false; break;
+            case RevealText.ForceTextWindowCorner.BottomLeft: right = false; break;
             case RevealText.ForceTextWindowCorner.DontForce: 
-                FindBestCornerForWindow(interfaceElement, out leftSide, out topSide); break;
+                FindBestCornerForWindow(interfaceElement, out right, out bottom); break;
         }
-        interfaceElement.textWindow.SetWindowCorner(leftSide, topSide);
+        interfaceElement.textWindow.SetWindowCorner(right, bottom);
     }
 
     /// <summary>
@@ -202,7 +202,7 @@ public class InteractableInterfaceSystem : MonoBehaviour {
             return;
         }
         
-        BestCornerForWindowBasedOnMedianPoint(interfaceElement, out right, out bottom);
+        BestCornerForWindowBasedOnAveragePoint(interfaceElement, out right, out bottom);
     }
 
 
@@ -212,24 +212,24 @@ public class InteractableInterfaceSystem : MonoBehaviour {
     /// 1920x1080, a mean at (600, 800) gives right and bottom. With no player tiles, the button's
     /// anchored position is compared instead.
     /// </summary>
-    private void BestCornerForWindowBasedOnMedianPoint(InteractableInterfaceElement interfaceElement, out bool right, out bool bottom) {
+    private void BestCornerForWindowBasedOnAveragePoint(InteractableInterfaceElement interfaceElement, out bool right, out bool bottom) {
         var buttonScreenPos = interfaceElement.button.rectTransform.anchoredPosition;
         
         if (_playerTiles is {Count: > 0 }) {
             var totalTiles = _playerTiles.Count;
-            var medianPos = _playerTiles.Aggregate(Vector3.zero, (current, tile) => current + tile.tileTransform.position);
+            var averagePos = _playerTiles.Aggregate(Vector3.zero, (current, tile) => current + tile.tileTransform.position);
 
             if (interfaceElement.interactable != null) {
                 var immovablePos = interfaceElement.interactable.transform.position;
                 var immovableScreenPos = cam.WorldToScreenPoint(immovablePos);
                 if (immovableScreenPos.x > 0 && immovableScreenPos.x < Screen.width && immovableScreenPos.y > 0 && immovableScreenPos.y < Screen.height) {
-                    medianPos += immovablePos;
+                    averagePos += immovablePos;
                     totalTiles++;
                 }
             }
 
-            medianPos /= totalTiles;
-            buttonScreenPos = cam.WorldToScreenPoint(medianPos);
+            averagePos /= totalTiles;
+            buttonScreenPos = cam.WorldToScreenPoint(averagePos);
         }
 
         right = buttonScreenPos.x < Screen.width / 2f;
@@ -269,7 +269,7 @@ public class InteractableInterfaceSystem : MonoBehaviour {
             if (interactable == null) {
                 canRepeatInteraction = false;
 
-                fallbackCharacterName = (I2.Loc.LocalizedString) SaveDataManager.Instance.GetParameterValue("PLAYER_NAME").ToString();
+                fallbackCharacterName = SaveDataManager.Instance.GetParameterValue("PLAYER_NAME").ToString();
                 fallbackCharacterPronoun = SaveDataManager.Instance.RetrievePlayerDefinedPronouns();
             }
             else {

@@ -17,12 +17,11 @@ public class InteractableTextWindow : MonoBehaviour {
     }
 
     /// <summary>
-    /// leftSide true anchors to the right edge and topSide true to the bottom edge, matching the
-    /// right and bottom flags FindBestCornerForWindow returns.
+    /// right and bottom match the flags FindBestCornerForWindow returns.
     /// </summary>
-    public void SetWindowCorner(bool leftSide, bool topSide) {
-        if (leftSide) {
-            if (topSide) { // Bottom Right
+    public void SetWindowCorner(bool right, bool bottom) {
+        if (right) {
+            if (bottom) { // Bottom Right
                 textWindowFrame.SetPivot(PivotPresets.BottomRight);
                 // Offsets point inward. With cornerOffset 100, the frame sits 100 units in from
                 // both edges.
@@ -35,7 +34,7 @@ public class InteractableTextWindow : MonoBehaviour {
             }
         }
         else {
-            if (topSide) { // Bottom Left
+            if (bottom) { // Bottom Left
                 textWindowFrame.SetPivot(PivotPresets.BottomLeft);
                 textWindowFrame.SetAnchor(AnchorPresets.BottomLeft, cornerOffset, cornerOffset);
             }

@@ -68,13 +68,13 @@ public class RecordPlayerData : MonoBehaviour {
     }
 
     private void UpdateDisplayedTextStrings() {
-        string requestedDataDescriptionString = inputFieldPlaceholderText.ToString();
-        requestedDataDescriptionString = ReplaceGenderedText(requestedDataDescriptionString);
-        inputFieldPlaceholder.text = requestedDataDescriptionString;
+        string placeholderString = inputFieldPlaceholderText.ToString();
+        placeholderString = ReplaceGenderedText(placeholderString);
+        inputFieldPlaceholder.text = placeholderString;
 
-        string requestedDataDescriptionNString = requestedDataDescriptionText.ToString();
-        requestedDataDescriptionNString = ReplaceGenderedText(requestedDataDescriptionNString);
-        requestedDataDescription.text = requestedDataDescriptionNString;
+        string descriptionString = requestedDataDescriptionText.ToString();
+        descriptionString = ReplaceGenderedText(descriptionString);
+        requestedDataDescription.text = descriptionString;
     }
 
     private void OnDisable() {
@@ -88,22 +88,21 @@ public class RecordPlayerData : MonoBehaviour {
         var ret = input;
         var matches = Regex.Matches(ret, @"(?<=\[\[).*?(?=\]\])").Cast<Match>().ToList();
         foreach ( var match in matches ) {
-            var separ = match.Value.Split('/');
-            if ( separ.Length == 3 ) {
+            var pronouns = match.Value.Split('/');
+            if ( pronouns.Length == 3 ) {
                 string replacement;
                 switch ( SaveDataManager.Instance.RetrievePlayerDefinedPronouns() ) {
                     case PlayerTile.Pronoun.SheHer:
-                        replacement = separ[1];
+                        replacement = pronouns[1];
                         break;
                     case PlayerTile.Pronoun.HeHim:
-                        replacement = separ[2];
+                        replacement = pronouns[2];
                         break;
                     default:
-                        replacement = separ[0];
+                        replacement = pronouns[0];
                         break;
                 }
-                var originalValue = match.Value;
-                ret = ret.Replace(originalValue, replacement);
+                ret = ret.Replace(match.Value, replacement);
             } else {
                 Debug.LogErrorFormat("Iterating through pronoun tags: there are missing pronouns in the tag '{0}'; this is not supported.", match.Value);
             }

@@ -43,7 +43,6 @@ public class GameEndManager : MonoBehaviour
         // average below skips keys without one.
         return saveDataManager.GetAllDataEntriesContaining("_TimeSpentOnLevel")
             .Select(key => saveDataManager.CheckSavedFloat(key).Value)
-            .Select(value => (float) value)
             .Sum();
     }
 
@@ -57,7 +56,7 @@ public class GameEndManager : MonoBehaviour
         SaveDataManager saveDataManager = SaveDataManager.Instance;
         return saveDataManager.GetAllDataEntriesContaining("_TimeSpentOnLevel")
             .Where(key => saveDataManager.CheckSavedFloat(key) != null)
-            .Select(key => (float) saveDataManager.CheckSavedFloat(key).Value)
+            .Select(key => saveDataManager.CheckSavedFloat(key).Value)
             .DefaultIfEmpty()
             .Average();
     }

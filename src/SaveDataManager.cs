@@ -130,7 +130,7 @@ public class SaveDataManager : RegisterGlobalParameters
             AllowNonStringDictionaryKeys = true
         };
 
-        string json = ((JValue)JSON.Serialize(_gameSave, serializeSettings)).CreateString();
+        string json = JSON.Serialize(_gameSave, serializeSettings).CreateString();
 
         PlayerPrefs.SetString("SaveData", json);
         PlayerPrefs.Save();

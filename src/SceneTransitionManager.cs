@@ -47,7 +47,7 @@ public class SceneTransitionManager : MonoBehaviour
     }
 
     private static System.Collections.Generic.List<PlayerTile> FindPlayerTiles() {
-        return TileManager.Instance.allTiles.OfType<PlayerTile>().Select(t => t).ToList();
+        return TileManager.Instance.allTiles.OfType<PlayerTile>().ToList();
     }
 
     private static Vector3 FindPlayerMidpoint(System.Collections.Generic.List<PlayerTile> players) {

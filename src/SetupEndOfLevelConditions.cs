@@ -58,12 +58,12 @@ public class SetupEndOfLevelConditions : MonoBehaviour
         {
             // The save key is the scene string, the door coords and "_Door". Changing this format
             // loses previously saved lock states.
-            var saveValue = sceneValue + "_" + desiredState.DoorCoords + "_Door";
-            var nullOrBool = SaveDataManager.Instance.CheckSavedBool(saveValue);
+            var saveKey = sceneValue + "_" + desiredState.DoorCoords + "_Door";
+            var savedIsLocked = SaveDataManager.Instance.CheckSavedBool(saveKey);
             // Null means nothing is saved for this door, so the inspector value stands.
-            if (nullOrBool != null && desiredState.isLocked != (bool)nullOrBool)
+            if (savedIsLocked != null && desiredState.isLocked != (bool)savedIsLocked)
             {
-                desiredState.isLocked = (bool)nullOrBool;
+                desiredState.isLocked = (bool)savedIsLocked;
             }
         }
     }
@@ -76,18 +76,18 @@ public class SetupEndOfLevelConditions : MonoBehaviour
             multiDoorsOverride.Add(new EndOfLevelOverrideParams());
         }
         
-        foreach (var override1 in multiDoorsOverride)
+        foreach (var doorOverride in multiDoorsOverride)
         {
             // Each override ends up with exactly numberOfEndOfLevelTiles coords. Padding uses
             // (0,0) entries and trimming drops them from the end.
-            if (override1.EndOfLevelTileCoords.Count < numberOfEndOfLevelTiles)
+            if (doorOverride.EndOfLevelTileCoords.Count < numberOfEndOfLevelTiles)
             {
-                var finalArray = new Vector2Int[numberOfEndOfLevelTiles - override1.EndOfLevelTileCoords.Count];
-                override1.EndOfLevelTileCoords.AddRange(finalArray);
+                var finalArray = new Vector2Int[numberOfEndOfLevelTiles - doorOverride.EndOfLevelTileCoords.Count];
+                doorOverride.EndOfLevelTileCoords.AddRange(finalArray);
             }
-            else if (override1.EndOfLevelTileCoords.Count > numberOfEndOfLevelTiles)
+            else if (doorOverride.EndOfLevelTileCoords.Count > numberOfEndOfLevelTiles)
             {
-                override1.EndOfLevelTileCoords.RemoveRange(numberOfEndOfLevelTiles, (override1.EndOfLevelTileCoords.Count - numberOfEndOfLevelTiles));
+                doorOverride.EndOfLevelTileCoords.RemoveRange(numberOfEndOfLevelTiles, (doorOverride.EndOfLevelTileCoords.Count - numberOfEndOfLevelTiles));
             }
         }
             

@@ -97,7 +97,7 @@ public class LineRendererManager : MonoBehaviour {
         if (tileArrayIdx == 0) {
             // The first run reaches 10 units past its first point. A blocked start shortens that
             // to 0.25.
-            distance = 1 * 10;
+            distance = 10;
         }
         if (pathObject.pathCompleteState == PathManager.PathObject.PathCompleteState.PathBlocked) {
             if (pathObject.blockedPathTarget == PathManager.PathObject.BlockedPathTarget.Start ||
@@ -111,7 +111,7 @@ public class LineRendererManager : MonoBehaviour {
 
         distance = 0;
         if (tileArrayIdx == tileArrayCount - 1) {
-            distance = 1 * 10;
+            distance = 10;
         }
         if (pathObject.pathCompleteState == PathManager.PathObject.PathCompleteState.PathBlocked) {
             if (pathObject.blockedPathTarget == PathManager.PathObject.BlockedPathTarget.End ||

@@ -91,8 +91,8 @@ public class ClozeTest : MonoBehaviour
     private int _defaultNicknameIdx = -1;
     private int _defaultMealIdx = -1;
     private int _defaultDrinkIdx = -1;
-    private string _playerName = "____________";
-    private string _playerNickname = "____________";
+    private string _playerName = EmptyString;
+    private string _playerNickname = EmptyString;
 
     private const string EmptyString = "____________";
     
@@ -274,13 +274,13 @@ public class ClozeTest : MonoBehaviour
         inputField.onTouchScreenKeyboardStatusChanged.AddListener(OverrideKeyboardCloseAction);
 
         // These handlers are removed only in the deselect handler below.
-        playerInput.uiInputModule.submit.action.performed += UnsubscribeFromInputfieldOnDeselect;
-        playerInput.uiInputModule.cancel.action.performed += UnsubscribeFromInputfieldOnDeselect;
-        inputField.onDeselect.AddListener(WaitAFrameBeforeReenablingSubject);
+        playerInput.uiInputModule.submit.action.performed += LeaveEditMode;
+        playerInput.uiInputModule.cancel.action.performed += LeaveEditMode;
+        inputField.onDeselect.AddListener(WaitAFrameBeforeReenablingInputField);
                 
         ParseTextTags();
         return;
-        void UnsubscribeFromInputfieldOnDeselect(InputAction.CallbackContext context)
+        void LeaveEditMode(InputAction.CallbackContext context)
         {
             RuntimeManager.PlayOneShot(exitTextInputModeSfx);
             inputField.DeactivateInputField();
@@ -297,12 +297,11 @@ public class ClozeTest : MonoBehaviour
             inputField.Select();
         }
 
-        void WaitAFrameBeforeReenablingSubject(string _)
+        void WaitAFrameBeforeReenablingInputField(string _)
         {
-            playerInput.uiInputModule.submit.action.performed -= UnsubscribeFromInputfieldOnDeselect;
-            playerInput.uiInputModule.cancel.action.performed -= UnsubscribeFromInputfieldOnDeselect;
-            IEnumerator coroutine = SetInputFieldInteractableState(inputField, true);
-            StartCoroutine(coroutine);
+            playerInput.uiInputModule.submit.action.performed -= LeaveEditMode;
+            playerInput.uiInputModule.cancel.action.performed -= LeaveEditMode;
+            StartCoroutine(SetInputFieldInteractableState(inputField, true));
         }
     }
 

@@ -47,8 +47,7 @@ public class ItemDisplayUI : MonoBehaviour
             // Instantiate the amount of total items in that count
             for (int i = 0; i < SaveDataManager.Instance.CheckSavedInt(itemPrefab.itemName); i++)
             {
-                IEnumerator addCoroutine = AddObject(itemPrefab);
-                StartCoroutine(addCoroutine);
+                StartCoroutine(AddObject(itemPrefab));
             }
         }
     }
@@ -62,14 +61,12 @@ public class ItemDisplayUI : MonoBehaviour
             if (prevValue == null || prevValue + addedValue > prevValue)
             {
                 // If this is adding another item, add an object
-                IEnumerator addCoroutine = AddObject(matchedPrefab);
-                StartCoroutine(addCoroutine);
+                StartCoroutine(AddObject(matchedPrefab));
             }
             else
             {
                 // Otherwise, remove the object 
-                IEnumerator removeCoroutine = RemoveObject(matchedPrefab);
-                StartCoroutine(removeCoroutine);
+                StartCoroutine(RemoveObject(matchedPrefab));
             }        
         }
     }

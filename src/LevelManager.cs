@@ -24,10 +24,10 @@ public class LevelManager : UnityEngine.MonoBehaviour {
         if (InputManager.Instance != null)
             InputManager.Instance.AllowInteract = false;
 
-        UnityEngine.AsyncOperation scene = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneToLoad);
+        UnityEngine.AsyncOperation loadOperation = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneToLoad);
         // Activation is held so the load animation stays up. Unity reports progress 0.9 until
         // activation is allowed.
-        scene.allowSceneActivation = false;
+        loadOperation.allowSceneActivation = false;
         // The blackboard is saved before the scene switch.
         SaveDataManager.Instance.AddBlackboardToSaveData();
         loadAnimation.SetActive(true);
@@ -35,9 +35,9 @@ public class LevelManager : UnityEngine.MonoBehaviour {
         do {
             // Progress is polled every 100 ms.
             await System.Threading.Tasks.Task.Delay(100);
-        } while (scene.progress < 0.9f);
+        } while (loadOperation.progress < 0.9f);
 
-        scene.allowSceneActivation = true;
+        loadOperation.allowSceneActivation = true;
         loadAnimation.SetActive(false);
         if (InputManager.Instance != null)
             InputManager.Instance.AllowInteract = true;

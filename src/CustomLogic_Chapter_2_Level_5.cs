@@ -29,9 +29,9 @@ public class CustomLogic_Chapter_2_Level_5 : MonoBehaviour
         if (SaveDataManager.Instance.CheckSavedInt("Mirror") != 1) SaveDataManager.Instance.AddValue("Mirror", 1);
 
         _spleenTiles = new List<Tile>();
-        foreach (var spleenCoord in spleenCoords.Select(coord =>
+        foreach (var spleenTile in spleenCoords.Select(coord =>
                      TileManager.Instance.GetTileAtGridPosition(coord)))
-            _spleenTiles.Add(spleenCoord);
+            _spleenTiles.Add(spleenTile);
     }
 
     public void SetPlayerSadExpression()

@@ -31,9 +31,9 @@ public class CustomLogic_Chapter_3_Level_5 : MonoBehaviour
         _toveTile = PlayerCharacterManager.Instance.tove.runtimeTileReference;
         _doorTile = TileManager.Instance.GetTileAtGridPosition(doorCoords);
         _endOfLevelTextPromptTile = TileManager.Instance.GetTileAtGridPosition(endOfLevelTextPromptTile);
-        foreach (var spleenCoord in spleenCoords.Select(coord =>
+        foreach (var spleenTile in spleenCoords.Select(coord =>
                      TileManager.Instance.GetTileAtGridPosition(coord)))
-            _spleenTiles.Add(spleenCoord);
+            _spleenTiles.Add(spleenTile);
 
         _startFov = camera.fieldOfView;
         _cameraTransform = camera.transform;

@@ -202,16 +202,16 @@ public class CustomLogic_Chapter_13_Level_7 : MonoBehaviour
 
         // Stays true only if every trigger coord holds Tove or Sendak. With no coords it stays
         // true.
-        bool interactionTileEmpty = true;
+        bool charactersOnEndOfLevelTiles = true;
         foreach (var tileAtCoord in _endOfLevelInteractable.endOfLevelTriggerCoords.Select(coord => TileManager.Instance.GetTileAtGridPosition(coord)))
         {
             if (tileAtCoord != _playerCharacterManager.tove.runtimeTileReference &&
                 tileAtCoord != _playerCharacterManager.sendak.runtimeTileReference)
             {
-                interactionTileEmpty = false;
+                charactersOnEndOfLevelTiles = false;
             }
         }
 
-        _unplugTextPrompt.ToggleCanInteract(interactionTileEmpty);
+        _unplugTextPrompt.ToggleCanInteract(charactersOnEndOfLevelTiles);
     }
 }

@@ -77,9 +77,9 @@ public class CustomLogic_Chapter_15 : MonoBehaviour
         PostProcessing.Instance.SetBlendSpeed(3);
 
         // A missing save counts as 0. Values outside 0–3 keep the current palette.
-        var currentChapterIndex = SaveDataManager.Instance.CheckSavedInt("PLAYER_SEASON") ?? 0;
+        var season = SaveDataManager.Instance.CheckSavedInt("PLAYER_SEASON") ?? 0;
         
-        ColorPaletteScriptableObject colorPaletteScriptableObject = currentChapterIndex switch
+        ColorPaletteScriptableObject colorPaletteScriptableObject = season switch
         {
             0 => springPalette,
             1 => summerPalette,

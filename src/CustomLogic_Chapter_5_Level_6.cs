@@ -107,9 +107,9 @@ public class CustomLogic_Chapter_5_Level_6 : MonoBehaviour
     private void LerpCameraLookAt(float time)
     {
         // The look target is midway between Tove and Bruna at height lookAtVerticalOffset.
-        var playerPos = _toveTile.tileTransform.position;
-        var tovePos = _brunaTile.tileTransform.position;
-        var targetPos = Vector3.Lerp(playerPos, tovePos, 0.5f);
+        var tovePos = _toveTile.tileTransform.position;
+        var brunaPos = _brunaTile.tileTransform.position;
+        var targetPos = Vector3.Lerp(tovePos, brunaPos, 0.5f);
         targetPos.y = lookAtVerticalOffset;
         
         var lookPos = Vector3.Lerp(_levelCentre, targetPos, time);

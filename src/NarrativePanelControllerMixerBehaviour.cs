@@ -14,7 +14,7 @@ public class NarrativePanelControllerMixerBehaviour : PlayableBehaviour
         // held playhead changes nothing.
         if (Math.Abs(playable.GetPreviousTime() - playable.GetTime()) > 0.0001f)
         {
-            if (playerData is not PanelParameters panelState)
+            if (playerData is not PanelParameters panelParameters)
             {
                 return;
             }
@@ -32,19 +32,19 @@ public class NarrativePanelControllerMixerBehaviour : PlayableBehaviour
                         case NarrativePanelControllerBehaviour.PanelState.Start:
                             // Skipping an unchanged state stops SetPanelState from being called
                             // every frame. The strings match the lowercase PanelParameters states.
-                            if (panelState.panelState == PanelParameters.PanelState.start) continue;
-                            panelState.SetPanelState("start");
+                            if (panelParameters.panelState == PanelParameters.PanelState.start) continue;
+                            panelParameters.SetPanelState("start");
 
                             break;
                         case NarrativePanelControllerBehaviour.PanelState.Middle:
-                            if (panelState.panelState == PanelParameters.PanelState.middle) continue;
-                            panelState.SetPanelState("middle");
+                            if (panelParameters.panelState == PanelParameters.PanelState.middle) continue;
+                            panelParameters.SetPanelState("middle");
 
                             break;
                         case NarrativePanelControllerBehaviour.PanelState.End:
-                            if (panelState.panelState != PanelParameters.PanelState.end)
+                            if (panelParameters.panelState != PanelParameters.PanelState.end)
                             {
-                                panelState.SetPanelState("end");
+                                panelParameters.SetPanelState("end");
                             }
 
                             break;

@@ -101,14 +101,14 @@ public class CustomCursor_Canvas : MonoBehaviour
 
         var mousePosition = mouseClicked ? HandleClick() : HandleIdle();
 
-        var postChange = mousePosition - _prevPosition;
+        var positionChange = mousePosition - _prevPosition;
 
         SetCursorPosition(mousePosition);
 
         SetCursorSprite(mouseClicked);
 
         //Rotation time
-        _rectTransform.Rotate(0, 0, postChange.magnitude);
+        _rectTransform.Rotate(0, 0, positionChange.magnitude);
 
         _prevPosition = mousePosition;
         Cursor.visible = false;

@@ -39,7 +39,6 @@ public class AnimationFunctions : MonoBehaviour
     public void PlayAnimation()
     {
         TryGetAnimationComponent();
-        TryGetAnimationComponent();
         animationComponent.Play();
     }
 

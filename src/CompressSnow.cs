@@ -111,7 +111,7 @@ public class CompressSnow : MonoBehaviour
             
             // Without continuous draw, a transform paints only on frames where it moved. Standing
             // still leaves the snow untouched.
-            if (compressable.continuousDraw == false && compressable.continuousDraw == false)
+            if (compressable.continuousDraw == false)
             {
                 var deltaPosition = transformPosition - compressable.prevFramePosition;
                 if (deltaPosition.magnitude <= 0)

@@ -15,12 +15,9 @@ public class InstantiateRandomPrefab : MonoBehaviour
         {
             var objectToInstantiate = prefabs[Random.Range(0, prefabs.Count)];
             var trans = transform;
-            var position = trans.position;
-            var rotation = trans.rotation;
-            var parent = trans;
             
             // The spawn is parented to this object and copies its position and rotation.
-            Instantiate(objectToInstantiate, position, rotation, parent);
+            Instantiate(objectToInstantiate, trans.position, trans.rotation, trans);
         }
         else Destroy(gameObject);
     }

@@ -81,8 +81,7 @@ public class ScrollingCameraManager : MonoBehaviour
 
         trackedTransforms = GetTransformsToTrack();
 
-        var coroutine = UpdateCameraPosition(0);
-        StartCoroutine(coroutine);
+        StartCoroutine(UpdateCameraPosition(0));
 
         // Set last, so that settled events raised before tracking is set up are ignored.
         _initialized = true;
@@ -135,8 +134,7 @@ public class ScrollingCameraManager : MonoBehaviour
             yield break;
         }
 
-        var coroutine = UpdateCameraPosition(transitionTime);
-        StartCoroutine(coroutine);
+        StartCoroutine(UpdateCameraPosition(transitionTime));
     }
 
     private IEnumerator UpdateCameraPosition(float lerpTime)

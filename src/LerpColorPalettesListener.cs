@@ -60,7 +60,6 @@ public class LerpColorPalettesListener : Listener
     /// </summary>
     ColorPaletteScriptableObject PaletteLerp(ColorPaletteScriptableObject a, ColorPaletteScriptableObject b, float t)
     {
-        var temp = this.temp;
         temp.CyanColor = Color.Lerp(a.CyanColor, b.CyanColor, t);
         temp.MagentaColor = Color.Lerp(a.MagentaColor, b.MagentaColor, t);
         temp.YellowColor = Color.Lerp(a.YellowColor, b.YellowColor, t);

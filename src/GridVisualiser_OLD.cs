@@ -109,7 +109,7 @@ public class GridVisualiser_OLD : MonoBehaviour
             // 1023-entry array.
             tileSize = tile.ghostTile.tileTransform.lossyScale.y;
             
-            pos = (Vector4)tile.ghostTile.tileTransform.position;
+            pos = tile.ghostTile.tileTransform.position;
             pos.y = tileSize;
 
             // The ghost entry keeps w at 0 from the cast.

@@ -63,8 +63,8 @@ public class RenderPanelCamera : MonoBehaviour
         // isVisible is true when any camera sees the renderer.
         if (alwaysRenderPanelCamera || panelRenderer.isVisible)
         {
-            Vector3 originalLinekdCamPos = linkedCamera.transform.localPosition;
-            Vector3 linkedCamPos = originalLinekdCamPos;
+            Vector3 originalLinkedCamPos = linkedCamera.transform.localPosition;
+            Vector3 linkedCamPos = originalLinkedCamPos;
 
             linkedCamPos += ApplyCenterOfTransformOffsetToLinkedCamera();
             linkedCamPos += ApplyLinkedCameraMovementMultiplier();
@@ -73,7 +73,7 @@ public class RenderPanelCamera : MonoBehaviour
             // up across frames.
             linkedCamera.transform.localPosition = linkedCamPos;
             linkedCamera.Render();
-            linkedCamera.transform.localPosition = originalLinekdCamPos;
+            linkedCamera.transform.localPosition = originalLinkedCamPos;
         }
     }
 

@@ -59,8 +59,8 @@ public class RenderPanelCamera_RectTransform : MonoBehaviour
     {
         if (alwaysRenderPanelCamera || _rectTransform.IsVisibleFrom(_mainCamera))
         {
-            Vector3 originalLinekdCamPos = linkedCamera.transform.localPosition;
-            Vector3 linkedCamPos = originalLinekdCamPos;
+            Vector3 originalLinkedCamPos = linkedCamera.transform.localPosition;
+            Vector3 linkedCamPos = originalLinkedCamPos;
 
             linkedCamPos += ApplyCenterOfRectOffsetToLinkedCamera();
             linkedCamPos += ApplyLinkedCameraMovementMultiplier();
@@ -69,7 +69,7 @@ public class RenderPanelCamera_RectTransform : MonoBehaviour
             // builds up across frames.
             linkedCamera.transform.localPosition = linkedCamPos;
             linkedCamera.Render();
-            linkedCamera.transform.localPosition = originalLinekdCamPos;
+            linkedCamera.transform.localPosition = originalLinkedCamPos;
         }
     }
 

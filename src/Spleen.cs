@@ -83,8 +83,7 @@ public class Spleen : MonoBehaviour
         spriteRenderer.sprite = sprites[Random.Range(0, sprites.Count)];
         // Random.Range(0, 2) returns 0 or 1, so about half the sprites are mirrored.
         spriteRenderer.flipX = Random.Range(0, 2) > 0;
-        var spleenCoroutine = SpleenAppear(spleenTransform);
-        StartCoroutine(spleenCoroutine);
+        StartCoroutine(SpleenAppear(spleenTransform));
         _spleenTransforms.Add(new SpleenInstance(spleenTransform, angle));
     }
 

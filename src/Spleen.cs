@@ -71,7 +71,7 @@ public class Spleen : MonoBehaviour
 
     private void SpawnSpleenMesh()
     {
-        var angle = SetRandomAngle();
+        var angle = GetRandomAngle();
         // With worldPositionStays set to false, the sprite sits at this object's origin with unit
         // local scale. It copies this object's layer so the same cameras draw it.
         var spleenTransform = new GameObject("Spleen Transform", typeof(SpriteRenderer)).transform;
@@ -162,7 +162,7 @@ public class Spleen : MonoBehaviour
         eraseSpleensToggle = false;
     }
 
-    private float SetRandomAngle()
+    private float GetRandomAngle()
     {
         if (!invertRange)
         {

@@ -71,7 +71,7 @@ public class Spleen : MonoBehaviour
 
     private void SpawnSpleenMesh()
     {
-        var angle = SetRandomAngle();
+        var angle = GetRandomAngle();
         // With worldPositionStays set to false, the sprite sits at this object's origin with unit
         // local scale. It copies this object's layer so the same cameras draw it.
         var spleenTransform = new GameObject("Spleen Transform", typeof(SpriteRenderer)).transform;
@@ -83,8 +83,7 @@ public class Spleen : MonoBehaviour
         spriteRenderer.sprite = sprites[Random.Range(0, sprites.Count)];
         // Random.Range(0, 2) returns 0 or 1, so about half the sprites are mirrored.
         spriteRenderer.flipX = Random.Range(0, 2) > 0;
-        var spleenCoroutine = SpleenAppear(spleenTransform);
-        StartCoroutine(spleenCoroutine);
+        StartCoroutine(SpleenAppear(spleenTransform));
         _spleenTransforms.Add(new SpleenInstance(spleenTransform, angle));
     }
 
@@ -163,7 +162,7 @@ public class Spleen : MonoBehaviour
         eraseSpleensToggle = false;
     }
 
-    private float SetRandomAngle()
+    private float GetRandomAngle()
     {
         if (!invertRange)
         {

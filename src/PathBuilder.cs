@@ -91,10 +91,6 @@ public static class PathBuilder
 
 			result.pathCompleteState = PathManager.PathObject.PathCompleteState.PathComplete;
 		}
-		else if (firstPath == null && secondPath == null)
-		{
-			PathFailedToResolve(startTile, screenSpaceDirection, ref result, bestPathType, obstacleBehaviour, initialStartTileForSecondPass, tryPerpendicularDirection);
-		}
 		else
 		{
 			PathFailedToResolve(startTile, screenSpaceDirection, ref result, bestPathType, obstacleBehaviour, initialStartTileForSecondPass, tryPerpendicularDirection);
